@@ -23,6 +23,7 @@ namespace EricWrapper
         public string xmlData;
         public uint certificate;
         public IntPtr certificatePin;
+        private EricString certificatePinString;
 
         public bool haveCertificate;
         public bool disposed;
@@ -425,8 +426,9 @@ namespace EricWrapper
             }
 
             haveCertificate = true;
-            // The library receives the pin as a zero-terminated UTF-8 buffer.
-            certificatePin = new EricString(pin).Utf8;
+            // The library receives the pin as a zero-terminated UTF-8 buffer, kept alive with its EricString.
+            certificatePinString = new EricString(pin);
+            certificatePin = certificatePinString.Utf8;
         }
 
         /// <summary>
