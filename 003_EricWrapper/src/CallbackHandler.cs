@@ -4,24 +4,25 @@ using System.Diagnostics;
 namespace EricWrapper
 {
     /// <summary>
-    /// Receives the library's log callback for the life of an operation and writes each message
-    /// to the trace; Dispose unregisters it.
+    /// Registers the library's log callback for the life of an operation, writing each message to
+    /// the trace; Dispose unregisters it. The delegate is static, so the library never holds a
+    /// collected one.
     /// </summary>
     public class CallbackHandler : IDisposable
     {
-        private Eric.LogCallback logCallback;
+        private static readonly Eric.LogCallback logCallback = (text, benutzerdaten) => Trace.WriteLine(text, "ERiC");
+        private bool disposed;
 
         public CallbackHandler(Eric eric)
         {
-            logCallback = (text, benutzerdaten) => Trace.WriteLine(text, "ERiC");
             Eric.EricRegistriereLogCallback(logCallback, IntPtr.Zero);
         }
 
         public void Dispose()
         {
-            if (logCallback == null) return;
+            if (disposed) return;
+            disposed = true;
             Eric.EricRegistriereLogCallback(null, IntPtr.Zero);
-            logCallback = null;
         }
     }
 }

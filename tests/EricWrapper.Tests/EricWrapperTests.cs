@@ -167,23 +167,18 @@ namespace EricWrapper.Tests
         }
 
         [Theory]
-        [InlineData("65929970489", true)]
-        [InlineData("65929970488", false)]
-        [InlineData("05929970489", false)]
-        [InlineData("6592997048", false)]
-        public void IdentificationNumberCheck(string nummer, bool gueltig)
+        [InlineData(true, "65929970489", true)]
+        [InlineData(true, "65929970488", false)]
+        [InlineData(true, "05929970489", false)]
+        [InlineData(true, "6592997048", false)]
+        [InlineData(false, "2613", true)]
+        [InlineData(false, "9913", false)]
+        [InlineData(false, "261", false)]
+        [InlineData(false, "26a3", false)]
+        public void IdentificationAndTaxOfficeNumberChecks(bool idNummer, string nummer, bool gueltig)
         {
-            Assert.Equal(gueltig, new EricOperation(new Eric(), "2014").IsPruefeIdentifikationsMerkmal(nummer));
-        }
-
-        [Theory]
-        [InlineData("2613", true)]
-        [InlineData("9913", false)]
-        [InlineData("261", false)]
-        [InlineData("26a3", false)]
-        public void TaxOfficeNumberCheck(string nummer, bool gueltig)
-        {
-            Assert.Equal(gueltig, new EricOperation(new Eric(), "2014").IsPruefeBufa(nummer));
+            var operation = new EricOperation(new Eric(), "2014");
+            Assert.Equal(gueltig, idNummer ? operation.IsPruefeIdentifikationsMerkmal(nummer) : operation.IsPruefeBufa(nummer));
         }
 
         [Fact]
