@@ -627,15 +627,15 @@ namespace PdfGenerator
                             -5);
                 }
                 heaederTable.Style.SetVerticalAlign(verticalAlign);
-                var emptyCell = new AcmTableCell(numbersectioncontent, Infos.AddArrow(sectioncontent.Style.FontSize.Value, "-"));
-                emptyCell.Style.SetVerticalAlign(verticalAlign);
-                emptyCell.Style.Padding.Left = 0.15f;
+                var emptyCell1 = new AcmTableCell(numbersectioncontent, Infos.AddArrow(sectioncontent.Style.FontSize.Value, "-"));
+                emptyCell1.Style.SetVerticalAlign(verticalAlign);
+                emptyCell1.Style.Padding.Left = 0.15f;
                 AcmTableCell numberCell = new AcmTableCell(sectioncontent, commentContent);
                
                 if (string.IsNullOrEmpty(innerNumber))
                 {
                     AcmTableRow rHeader = new AcmTableRow(
-                        emptyCell, numberCell);
+                        emptyCell1, numberCell);
                     rHeader.Style.Padding.Bottom = 0.3f;
                     heaederTable.Rows.Add(rHeader);
 
@@ -695,7 +695,7 @@ namespace PdfGenerator
                     emptyNumberCell.Style.Padding.Left = 0.15f;
                     emptyNumberCell.Style.SetHorizontalAlign(AcmHorizontalAlign.Right);
 
-                    AcmTableRow rHeader = new AcmTableRow(emptyNumberCell, emptyCell, numberCell);
+                    AcmTableRow rHeader = new AcmTableRow(emptyNumberCell, emptyCell1, numberCell);
                     rHeader.Style.Padding.Bottom = 0.3f;
                     heaederTable.Rows.Add(rHeader);
 

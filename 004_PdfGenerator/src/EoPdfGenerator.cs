@@ -224,14 +224,14 @@ namespace PdfGenerator
                     if (!string.IsNullOrEmpty(_infos.Name))
                     {
                         AcmText actualName = _infos.GetText(_infos.Name.ToUpper() + @":", 14,
-                            verticalAlign: AcmVerticalAlign.Middle, fontStyle: FontStyle.Bold);
+                            verAlign: AcmVerticalAlign.Middle, style: FontStyle.Bold);
                         cellTest2.Children.Add(actualName);
                     }
 
                     if (!string.IsNullOrEmpty(_infos.SubName))
                     {
                         AcmText actualSubName = _infos.GetText(@" " + _infos.SubName, 14,
-                            verticalAlign: AcmVerticalAlign.Middle, fontStyle: FontStyle.Regular);
+                            verAlign: AcmVerticalAlign.Middle, style: FontStyle.Regular);
                         cellTest2.Children.Add(actualSubName);
                     }
                     if (!string.IsNullOrEmpty(_infos.FinancialYear))
@@ -335,7 +335,7 @@ namespace PdfGenerator
             AcmTableCell cell1 = new AcmTableCell(text1);
             row1.Cells.Add(cell1);
 
-            AcmText text2 = _infos.GetText(_infos.Name, 18, verticalAlign: AcmVerticalAlign.Middle, fontStyle: FontStyle.Bold);
+            AcmText text2 = _infos.GetText(_infos.Name, 18, verAlign: AcmVerticalAlign.Middle, style: FontStyle.Bold);
             AcmTableCell cell2 = new AcmTableCell(text2);
             row2.Cells.Add(cell2);
 

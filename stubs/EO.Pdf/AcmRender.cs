@@ -1,0 +1,513 @@
+// Stand-in for EO.Pdf (see Runtime.cs): AcmRender lays the content tree out on pages from top to
+// bottom (text wrapped in lines, tables row by row, blocks, line and page breaks) and puts what is
+// to be drawn on the pages; PdfDocument.Save draws it with PdfSharpCore.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using EO.Pdf.Contents;
+using EO.Pdf.Drawing;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Fonts;
+
+namespace EO.Pdf.Acm
+{
+    public class AcmRender
+    {
+        private readonly PdfDocument _document;
+        private readonly AcmPageLayout _layout;
+        private PdfPage _page;
+        private float _y;
+
+        /// <summary>Renders into the document, adding pages as the content needs them.</summary>
+        public AcmRender(PdfDocument document, AcmPageLayout layout)
+        {
+            _document = document;
+            _layout = layout;
+        }
+
+        /// <summary>Renders onto this one page from y (inches below the top margin) on.</summary>
+        public AcmRender(PdfPage page, float y, AcmPageLayout layout)
+        {
+            _page = page;
+            _y = y;
+            _layout = layout;
+        }
+
+        internal AcmRender(PdfDocument document, PdfPage firstPage, AcmPageLayout layout) : this(firstPage, 0, layout)
+        {
+            _document = document;
+        }
+
+        /// <summary>Raised once for each page this renderer added, when the render's pages are all there.</summary>
+        public event EventHandler<AcmPageEventArgs> BeforeRenderPage;
+
+        /// <summary>Lays the contents out below what was rendered before.</summary>
+        public void Render(params AcmContent[] contents)
+        {
+            List<PdfPage> newPages = new List<PdfPage>();
+            if (_page == null)
+                NewPage(newPages);
+            AcmPadding margins = _layout.Margins;
+            List<object> flow = new List<object>();
+            foreach (AcmContent content in contents)
+                Layout.Flow(content, _page.Size.Width - margins.Left - margins.Right, TextStyle.Default, flow);
+            List<AcmContent> marks = new List<AcmContent>();
+            foreach (object item in flow)
+            {
+                Box box = item as Box;
+                if (item == Layout.PageBreak)
+                {
+                    if (_document != null)
+                        NewPage(newPages);
+                }
+                else if (box == null)
+                {
+                    marks.Add((AcmContent)item);
+                }
+                else
+                {
+                    if (!box.Top.HasValue && _document != null && _y > 0 && _y + box.Height > _page.Size.Height - margins.Top - margins.Bottom)
+                        NewPage(newPages);
+                    float y = box.Top ?? _y;
+                    foreach (PdfContentItem drawn in box.Items)
+                        _page.Contents.Add(drawn.MovedBy(margins.Left, margins.Top + y));
+                    foreach (AcmContent content in marks.Concat(box.Marks))
+                        content.Page = _page;
+                    marks.Clear();
+                    if (!box.Top.HasValue)
+                        _y += box.Height;
+                }
+            }
+            foreach (AcmContent content in marks)
+                content.Page = _page;
+            foreach (PdfPage page in newPages)
+                if (BeforeRenderPage != null)
+                    BeforeRenderPage(this, new AcmPageEventArgs(page));
+        }
+
+        private void NewPage(List<PdfPage> newPages)
+        {
+            _page = new PdfPage();
+            if (_layout.PageSize.HasValue)
+                _page.Size = new PdfSize(_layout.PageSize.Value.Width, _layout.PageSize.Value.Height);
+            _document.Pages.Add(_page);
+            newPages.Add(_page);
+            _y = 0;
+        }
+    }
+
+    /// <summary>The style a content's text gets: its own where set, else that of the content around.</summary>
+    internal sealed class TextStyle
+    {
+        internal static readonly TextStyle Default = new TextStyle();
+        internal string FontName = "Arial";
+        internal float FontSize = 10;
+        internal FontStyle FontStyle = FontStyle.Regular;
+        internal FontStyle Tags = FontStyle.Regular;
+        internal Color Color = Color.Black;
+        internal AcmHorizontalAlign HorizontalAlign = AcmHorizontalAlign.Left;
+        internal AcmVerticalAlign VerticalAlign = AcmVerticalAlign.Top;
+
+        internal TextStyle With(AcmContent content)
+        {
+            TextStyle style = With(content.Style);
+            if (content is AcmBold)
+                style.Tags |= FontStyle.Bold;
+            if (content is AcmItalic)
+                style.Tags |= FontStyle.Italic;
+            return style;
+        }
+
+        internal TextStyle With(AcmStyle own)
+        {
+            TextStyle style = (TextStyle)MemberwiseClone();
+            style.FontName = own.FontName ?? FontName;
+            style.FontSize = own.FontSize ?? FontSize;
+            style.FontStyle = own.FontStyle ?? FontStyle;
+            style.Color = own.ForegroundColor.IsEmpty ? Color : own.ForegroundColor;
+            if (own.HorizontalAlign != AcmHorizontalAlign.Default)
+                style.HorizontalAlign = own.HorizontalAlign;
+            if (own.VerticalAlign != AcmVerticalAlign.Default)
+                style.VerticalAlign = own.VerticalAlign;
+            return style;
+        }
+
+        internal XFont Font
+        {
+            get { return Fonts.Get(FontName, FontSize, FontStyle | Tags); }
+        }
+    }
+
+    /// <summary>A part of the layout that is not split over pages (a line, a table row, a block), in inches.</summary>
+    internal sealed class Box
+    {
+        internal float Height;
+        internal float? Top;
+        internal readonly List<PdfContentItem> Items = new List<PdfContentItem>();
+        internal readonly List<AcmContent> Marks = new List<AcmContent>();
+
+        internal void Add(Box box, float x, float y)
+        {
+            Items.AddRange(box.Items.Select(item => item.MovedBy(x, y)));
+            Marks.AddRange(box.Marks);
+        }
+
+        internal void Line(Color color, float width, float x, float y, float dx, float dy)
+        {
+            Items.Add(new PdfContentItem { X = x, Y = y, Width = dx, Height = dy, Color = XColor.FromArgb(color.A, color.R, color.G, color.B), LineWidth = width });
+        }
+    }
+
+    internal static class Layout
+    {
+        internal static readonly object PageBreak = new object();
+
+        /// <summary>
+        /// Adds the content to the flow: page breaks, marks (the content begins here) and boxes, top to bottom.
+        /// </summary>
+        internal static void Flow(AcmContent content, float width, TextStyle around, List<object> flow)
+        {
+            TextStyle style = around.With(content);
+            flow.Add(content);
+            if (content is AcmPageBreak)
+                flow.Add(PageBreak);
+            else if (content is AcmTable)
+                Table((AcmTable)content, width, style, flow);
+            else if (content is AcmBlock)
+                flow.Add(Block((AcmBlock)content, width, style));
+            else if (content is AcmImage)
+                flow.Add(Image(((AcmImage)content).Image));
+            else if (IsInline(content))
+                Lines(new List<AcmContent> { content }, width, around, flow);
+            else
+                Children(content, width, style, flow);
+        }
+
+        /// <summary>Runs of inline children are set in lines; other children go below them.</summary>
+        private static void Children(AcmContent content, float width, TextStyle style, List<object> flow)
+        {
+            List<AcmContent> run = new List<AcmContent>();
+            foreach (AcmContent child in content.Children)
+            {
+                if (IsInline(child))
+                {
+                    run.Add(child);
+                    continue;
+                }
+                Lines(run, width, style, flow);
+                run.Clear();
+                Flow(child, width, style, flow);
+            }
+            Lines(run, width, style, flow);
+        }
+
+        private static bool IsInline(AcmContent content)
+        {
+            return content is AcmText || content is AcmLineBreak
+                || !(content is AcmTable || content is AcmBlock || content is AcmImage || content is AcmParagraph
+                     || content is AcmPageBreak || content is AcmTableRow || content is AcmTableCell)
+                   && content.Children.TrueForAll(IsInline);
+        }
+
+        private static Box Stack(List<object> flow)
+        {
+            Box stack = new Box();
+            foreach (object item in flow)
+            {
+                Box box = item as Box;
+                if (box != null)
+                {
+                    stack.Add(box, 0, box.Top ?? stack.Height);
+                    if (!box.Top.HasValue)
+                        stack.Height += box.Height;
+                }
+                else if (item != PageBreak)
+                {
+                    stack.Marks.Add((AcmContent)item);
+                }
+            }
+            return stack;
+        }
+
+        private sealed class Word
+        {
+            internal string Text;
+            internal XFont Font;
+            internal Color Color;
+            internal float Indent;
+            internal float Width;
+            internal float Space;
+            internal AcmHorizontalAlign Align;
+            internal bool Break;
+            internal bool Trim;
+        }
+
+        private static void Words(AcmContent content, TextStyle around, List<Word> words)
+        {
+            TextStyle style = around.With(content);
+            AcmText text = content as AcmText;
+            if (content is AcmLineBreak)
+                words.Add(new Word { Text = "", Font = style.Font, Break = true });
+            else if (text != null)
+            {
+                string value = text.Text ?? "";
+                int first = words.Count;
+                foreach (Match part in Regex.Matches(value.Length == 0 ? " " : value, @"\S+\s*|\s+"))
+                {
+                    Word word = new Word { Text = value.Length == 0 ? "" : part.Value, Font = style.Font, Color = style.Color, Align = style.HorizontalAlign };
+                    word.Trim = text.AutoTrim && word.Text.Trim().Length == 0;
+                    word.Width = Fonts.Width(word.Text, word.Font);
+                    word.Space = word.Width - Fonts.Width(word.Text.TrimEnd(), word.Font);
+                    words.Add(word);
+                }
+                words[first].Indent = content.Style.Padding.Left;
+            }
+            else
+                foreach (AcmContent child in content.Children)
+                    Words(child, style, words);
+        }
+
+        /// <summary>
+        /// Sets the inline contents in lines as wide as given, each line a box. Lines break after
+        /// spaces only; spaces of an AutoTrim text are dropped at the start of a line.
+        /// </summary>
+        private static void Lines(List<AcmContent> run, float width, TextStyle style, List<object> flow)
+        {
+            if (run.Count == 0)
+                return;
+            flow.AddRange(run);
+            List<Word> words = new List<Word>();
+            foreach (AcmContent content in run)
+                Words(content, style, words);
+            List<List<Word>> lines = new List<List<Word>>();
+            List<Word> line = new List<Word>();
+            float x = 0;
+            foreach (Word word in words)
+            {
+                if (word.Break)
+                {
+                    if (line.Count == 0)
+                        line.Add(word);
+                    lines.Add(line);
+                    line = new List<Word>();
+                    x = 0;
+                    continue;
+                }
+                if (line.Count > 0 && line[line.Count - 1].Space > 0 && x + word.Indent + word.Width - word.Space > width)
+                {
+                    lines.Add(line);
+                    line = new List<Word>();
+                    x = 0;
+                }
+                if (word.Trim && line.Count == 0)
+                    word.Width = word.Space = 0;
+                line.Add(word);
+                x += word.Indent + word.Width;
+            }
+            if (line.Count > 0)
+                lines.Add(line);
+            foreach (List<Word> set in lines)
+            {
+                Box box = new Box { Height = set.Max(word => (float)word.Font.GetHeight() / 72f) };
+                float used = set.Sum(word => word.Indent + word.Width) - set[set.Count - 1].Space;
+                AcmHorizontalAlign align = set.Where(word => !word.Break).Select(word => word.Align).FirstOrDefault();
+                x = align == AcmHorizontalAlign.Right ? width - used : align == AcmHorizontalAlign.Center ? (width - used) / 2 : 0;
+                foreach (Word word in set)
+                {
+                    x += word.Indent;
+                    float height = (float)word.Font.GetHeight() / 72f;
+                    if (word.Width > 0)
+                        box.Items.Add(new PdfContentItem { Text = word.Text, Font = word.Font, Color = XColor.FromArgb(word.Color.A, word.Color.R, word.Color.G, word.Color.B), X = x, Y = box.Height - height, Width = word.Width, Height = height });
+                    x += word.Width;
+                }
+                flow.Add(box);
+            }
+        }
+
+        /// <summary>
+        /// Column widths: negative ones share what the others leave by their size, cells beyond the
+        /// columns get the last column's width, and a table wider than the room is scaled to it.
+        /// </summary>
+        private static List<float> ColumnWidths(AcmTable table, float width)
+        {
+            List<float> widths = table.Columns.Select(column => column.Width).ToList();
+            float rest = Math.Max(width - widths.Where(w => w > 0).Sum(), width / 2);
+            float shares = -widths.Where(w => w < 0).Sum();
+            widths = widths.Select(w => w < 0 ? rest * -w / shares : w).ToList();
+            int count = table.Rows.Select(row => row.Cells.Sum(cell => Math.Max(1, cell.ColSpan))).DefaultIfEmpty(0).Max();
+            while (widths.Count < count)
+                widths.Add(widths.Count > 0 ? widths[widths.Count - 1] : width);
+            float total = widths.Sum();
+            return total > width ? widths.Select(w => w * width / total).ToList() : widths;
+        }
+
+        /// <summary>Each row becomes a box; its cells are laid out in their columns, side by side.</summary>
+        private static void Table(AcmTable table, float width, TextStyle style, List<object> flow)
+        {
+            List<float> widths = ColumnWidths(table, width);
+            if (table.Style.Padding.Top > 0)
+                flow.Add(new Box { Height = table.Style.Padding.Top });
+            foreach (AcmTableRow row in table.Rows)
+            {
+                TextStyle rowStyle = style.With(row);
+                AcmPadding rowPadding = row.Style.Padding;
+                Box box = new Box();
+                box.Marks.Add(row);
+                List<Box> contents = new List<Box>();
+                List<float> lefts = new List<float>(), widthsOfCells = new List<float>();
+                List<bool> middles = new List<bool>();
+                int column = 0;
+                float x = 0;
+                foreach (AcmTableCell cell in row.Cells)
+                {
+                    int span = Math.Max(1, cell.ColSpan);
+                    float cellWidth = widths.Skip(column).Take(span).Sum();
+                    TextStyle columnStyle = column < table.Columns.Count ? rowStyle.With(table.Columns[column].Style) : rowStyle;
+                    AcmPadding padding = cell.Style.Padding;
+                    List<object> cellFlow = new List<object>();
+                    Flow(cell, cellWidth - padding.Left - padding.Right, columnStyle, cellFlow);
+                    Box content = Stack(cellFlow);
+                    content.Height += padding.Top + padding.Bottom;
+                    contents.Add(content);
+                    lefts.Add(x);
+                    widthsOfCells.Add(cellWidth);
+                    middles.Add(columnStyle.With(cell).VerticalAlign == AcmVerticalAlign.Middle);
+                    column += span;
+                    x += cellWidth;
+                }
+                float height = contents.Select(content => content.Height).DefaultIfEmpty(0).Max();
+                AcmLineInfo grid = table.GridLineType == AcmGridLineType.All ? table.GridLineInfo : null;
+                for (int i = 0; i < contents.Count; i++)
+                {
+                    AcmPadding padding = row.Cells[i].Style.Padding;
+                    float offset = middles[i] ? (height - contents[i].Height) / 2 : 0;
+                    box.Add(contents[i], lefts[i] + padding.Left, rowPadding.Top + offset + padding.Top);
+                    if (grid != null)
+                    {
+                        float top = rowPadding.Top;
+                        box.Line(grid.Color, grid.Width, lefts[i], top, widthsOfCells[i], 0);
+                        box.Line(grid.Color, grid.Width, lefts[i], top + height, widthsOfCells[i], 0);
+                        box.Line(grid.Color, grid.Width, lefts[i], top, 0, height);
+                        box.Line(grid.Color, grid.Width, lefts[i] + widthsOfCells[i], top, 0, height);
+                    }
+                }
+                box.Height = rowPadding.Top + height + rowPadding.Bottom;
+                flow.Add(box);
+            }
+            if (table.Style.Padding.Bottom > 0)
+                flow.Add(new Box { Height = table.Style.Padding.Bottom });
+        }
+
+        private static Box Block(AcmBlock block, float width, TextStyle style)
+        {
+            AcmPadding padding = block.Style.Padding;
+            List<object> flow = new List<object>();
+            Children(block, width - padding.Left - padding.Right, style, flow);
+            Box content = Stack(flow);
+            Box box = new Box { Top = block.Style.Top };
+            box.Height = Math.Max(content.Height + padding.Top + padding.Bottom, block.Style.Height ?? 0);
+            float offset = style.VerticalAlign == AcmVerticalAlign.Middle ? (box.Height - content.Height - padding.Top - padding.Bottom) / 2 : 0;
+            box.Add(content, padding.Left, padding.Top + offset);
+            AcmLineInfo bottom = block.Style.Border.Bottom;
+            if (bottom != null)
+            {
+                box.Line(bottom.Color, bottom.Width, 0, box.Height, width, 0);
+                if (bottom.Style == AcmLineStyle.Double)
+                    box.Line(bottom.Color, bottom.Width, 0, box.Height - 4 * bottom.Width, width, 0);
+            }
+            return box;
+        }
+
+        private static Box Image(Image image)
+        {
+            float width = image.Width / image.HorizontalResolution, height = image.Height / image.VerticalResolution;
+            Box box = new Box { Height = height };
+            box.Items.Add(new PdfContentItem { Image = image, Width = width, Height = height });
+            return box;
+        }
+    }
+
+    /// <summary>Fonts by name, size and style; names the machine lacks are drawn in DejaVu Sans.</summary>
+    internal static class Fonts
+    {
+        private static readonly Dictionary<string, XFont> Cache = new Dictionary<string, XFont>();
+        private static readonly XGraphics Measure;
+
+        static Fonts()
+        {
+            GlobalFontSettings.FontResolver = new FallbackFontResolver();
+            Measure = XGraphics.CreateMeasureContext(new XSize(1000, 1000), XGraphicsUnit.Point, XPageDirection.Downwards);
+        }
+
+        internal static XFont Get(string name, float size, FontStyle style)
+        {
+            string key = name + "|" + size + "|" + style;
+            XFont font;
+            if (!Cache.TryGetValue(key, out font))
+                Cache[key] = font = new XFont(name, size, (XFontStyle)(int)style);
+            return font;
+        }
+
+        /// <summary>In inches.</summary>
+        internal static float Width(string text, XFont font)
+        {
+            return (float)Measure.MeasureString(text, font).Width / 72f;
+        }
+
+        private sealed class FallbackFontResolver : PdfSharpCore.Utils.FontResolver
+        {
+            public FallbackFontResolver()
+            {
+                NullIfFontNotFound = true;
+            }
+
+            public override FontResolverInfo ResolveTypeface(string familyName, bool isBold, bool isItalic)
+            {
+                return base.ResolveTypeface(familyName, isBold, isItalic) ?? base.ResolveTypeface("DejaVu Sans", isBold, isItalic);
+            }
+        }
+    }
+}
+
+namespace EO.Pdf.Contents
+{
+    /// <summary>
+    /// One thing drawn on a page: a text, a line (from X, Y by Width, Height) or an image, in
+    /// inches from the page's top left corner.
+    /// </summary>
+    public sealed class PdfContentItem
+    {
+        internal float X, Y, Width, Height, LineWidth;
+        internal string Text;
+        internal XFont Font;
+        internal XColor Color;
+        internal Image Image;
+
+        internal PdfContentItem MovedBy(float x, float y)
+        {
+            PdfContentItem moved = (PdfContentItem)MemberwiseClone();
+            moved.X += x;
+            moved.Y += y;
+            return moved;
+        }
+
+        internal void Draw(XGraphics graphics)
+        {
+            if (Text != null)
+                graphics.DrawString(Text, Font, new XSolidBrush(Color), new XRect(X * 72, Y * 72, Width * 72, Height * 72), XStringFormats.TopLeft);
+            else if (Image != null)
+                using (MemoryStream png = new MemoryStream())
+                {
+                    Image.Save(png, ImageFormat.Png);
+                    using (XImage image = XImage.FromStream(() => new MemoryStream(png.ToArray())))
+                        graphics.DrawImage(image, X * 72, Y * 72, Width * 72, Height * 72);
+                }
+            else
+                graphics.DrawLine(new XPen(Color, LineWidth * 72), X * 72, Y * 72, (X + Width) * 72, (Y + Height) * 72);
+        }
+    }
+}
