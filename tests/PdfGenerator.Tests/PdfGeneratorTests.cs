@@ -1,0 +1,147 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text.RegularExpressions;
+using eBalanceKitResources.Localisation;
+using PdfGenerator;
+using Xunit;
+
+namespace PdfGenerator.Tests
+{
+    /// <summary>One class: the generator keeps its page state in static fields.</summary>
+    public class PdfGeneratorTests : IDisposable
+    {
+        private readonly string _dir = Directory.CreateTempSubdirectory("pdfgen").FullName;
+
+        public PdfGeneratorTests()
+        {
+            // Only SavePdf resets the row count; a test that stops before it would give the next
+            // report a page break in front.
+            EoPdfGenerator.PageRowCount = 0;
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_dir, true);
+        }
+
+        private EoPdfInformations Infos(bool all)
+        {
+            return new EoPdfInformations
+            {
+                Name = "Muster GmbH", SubName = "Jahresabschluss", FinancialYear = "2024", Creator = "Erika Mustermann",
+                ProgramVersion = "Version 1.0", FileName = "bericht.pdf", FilePath = Path.Combine(_dir, "bericht.pdf"),
+                CoverPage = all, TableOfContacts = all, Bookmark = all, Header = all, Footer = all
+            };
+        }
+
+        private static EoPdfGenerator Report(EoPdfInformations infos)
+        {
+            EoPdfGenerator generator = new EoPdfGenerator(infos);
+            generator.AddChapter(ResourcesExport.Balance, true);
+            generator.AddSection("Aktiva", new[] { "125.000,00 EUR" });
+            generator.AddSubSection("Anlagevermögen", new[] { "80.000,00 EUR" });
+            generator.AddSectionContant("Grundstücke", new[] { "50.000,00", "48.000,00", "2.000,00" });
+            generator.AddChapter(ResourcesExport.IncomeStatement, true);
+            generator.AddSection("Umsatzerlöse", new[] { "300.000,00 EUR" });
+            generator.AddSectionContant("Warenverkauf", new[] { "200.000,00", "190.000,00", "10.000,00" });
+            return generator;
+        }
+
+        /// <summary>The text of the PDF's pages (all when first is 0), as pdftotext lays it out.</summary>
+        private static string Text(string path, int first = 0, int last = 0)
+        {
+            string pages = first > 0 ? string.Format("-f {0} -l {1} ", first, last) : "";
+            ProcessStartInfo start = new ProcessStartInfo("pdftotext", pages + "-layout \"" + path + "\" -") { RedirectStandardOutput = true };
+            using (Process process = Process.Start(start))
+            {
+                string text = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+                return text;
+            }
+        }
+
+        [Fact]
+        public void SavePdf_WithCoverTocAndHeader_WritesChaptersValuesAndPageNumbers()
+        {
+            EoPdfInformations infos = Infos(true);
+            Assert.True(Report(infos).SavePdf());
+
+            // Cover, table of contents, one page for each chapter.
+            Assert.Contains("Erstellt von: Erika Mustermann", Text(infos.FilePath, 1, 1));
+            string toc = Text(infos.FilePath, 2, 2);
+            Assert.Matches(new Regex(@"1\.\s+" + ResourcesExport.Balance + @"\s+3\s"), toc);
+            Assert.Matches(new Regex(@"2\.\s+" + ResourcesExport.IncomeStatement + @"\s+4\s"), toc);
+            string balance = Text(infos.FilePath, 3, 3);
+            Assert.Contains("MUSTER GMBH:", balance);
+            Assert.Contains("3/4", balance);
+            Assert.Contains("bericht.pdf", balance);
+            Assert.Matches(new Regex(@"1\.1\.\s+-\s+Aktiva\s+125\.000,00 EUR"), balance);
+            Assert.Matches(new Regex(@"50\.000,00\s+48\.000,00\s+2\.000,00"), balance);
+            Assert.Contains("4/4", Text(infos.FilePath, 4, 4));
+            Assert.Equal(2, Regex.Matches(File.ReadAllText(infos.FilePath), "/Dest ").Count);
+        }
+
+        [Fact]
+        public void SavePdf_Plain_StartsEachChapterOnItsOwnPageWithoutHeader()
+        {
+            EoPdfInformations infos = Infos(false);
+            Assert.True(Report(infos).SavePdf());
+
+            string first = Text(infos.FilePath, 1, 1), second = Text(infos.FilePath, 2, 2);
+            Assert.Contains("1.1.1.", first);
+            Assert.Contains("Anlagevermögen", first);
+            Assert.DoesNotContain("MUSTER GMBH", first);
+            Assert.Contains("2.", second);
+            Assert.Contains(ResourcesExport.IncomeStatement, second);
+            Assert.Matches(new Regex(@"200\.000,00\s+190\.000,00\s+10\.000,00"), second);
+            Assert.False(EoPdfGenerator.IsBilanz);
+            Assert.Equal(0, EoPdfGenerator.PageRowCount);
+        }
+
+        [Fact]
+        public void SavePdf_WithoutChapters_Throws()
+        {
+            Assert.Throws<IOException>(() => new EoPdfGenerator(Infos(false)).SavePdf());
+        }
+
+        [Fact]
+        public void ConvertHtmlToPdf_WritesTheText()
+        {
+            string target = Path.Combine(_dir, "html.pdf");
+            Assert.True(new EoPdfGenerator(Infos(false)).ConvertHtmlToPdf("<html><head><title>T</title></head><body><h1>Bericht &amp; Anhang</h1><p>Erste<br>Zweite</p></body></html>", target));
+            Assert.Matches(new Regex(@"^Bericht & Anhang\s+Erste\s+Zweite\s*$"), Text(target));
+        }
+
+        [Fact]
+        public void ConvertUrlToPdf_ReadsFileUrls_AndGivesFalseForAMissingOne()
+        {
+            string html = Path.Combine(_dir, "page.html"), target = Path.Combine(_dir, "url.pdf");
+            File.WriteAllText(html, "<ul><li>Punkt eins</li><li>Punkt zwei</li></ul>");
+            EoPdfGenerator generator = new EoPdfGenerator(Infos(false));
+            Assert.True(generator.ConvertUrlToPdf(new Uri(html).AbsoluteUri, target));
+            Assert.Matches(new Regex(@"Punkt eins\s+Punkt zwei"), Text(target));
+            Assert.False(generator.ConvertUrlToPdf(new Uri(Path.Combine(_dir, "missing.html")).AbsoluteUri, Path.Combine(_dir, "none.pdf")));
+        }
+
+        [Fact]
+        public void ConvertHtmlToImageArray_GivesNull_WherePageImagesCannotBeMade()
+        {
+            Assert.Null(new EoPdfInformations().ConvertHtmlToImageArray("<p>Text</p>", 3f));
+        }
+
+        [Theory]
+        [InlineData("Balance", true, true, false)]
+        [InlineData("IncomeStatement", true, true, false)]
+        [InlineData("Balance", false, false, false)]
+        [InlineData("Notes", false, false, true)]
+        public void AddChapter_SetsTheChapterKindFromItsLabel(string key, bool isAccount, bool isBilanz, bool isAppendix)
+        {
+            string label = (string)typeof(ResourcesExport).GetProperty(key).GetValue(null);
+            new EoPdfGenerator(Infos(false)).AddChapter(label, isAccount);
+            Assert.Equal(isBilanz, EoPdfGenerator.IsBilanz);
+            Assert.Equal(isAppendix, EoPdfGenerator.IsAppendix);
+        }
+    }
+}
