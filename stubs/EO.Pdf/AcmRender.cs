@@ -79,7 +79,7 @@ namespace EO.Pdf.Acm
                         content.Page = _page;
                     marks.Clear();
                     if (!box.Top.HasValue)
-                        _y += box.Height;
+                        _y += box.Height + box.After;
                 }
             }
             foreach (AcmContent content in marks)
@@ -142,10 +142,15 @@ namespace EO.Pdf.Acm
         }
     }
 
-    /// <summary>A part of the layout that is not split over pages (a line, a table row, a block), in inches.</summary>
+    /// <summary>
+    /// A part of the layout that is not split over pages (a line, a table row, a block), in inches.
+    /// After is the space below it (a row's bottom padding); a row takes the larger of its own and
+    /// that of the rows nested in its cells, rather than both.
+    /// </summary>
     internal sealed class Box
     {
         internal float Height;
+        internal float After;
         internal float? Top;
         internal readonly List<PdfContentItem> Items = new List<PdfContentItem>();
         internal readonly List<AcmContent> Marks = new List<AcmContent>();
@@ -221,9 +226,12 @@ namespace EO.Pdf.Acm
                 Box box = item as Box;
                 if (box != null)
                 {
-                    stack.Add(box, 0, box.Top ?? stack.Height);
+                    stack.Add(box, 0, box.Top ?? stack.Height + stack.After);
                     if (!box.Top.HasValue)
-                        stack.Height += box.Height;
+                    {
+                        stack.Height += stack.After + box.Height;
+                        stack.After = box.After;
+                    }
                 }
                 else if (item != PageBreak)
                 {
@@ -395,7 +403,9 @@ namespace EO.Pdf.Acm
                         box.Line(grid.Color, grid.Width, lefts[i] + widthsOfCells[i], top, 0, height);
                     }
                 }
-                box.Height = rowPadding.Top + height + rowPadding.Bottom;
+                box.Height = rowPadding.Top + height;
+                box.After = contents.Select(content => content.After).DefaultIfEmpty(0).Max();
+                box.After = Math.Max(box.After, rowPadding.Bottom);
                 flow.Add(box);
             }
             if (table.Style.Padding.Bottom > 0)
