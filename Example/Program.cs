@@ -10,6 +10,7 @@ namespace Example
         {
             Console.WriteLine("Texts (002): {0} / {1} / {2}", ResourcesPdfExport.Amount, ResourcesCommon.ManagementReportWithBalances, ResourcesSend.ServerUnreachable);
             EricWrapperExample.Run();
+            PdfGeneratorExample.Run();
         }
     }
 }
