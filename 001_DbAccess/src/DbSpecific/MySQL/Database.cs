@@ -1203,7 +1203,7 @@ namespace DbAccess.DbSpecific.MySQL
                 column.MaxLength = (int)(row.Field<object>(8) == null ? 0 : row.Field<UInt64>(8));
                 column.NumericScale = (int)(row.Field<object>(10) == null ? 0 : row.Field<UInt64>(10));
                 column.AllowDBNull = (row.Field<object>(6) == null || row.Field<string>(6) != "YES") ? false : true;
-                column.Comment = row.Field<object>(17) == null ? null : row.Field<object>(17).ToString();
+                column.Comment = row.Field<object>(18) == null ? null : row.Field<object>(18).ToString();
                 column.OrdinalPosition = (int)(row.Field<object>(4) == null ? 0 : row.Field<UInt64>(4));
 
                 table.Columns.Add(column);

@@ -16,13 +16,14 @@ namespace DbAccess.DbSpecific.MySQL
 
         #region properties
         /// <summary>
-        /// Zero dates are allowed and user variables may appear in SQL text; a ConnectionString
-        /// assignment replaces these flags too.
+        /// Zero dates are allowed, user variables may appear in SQL text and LoadCSVData may send
+        /// a local file (LOAD DATA LOCAL INFILE); a ConnectionString assignment replaces these flags too.
         /// </summary>
         private MySqlConnectionStringBuilder _csb = new MySqlConnectionStringBuilder
         {
             AllowZeroDateTime = true,
-            AllowUserVariables = true
+            AllowUserVariables = true,
+            AllowLoadLocalInfile = true
         };
 
 
