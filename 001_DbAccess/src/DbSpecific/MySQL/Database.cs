@@ -871,6 +871,14 @@ namespace DbAccess.DbSpecific.MySQL
             }
         }
 
+        /// <summary>
+        /// CHANGE COLUMN gives the column columnName the name and definition of columnInfo.
+        /// </summary>
+        public override void ModifyColumn(string tableName, string columnName, DbColumnInfo columnInfo)
+        {
+            this.ExecuteNonQuery("ALTER TABLE " + Enquote(tableName) + " CHANGE COLUMN " + Enquote(columnName) + " " + CreateTableField(columnInfo));
+        }
+
         public override void AddAutoIncrementPrimaryColumn(string tableName, string columnName)
         {
             // The new key column is placed FIRST and made the primary key in one ALTER statement.
