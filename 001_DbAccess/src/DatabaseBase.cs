@@ -484,7 +484,7 @@ namespace DbAccess
 
         public virtual void InsertInto(string tableName, IEnumerable<DbColumnValues> values, Dictionary<string, DbColumnInfo> info = null)
         {
-            InsertInto(DbConfig.DbName, tableName, values, info);
+            InsertInto(string.Empty, tableName, values, info);
         }
 
         /// <summary>
@@ -500,7 +500,7 @@ namespace DbAccess
 
         public virtual void ReplaceInto(string tableName, DbColumnValues values)
         {
-            ReplaceInto(DbConfig.DbName, tableName, values);
+            ReplaceInto(string.Empty, tableName, values);
         }
 
         public virtual void ReplaceInto(string dbName, string tableName, DbColumnValues values)
@@ -520,7 +520,7 @@ namespace DbAccess
 
         public virtual void Delete(string tableName, DbColumnValues values)
         {
-            Delete(DbConfig.DbName, tableName, values);
+            Delete(string.Empty, tableName, values);
         }
 
         /// <summary>
@@ -735,10 +735,10 @@ namespace DbAccess
             return result;
         }
 
-        public virtual string[] GetIndexNames(string tableName) { return GetIndexNames(DbConfig.DbName, tableName); }
+        public virtual string[] GetIndexNames(string tableName) { return GetIndexNames(null, tableName); }
         public virtual string[] GetIndexNames(string dbName, string tableName) { return GetIndexColumns(dbName, tableName).Keys.ToArray(); }
 
-        public virtual bool IsIndexExisting(string table, List<string> columns) { return IsIndexExisting(DbConfig.DbName, table, columns); }
+        public virtual bool IsIndexExisting(string table, List<string> columns) { return IsIndexExisting(null, table, columns); }
 
         /// <summary>
         /// True when one index covers exactly the given columns, in any order and case.
@@ -752,13 +752,14 @@ namespace DbAccess
 
         #region introspection
         /// <summary>
-        /// Names from the connection's "Tables" schema (column 2), optionally of one catalog. Used
-        /// by TableExists so that it never calls the engines' overrides.
+        /// Names from the connection's "Tables" schema (column 2); with a database name only those
+        /// of that catalog or of none. Used by TableExists so that it never calls the engines' overrides.
         /// </summary>
         private List<string> GetSchemaTableNames(string dbName)
         {
-            var tables = string.IsNullOrEmpty(dbName) ? _command.Connection.GetSchema("Tables") : _command.Connection.GetSchema("Tables", new[] { dbName });
-            return tables.Rows.Cast<DataRow>().Where(row => !(row[2] is DBNull)).Select(row => row[2].ToString()).Distinct().ToList();
+            return _command.Connection.GetSchema("Tables").Rows.Cast<DataRow>()
+                .Where(row => !(row[2] is DBNull) && (string.IsNullOrEmpty(dbName) || string.IsNullOrEmpty(row[0] as string) || dbName.Equals(row[0] as string, StringComparison.OrdinalIgnoreCase)))
+                .Select(row => row[2].ToString()).Distinct().ToList();
         }
 
         public virtual List<string> GetTableList() { return GetTableList(DbConfig.DbName); }
