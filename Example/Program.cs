@@ -9,6 +9,7 @@ namespace Example
         public static void Main()
         {
             Console.WriteLine("Texts (002): {0} / {1} / {2}", ResourcesPdfExport.Amount, ResourcesCommon.ManagementReportWithBalances, ResourcesSend.ServerUnreachable);
+            DbAccessExample.Run();
         }
     }
 }
