@@ -17,9 +17,9 @@ namespace DbAccess.DbSpecific.ADO
 
 		public AdoCommand()
 		{
-			// An ADODB Command is created through COM from its CLSID. CommandType is then fixed to
-			// text, so CommandText is sent as literal SQL.
-			Command = (Command)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00000507-0000-0010-8000-00AA006D2EA4")));
+			// A new ADODB Command is created. CommandType is then fixed to text, so CommandText is
+			// sent as literal SQL.
+			Command = new Command();
 			Command.CommandType = CommandTypeEnum.adCmdText;
 		}
 

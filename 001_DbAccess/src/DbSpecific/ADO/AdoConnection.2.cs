@@ -12,7 +12,7 @@ namespace DbAccess.DbSpecific.ADO
         /// caller positions the row. A null or empty field falls back to null, 0 or false, but a
         /// non-numeric value throws from int.Parse.
         /// </summary>
-        private DbColumnInfo GetColumnInfo(Recordset recordSet)
+        private DbColumnInfo GetColumnInfo(_Recordset recordSet)
         {
             DbColumnInfo dbColumnInfo = new DbColumnInfo();
             dbColumnInfo.Name = (recordSet.Fields["COLUMN_NAME"].Value == null || string.IsNullOrEmpty(recordSet.Fields["COLUMN_NAME"].Value.ToString())) ? null : recordSet.Fields["COLUMN_NAME"].Value.ToString();

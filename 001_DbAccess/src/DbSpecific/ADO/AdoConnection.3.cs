@@ -17,7 +17,7 @@ namespace DbAccess.DbSpecific.ADO
         /// Schema or Name on the request matches any value; a specified part must match ignoring
         /// case.
         /// </summary>
-        private bool IsValidColumn(Recordset recordSet, DbTableInfo table)
+        private bool IsValidColumn(_Recordset recordSet, DbTableInfo table)
         {
             bool isvalid = true;
             // A null field never matches a specified part.
