@@ -25,9 +25,9 @@ namespace DbAccess.Tests
             {
                 conn.Open();
                 foreach (var sql in new[] {
-                    "CREATE TABLE items (id INTEGER NOT NULL, name VARCHAR(20) NOT NULL, price DOUBLE, made DATETIME, big BIGINT, data BLOB, flag BOOLEAN)",
-                    "CREATE TABLE notes (id INTEGER, text VARCHAR(50))",
-                    "INSERT INTO items VALUES (1, 'a', 1.5, '2020-01-02 03:04:05', 10, NULL, 1), (2, 'b', 2.5, NULL, 20, NULL, 0), (3, 'c', 3.5, NULL, 30, NULL, 1)" })
+                    "CREATE TABLE items (id INTEGER NOT NULL, name VARCHAR(20) NOT NULL, price DOUBLE, made DATETIME, data BLOB, flag BOOLEAN)",
+                    "CREATE TABLE notes (id INTEGER, text VARCHAR(50), big BIGINT)",
+                    "INSERT INTO items VALUES (1, 'a', 1.5, '2020-01-02 03:04:05', NULL, 1), (2, 'b', 2.5, NULL, NULL, 0), (3, 'c', 3.5, NULL, NULL, 1)" })
                     new OdbcCommand(sql, conn).ExecuteNonQuery();
             }
             _db = Open();
@@ -44,11 +44,11 @@ namespace DbAccess.Tests
             File.Delete(_file);
         }
 
-        private DbTableInfo Items()
+        private DbTableInfo Table(string name)
         {
-            var items = _db.GetTableInfos().Single(t => t.Name == "items");
-            _db.AddColumnInfos(items);
-            return items;
+            var table = _db.GetTableInfos().Single(t => t.Name == name);
+            _db.AddColumnInfos(table);
+            return table;
         }
 
         private static List<object[]> ReadAll(IDataReader reader)
@@ -85,10 +85,11 @@ namespace DbAccess.Tests
         [Fact]
         public void AddColumnInfosReadsNamesTypesAndLimits()
         {
-            var columns = Items().Columns;
-            Assert.Equal(new[] { "id", "name", "price", "made", "big", "data", "flag" }, columns.Select(c => c.Name));
+            var columns = Table("items").Columns;
+            Assert.Equal(new[] { "id", "name", "price", "made", "data", "flag" }, columns.Select(c => c.Name));
             Assert.Equal(new[] { DbColumnTypes.DbInt, DbColumnTypes.DbText, DbColumnTypes.DbNumeric, DbColumnTypes.DbDateTime,
-                                 DbColumnTypes.DbBigInt, DbColumnTypes.DbBinary, DbColumnTypes.DbBool }, columns.Select(c => c.Type));
+                                 DbColumnTypes.DbBinary, DbColumnTypes.DbBool }, columns.Select(c => c.Type));
+            Assert.Equal(DbColumnTypes.DbBigInt, Table("notes").Columns[2].Type);
             var name = columns[1];
             Assert.Equal(20, name.MaxLength);
             Assert.False(name.AllowDBNull);
@@ -122,12 +123,12 @@ namespace DbAccess.Tests
         [Fact]
         public void GetTextReaderFromTableSelectsTheGivenColumnsWithTheRawFilter()
         {
-            var items = Items();
+            var items = Table("items");
             items.Filter = "WHERE id >= 2 ORDER BY id";
             Assert.Equal(new[] { "b", "c" }, ReadAll(_db.GetTextReaderFromTable(items, items.Columns.Where(c => c.Name == "name").ToList())).Select(r => (string)r[0]));
             var all = ReadAll(_db.GetTextReaderFromTable(items));
             Assert.Equal(2, all.Count);
-            Assert.Equal(7, all[0].Length);
+            Assert.Equal(6, all[0].Length);
         }
 
         [Fact]
@@ -155,11 +156,12 @@ namespace DbAccess.Tests
         }
 
         [Theory]
-        [InlineData(null, "\"items\"")]
-        [InlineData("Informix", "\"items\"")]
-        public void TemplateQuotesNamesAndInformixDropsCatalogAndSchema(string serverName, string quoted)
+        [InlineData(false, null, "items")]
+        [InlineData(true, null, "\"items\"")]
+        [InlineData(true, "Informix", "\"items\"")]
+        public void TemplateQuotesNamesAndInformixDropsCatalogAndSchema(bool withTemplate, string serverName, string quoted)
         {
-            using (var db = Open(new Template { ServerName = serverName, QuoteLeft = "\"", QuoteRight = "\"" }))
+            using (var db = Open(withTemplate ? new Template { ServerName = serverName, QuoteLeft = "\"", QuoteRight = "\"" } : null))
             {
                 Assert.Equal(quoted, db.Enquote("items"));
                 if (serverName == null)
@@ -167,12 +169,6 @@ namespace DbAccess.Tests
                 else
                     Assert.Equal(3L, db.CountTableWithFilter("nosuch", "nocatalog", "items", null));
             }
-        }
-
-        [Fact]
-        public void WithoutTemplateNamesStayUnquoted()
-        {
-            Assert.Equal("items", _db.Enquote("items"));
         }
 
         private class Template : IDbTemplate
