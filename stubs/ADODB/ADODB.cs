@@ -40,7 +40,7 @@ namespace ADODB
         /// <summary>
         /// The restrictions are catalog, schema and table name, null for no restriction.
         /// </summary>
-        public Recordset OpenSchema(SchemaEnum schema, object restrictions = null, object schemaId = null)
+        public Recordset OpenSchema(SchemaEnum schema, object restrictions = null)
         {
             string[] r = restrictions == null ? null : Array.ConvertAll((object[])restrictions, o => o == null ? null : o.ToString());
             var rowset = new DataTable();
