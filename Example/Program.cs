@@ -11,6 +11,7 @@ namespace Example
             Console.WriteLine("Texts (002): {0} / {1} / {2}", ResourcesPdfExport.Amount, ResourcesCommon.ManagementReportWithBalances, ResourcesSend.ServerUnreachable);
             EricWrapperExample.Run();
             PdfGeneratorExample.Run();
+            DbAccessExample.Run();
         }
     }
 }
