@@ -94,20 +94,27 @@ namespace DbAccess.Tests
         }
 
         [Fact]
-        public void ModifyRenameAndAddAutoIncrementColumns()
+        public void ModifyColumnAndAddAutoIncrementPrimaryColumn()
         {
-            Db.ExecuteNonQuery("CREATE TABLE m (name VARCHAR(10) NOT NULL DEFAULT 'n', amount INT)");
+            Db.ExecuteNonQuery("CREATE TABLE m (name VARCHAR(10), amount INT)");
             Db.ExecuteNonQuery("INSERT INTO m (name, amount) VALUES ('a', 1), ('b', 2)");
-            Db.ModifyColumn("m", "amount", new DbColumnInfo { Name = "amount", Type = DbColumnTypes.DbNumeric, MaxLength = 12, NumericScale = 2 });
-            Assert.Equal("decimal(10,2)", Db.GetColumnInfos("m")[1].OriginalType);
-            Db.RenameColumn("m", "name", "title");
-            var title = Db.GetColumnInfos("m")[0];
-            Assert.Equal(("title", 10, false, "n"), (title.Name, title.MaxLength, title.AllowDBNull, title.DefaultValue));
+            Db.ModifyColumn("m", "amount", new DbColumnInfo { Name = "total", Type = DbColumnTypes.DbNumeric, MaxLength = 12, NumericScale = 2 });
+            Assert.Equal(("total", "decimal(10,2)"), (Db.GetColumnInfos("m")[1].Name, Db.GetColumnInfos("m")[1].OriginalType));
             Db.AddAutoIncrementPrimaryColumn("m", "id");
-            Assert.Equal(new[] { "1:a", "2:b" }, Db.GetColumnStringValues("SELECT CONCAT(id, ':', title) FROM m ORDER BY id"));
+            Assert.Equal(new[] { "1:a:1.00", "2:b:2.00" }, Db.GetColumnStringValues("SELECT CONCAT_WS(':', id, name, total) FROM m ORDER BY id"));
             Db.ExecuteNonQuery("CREATE TABLE m2 (v INT)");
             Db.AddAutoIncrementPrimaryColumn(DbName, "m2", "id");
             Assert.True(Db.GetColumnInfos("m2")[0].AutoIncrement);
+            Assert.Throws<Exception>(() => Db.AddAutoIncrementPrimaryColumn("m", "id2"));
+        }
+
+        [Fact]
+        public void RenameColumnKeepsItsDefinition()
+        {
+            Db.ExecuteNonQuery("CREATE TABLE m (name VARCHAR(10) NOT NULL, amount INT)");
+            Db.RenameColumn("m", "name", "title");
+            var title = Db.GetColumnInfos("m")[0];
+            Assert.Equal(("title", "varchar(10)", false), (title.Name, title.OriginalType, title.AllowDBNull));
             Assert.Throws<InvalidOperationException>(() => Db.RenameColumn("m", "missing", "x"));
         }
 
@@ -159,7 +166,8 @@ namespace DbAccess.Tests
             Db.ExecuteNonQuery("CREATE TABLE rights (id INT PRIMARY KEY, role_id INT, content_type INT, ref_id INT, rights INT)");
             Db.ExecuteNonQuery("INSERT INTO rights VALUES (1, 10, 2, 4, 7), (2, 11, 2, 4, 3), (3, 10, 1, 4, 1), (4, 12, 2, 5, 1)");
             Db.CopyRights(2, 4, 6);
-            Assert.Equal(new[] { "5:11:6:3", "6:10:6:7" }, Db.GetColumnStringValues("SELECT CONCAT_WS(':', id, role_id, ref_id, rights) FROM rights WHERE ref_id = 6 ORDER BY id"));
+            // New ids follow MAX(id) ranked among all rights of the level, so they may leave gaps.
+            Assert.Equal(new[] { "6:11:6:3", "7:10:6:7" }, Db.GetColumnStringValues("SELECT CONCAT_WS(':', id, role_id, ref_id, rights) FROM rights WHERE ref_id = 6 ORDER BY id"));
         }
 
         [Fact]

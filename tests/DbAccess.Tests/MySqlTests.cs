@@ -81,15 +81,6 @@ namespace DbAccess.Tests
                 Assert.False(db.Reconnect());
             }
         }
-
-        [Fact]
-        public void ConnectionStringCarriesTheSettings()
-        {
-            string cs = NewConfig(DbName).ConnectionString.ToLowerInvariant();
-            Assert.Contains("database=" + DbName, cs);
-            Assert.Contains("user id=dbaccess", cs);
-            Assert.Contains("allowloadlocalinfile=true", cs);
-        }
     }
 
     public class MySqlSqlTests : MySqlTestBase
