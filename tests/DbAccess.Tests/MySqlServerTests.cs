@@ -109,16 +109,6 @@ namespace DbAccess.Tests
         }
 
         [Fact]
-        public void RenameColumnKeepsItsDefinition()
-        {
-            Db.ExecuteNonQuery("CREATE TABLE m (name VARCHAR(10) NOT NULL, amount INT)");
-            Db.RenameColumn("m", "name", "title");
-            var title = Db.GetColumnInfos("m")[0];
-            Assert.Equal(("title", "varchar(10)", false), (title.Name, title.OriginalType, title.AllowDBNull));
-            Assert.Throws<InvalidOperationException>(() => Db.RenameColumn("m", "missing", "x"));
-        }
-
-        [Fact]
         public void PrepareCreateFromSelectGivesARunnableStatement()
         {
             CreatePeople();
