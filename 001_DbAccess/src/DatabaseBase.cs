@@ -313,6 +313,18 @@ namespace DbAccess
         }
 
         /// <summary>
+        /// For the statements the mapping builds: binds a value as GetValueString does and returns
+        /// its placeholder. Parameters are those bound so far on the shared command.
+        /// </summary>
+        internal string GetParameterString(object value)
+        {
+            int paramCount = _command.Parameters.Count;
+            return GetValueString("m_" + paramCount, value, ref paramCount);
+        }
+
+        internal DbParameterCollection Parameters { get { return _command.Parameters; } }
+
+        /// <summary>
         /// Inline SQL literal for a value; byte arrays have none and give null.
         /// </summary>
         public virtual string GetValueString(object value)

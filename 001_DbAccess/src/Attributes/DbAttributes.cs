@@ -56,6 +56,28 @@ namespace DbAccess
         public bool CascadeOnDelete { get; set; }
         public bool CascadeOnUpdate { get; set; }
     }
+
+    /// <summary>
+    /// Puts the column into the index of that name; the columns that share a name form one index.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property, AllowMultiple = true)]
+    public class DbIndexAttribute : Attribute
+    {
+        public DbIndexAttribute(string name) { Name = name; }
+
+        public string Name { get; set; }
+    }
+
+    /// <summary>
+    /// Puts the column into the unique key of that name; the columns that share a name form one key.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property, AllowMultiple = true)]
+    public class DbUniqueKeyAttribute : Attribute
+    {
+        public DbUniqueKeyAttribute(string name) { Name = name; }
+
+        public string Name { get; set; }
+    }
 }
 
 // Imported by the ADO pieces; the attributes themselves live in DbAccess.
