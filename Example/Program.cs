@@ -12,6 +12,7 @@ namespace Example
             EricWrapperExample.Run();
             PdfGeneratorExample.Run();
             DbAccessExample.Run();
+            DbMappingExample.Run();
         }
     }
 }

@@ -11,8 +11,9 @@ namespace DbAccess
 {
     /// <summary>
     /// Generic class-to-table mapping on one database. Classes carry DbTableAttribute, their
-    /// properties DbColumnAttribute, DbPrimaryKeyAttribute and DbForeignKeyAttribute. The engines
-    /// override the column types and constraint syntax of their SQL dialect.
+    /// properties DbColumnAttribute, DbPrimaryKeyAttribute, DbForeignKeyAttribute, DbIndexAttribute
+    /// and DbUniqueKeyAttribute. The engines override the column types and constraint syntax of
+    /// their SQL dialect.
     /// </summary>
     public abstract class DbMappingBase : IDbMapping
     {
@@ -547,12 +548,16 @@ namespace DbAccess
         }
 
         /// <summary>
-        /// Deletes the rows whose columns all equal the object's values (NULL matches NULL).
+        /// Deletes the rows that equal the object in every column but the key (NULL matches NULL).
         /// </summary>
         public void DeleteTemplate(object obj)
         {
+            var keyProperty = GetPrimaryKeyProperty(obj.GetType());
             var values = new DbColumnValues();
-            foreach (var column in GetColumns(obj.GetType())) values[column.Key.Name] = ToDbValue(column.Value, obj);
+            foreach (var column in GetColumns(obj.GetType()))
+            {
+                if (column.Value != keyProperty) values[column.Key.Name] = ToDbValue(column.Value, obj);
+            }
             Database.Delete(GetFullTableName(obj.GetType()), values);
         }
 
