@@ -39,12 +39,15 @@ namespace DbAccess.Tests
 
     public class MappingTests
     {
-        private static (TempSqlite, IDbMapping) Open()
+        /// <summary>Both tables, with the group "Tools" saved.</summary>
+        private static (TempSqlite, IDbMapping, MapGroup) Open()
         {
             var s = new TempSqlite();
             s.Db.DbMapping.CreateTableIfNotExists<MapGroup>();
             s.Db.DbMapping.CreateTableIfNotExists<MapItem>();
-            return (s, s.Db.DbMapping);
+            var group = new MapGroup { Name = "Tools" };
+            s.Db.DbMapping.Save(group);
+            return (s, s.Db.DbMapping, group);
         }
 
         private static MapItem Item(string name, decimal amount, MapGroup group, int? stock = null) =>
@@ -53,7 +56,7 @@ namespace DbAccess.Tests
         [Fact]
         public void CreateTableMakesColumnsKeysAndIndexesAndDropRemovesIt()
         {
-            var (s, m) = Open();
+            var (s, m, _) = Open();
             using (s)
             {
                 m.CreateTableIfNotExists<MapItem>();
@@ -73,11 +76,9 @@ namespace DbAccess.Tests
         [Fact]
         public void SaveInsertsReadsBackTheKeyAndUpdatesOnTheSecondSave()
         {
-            var (s, m) = Open();
+            var (s, m, group) = Open();
             using (s)
             {
-                var group = new MapGroup { Name = "Tools" };
-                m.Save(group);
                 var items = new[] { Item("Saw", 20m, group, 4), Item("Hammer's", 12.99m, group) };
                 m.Save(typeof(MapItem), items);
                 Assert.Equal(new[] { 1L, 2L }, items.Select(i => i.Id));
@@ -95,11 +96,9 @@ namespace DbAccess.Tests
         [Fact]
         public void LoadFiltersSortsAndConvertsEveryColumnType()
         {
-            var (s, m) = Open();
+            var (s, m, group) = Open();
             using (s)
             {
-                var group = new MapGroup { Name = "G" };
-                m.Save(group);
                 var saw = Item("Saw", 20.5m, group, 4);
                 saw.Done = true;
                 saw.Duration = TimeSpan.FromSeconds(90);
@@ -118,11 +117,9 @@ namespace DbAccess.Tests
         [Fact]
         public void ReferencesLoadLazilyByKeyUnlessLazyLoadIsIgnored()
         {
-            var (s, m) = Open();
+            var (s, m, group) = Open();
             using (s)
             {
-                var group = new MapGroup { Name = "Tools" };
-                m.Save(group);
                 m.Save(typeof(MapItem), new[] { Item("Saw", 1m, group), Item("Axe", 2m, group), Item("Loose", 3m, null) });
 
                 var lazy = m.LoadSorted<MapItem>("id");
@@ -138,7 +135,7 @@ namespace DbAccess.Tests
         [Fact]
         public void CollectedQueriesKeepTheirValuesAsParametersUntilTheyRun()
         {
-            var (s, m) = Open();
+            var (s, m, _) = Open();
             using (s)
             {
                 var first = Item("First", 1m, null);
@@ -159,7 +156,7 @@ namespace DbAccess.Tests
         [Fact]
         public void DeleteByKeyFilterAndTemplateAndExistsValue()
         {
-            var (s, m) = Open();
+            var (s, m, _) = Open();
             using (s)
             {
                 var items = new[] { Item("A", 1m, null), Item("B", 2m, null, 5), Item("C", 3m, null), Item("D", 4m, null) };
@@ -207,15 +204,15 @@ namespace DbAccess.Tests
         [Fact]
         public void FailedStatementIsKeptInSqlQueryListAndThrown()
         {
-            var (s, m) = Open();
+            var (s, m, _) = Open();
             using (s)
             {
                 m.Save(new MapGroup { Name = "Same" });
                 Assert.ThrowsAny<Exception>(() => m.Save(new MapGroup { Name = "Same" }));
                 Assert.Single(s.Db.SqlQueryList);
-                Assert.Single(m.Load<MapGroup>());
-                m.Save(new MapGroup { Name = "Other" });
                 Assert.Equal(2, m.Load<MapGroup>().Count);
+                m.Save(new MapGroup { Name = "Other" });
+                Assert.Equal(3, m.Load<MapGroup>().Count);
             }
         }
 
