@@ -775,10 +775,13 @@ namespace DbAccess
             return GetSchemaTableNames(dbName).Contains(tableName, StringComparer.OrdinalIgnoreCase);
         }
 
+        public virtual List<string> GetProcedures(string dbName) { return GetSchemaProcedureNames(dbName); }
+
         /// <summary>
-        /// Procedure names from the connection's "Procedures" schema (column 2).
+        /// Procedure names from the connection's "Procedures" schema (column 2). Used by
+        /// ProcedureExists so that it never calls the engines' overrides.
         /// </summary>
-        public virtual List<string> GetProcedures(string dbName)
+        private List<string> GetSchemaProcedureNames(string dbName)
         {
             var procedures = string.IsNullOrEmpty(dbName) ? _command.Connection.GetSchema("Procedures") : _command.Connection.GetSchema("Procedures", new[] { dbName });
             return procedures.Rows.Cast<DataRow>().Where(row => !(row[2] is DBNull)).Select(row => row[2].ToString()).ToList();
@@ -786,12 +789,12 @@ namespace DbAccess
 
         public virtual bool ProcedureExists(string procedureName)
         {
-            return GetProcedures(null).Contains(procedureName, StringComparer.OrdinalIgnoreCase);
+            return GetSchemaProcedureNames(null).Contains(procedureName, StringComparer.OrdinalIgnoreCase);
         }
 
         public virtual bool ProcedureExists(string dbName, string procedureName)
         {
-            return GetProcedures(dbName).Contains(procedureName, StringComparer.OrdinalIgnoreCase);
+            return GetSchemaProcedureNames(dbName).Contains(procedureName, StringComparer.OrdinalIgnoreCase);
         }
 
         public virtual void DropProcedureIfExists(string procedureName)

@@ -275,6 +275,9 @@ namespace DbAccess.Structures
 				if (_useODBC != value)
 				{
 					_useODBC = value;
+					// The ODBC objects read the ODBC keys (Driver, Server, UID, PWD, DATABASE), which the
+					// GenericODBC builder keeps; like DbType, this replaces the builder, so set it first.
+					if (value) _builder = new DbSpecific.GenericODBC.DbConfigBuilder(); else InitWithType(_dbType);
 					OnPropertyChanged("UseODBC");
 				}
 			}
@@ -287,13 +290,13 @@ namespace DbAccess.Structures
 			// DbTemplate is not carried over.
 			return new DbConfig(DbType)
 			{
+				UseODBC = UseODBC,
 				Hostname = Hostname,
 				DbName = DbName,
 				Username = Username,
 				Password = Password,
 				Port = Port,
 				UserParameters = UserParameters,
-				UseODBC = UseODBC,
 				DSN = DSN,
 				SID = SID,
 				ConnectionTimeout = ConnectionTimeout,
