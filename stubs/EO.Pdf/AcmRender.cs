@@ -264,9 +264,10 @@ namespace EO.Pdf.Acm
             {
                 string value = text.Text ?? "";
                 int first = words.Count;
-                foreach (Match part in Regex.Matches(value.Length == 0 ? " " : value, @"\S+\s*|\s+"))
+                foreach (Match part in Regex.Matches(value.Length == 0 ? " " : value, @"\r?\n|\S+[^\S\r\n]*|[^\S\r\n]+"))
                 {
-                    Word word = new Word { Text = value.Length == 0 ? "" : part.Value, Font = style.Font, Color = style.Color, Align = style.HorizontalAlign };
+                    bool lineEnd = part.Value.EndsWith("\n");
+                    Word word = new Word { Text = value.Length == 0 || lineEnd ? "" : part.Value, Font = style.Font, Color = style.Color, Align = style.HorizontalAlign, Break = lineEnd };
                     word.Trim = text.AutoTrim && word.Text.Trim().Length == 0;
                     word.Width = Fonts.Width(word.Text, word.Font);
                     word.Space = word.Width - Fonts.Width(word.Text.TrimEnd(), word.Font);
@@ -281,7 +282,8 @@ namespace EO.Pdf.Acm
 
         /// <summary>
         /// Sets the inline contents in lines as wide as given, each line a box. Lines break after
-        /// spaces only; spaces of an AutoTrim text are dropped at the start of a line.
+        /// spaces only, and at a line break or a new line in a text; spaces of an AutoTrim text are
+        /// dropped at the start of a line.
         /// </summary>
         private static void Lines(List<AcmContent> run, float width, TextStyle style, List<object> flow)
         {
