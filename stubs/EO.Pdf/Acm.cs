@@ -12,7 +12,7 @@ namespace EO.Pdf.Acm
 
     public enum AcmHorizontalAlign { Default, Left, Center, Right }
 
-    public enum AcmVerticalAlign { Default, Top, Middle, Bottom }
+    public enum AcmVerticalAlign { Default, Top, Middle }
 
     public enum AcmGridLineType { None, All }
 
@@ -166,11 +166,6 @@ namespace EO.Pdf.Acm
         internal AcmTableCellCollection(List<AcmContent> children)
         {
             _children = children;
-        }
-
-        public int Count
-        {
-            get { return _children.Count; }
         }
 
         public AcmTableCell this[int index]
