@@ -87,7 +87,9 @@ namespace PdfGenerator.Tests
         public void SavePdf_Plain_StartsEachChapterOnItsOwnPageWithoutHeader()
         {
             EoPdfInformations infos = Infos(false);
-            Assert.True(Report(infos).SavePdf());
+            EoPdfGenerator generator = Report(infos);
+            generator.AddSectionContant("Notiz", new[] { "Erste<br>Zweite" });
+            Assert.True(generator.SavePdf());
 
             string first = Text(infos.FilePath, 1, 1), second = Text(infos.FilePath, 2, 2);
             Assert.Contains("1.1.1.", first);
@@ -96,6 +98,7 @@ namespace PdfGenerator.Tests
             Assert.Contains("2.", second);
             Assert.Contains(ResourcesExport.IncomeStatement, second);
             Assert.Matches(new Regex(@"200\.000,00\s+190\.000,00\s+10\.000,00"), second);
+            Assert.Matches(new Regex(@"Erste\n(.*\n)?.*Notiz\s+Zweite"), second);
             Assert.False(EoPdfGenerator.IsBilanz);
             Assert.Equal(0, EoPdfGenerator.PageRowCount);
         }
