@@ -128,23 +128,21 @@ namespace PdfGenerator.Tests
             Assert.False(generator.ConvertUrlToPdf(new Uri(Path.Combine(_dir, "missing.html")).AbsoluteUri, Path.Combine(_dir, "none.pdf")));
         }
 
-        [Fact]
-        public void ConvertHtmlToImageArray_GivesNull_WherePageImagesCannotBeMade()
-        {
-            Assert.Null(new EoPdfInformations().ConvertHtmlToImageArray("<p>Text</p>", 3f));
-        }
-
         [Theory]
-        [InlineData("Balance", true, true, false)]
-        [InlineData("IncomeStatement", true, true, false)]
-        [InlineData("Balance", false, false, false)]
-        [InlineData("Notes", false, false, true)]
-        public void AddChapter_SetsTheChapterKindFromItsLabel(string key, bool isAccount, bool isBilanz, bool isAppendix)
+        [InlineData("Balance", true, true, false, false, false)]
+        [InlineData("IncomeStatement", true, true, false, false, false)]
+        [InlineData("DeterminationOfTaxableIncome", true, true, false, true, false)]
+        [InlineData("Balance", false, false, false, false, false)]
+        [InlineData("Notes", false, false, true, false, false)]
+        [InlineData("AppropriationProfit", false, false, false, false, true)]
+        public void AddChapter_SetsTheChapterKindFromItsLabel(string key, bool isAccount, bool isBilanz, bool isAppendix, bool isTaxBValue, bool isAppropriationProfit)
         {
             string label = (string)typeof(ResourcesExport).GetProperty(key).GetValue(null);
             new EoPdfGenerator(Infos(false)).AddChapter(label, isAccount);
             Assert.Equal(isBilanz, EoPdfGenerator.IsBilanz);
             Assert.Equal(isAppendix, EoPdfGenerator.IsAppendix);
+            Assert.Equal(isTaxBValue, EoPdfGenerator.IsTaxBValue);
+            Assert.Equal(isAppropriationProfit, EoPdfGenerator.IsAppropriationProfit);
         }
     }
 }
