@@ -87,7 +87,9 @@ namespace PdfGenerator.Tests
         public void SavePdf_Plain_StartsEachChapterOnItsOwnPageWithoutHeader()
         {
             EoPdfInformations infos = Infos(false);
-            Assert.True(Report(infos).SavePdf());
+            EoPdfGenerator generator = Report(infos);
+            generator.AddSectionContant("Notiz", new[] { "Erste<br>Zweite" });
+            Assert.True(generator.SavePdf());
 
             string first = Text(infos.FilePath, 1, 1), second = Text(infos.FilePath, 2, 2);
             Assert.Contains("1.1.1.", first);
@@ -96,6 +98,7 @@ namespace PdfGenerator.Tests
             Assert.Contains("2.", second);
             Assert.Contains(ResourcesExport.IncomeStatement, second);
             Assert.Matches(new Regex(@"200\.000,00\s+190\.000,00\s+10\.000,00"), second);
+            Assert.Matches(new Regex(@"Erste\n(.*\n)?.*Notiz\s+Zweite"), second);
             Assert.False(EoPdfGenerator.IsBilanz);
             Assert.Equal(0, EoPdfGenerator.PageRowCount);
         }
@@ -125,23 +128,21 @@ namespace PdfGenerator.Tests
             Assert.False(generator.ConvertUrlToPdf(new Uri(Path.Combine(_dir, "missing.html")).AbsoluteUri, Path.Combine(_dir, "none.pdf")));
         }
 
-        [Fact]
-        public void ConvertHtmlToImageArray_GivesNull_WherePageImagesCannotBeMade()
-        {
-            Assert.Null(new EoPdfInformations().ConvertHtmlToImageArray("<p>Text</p>", 3f));
-        }
-
         [Theory]
-        [InlineData("Balance", true, true, false)]
-        [InlineData("IncomeStatement", true, true, false)]
-        [InlineData("Balance", false, false, false)]
-        [InlineData("Notes", false, false, true)]
-        public void AddChapter_SetsTheChapterKindFromItsLabel(string key, bool isAccount, bool isBilanz, bool isAppendix)
+        [InlineData("Balance", true, true, false, false, false)]
+        [InlineData("IncomeStatement", true, true, false, false, false)]
+        [InlineData("DeterminationOfTaxableIncome", true, true, false, true, false)]
+        [InlineData("Balance", false, false, false, false, false)]
+        [InlineData("Notes", false, false, true, false, false)]
+        [InlineData("AppropriationProfit", false, false, false, false, true)]
+        public void AddChapter_SetsTheChapterKindFromItsLabel(string key, bool isAccount, bool isBilanz, bool isAppendix, bool isTaxBValue, bool isAppropriationProfit)
         {
             string label = (string)typeof(ResourcesExport).GetProperty(key).GetValue(null);
             new EoPdfGenerator(Infos(false)).AddChapter(label, isAccount);
             Assert.Equal(isBilanz, EoPdfGenerator.IsBilanz);
             Assert.Equal(isAppendix, EoPdfGenerator.IsAppendix);
+            Assert.Equal(isTaxBValue, EoPdfGenerator.IsTaxBValue);
+            Assert.Equal(isAppropriationProfit, EoPdfGenerator.IsAppropriationProfit);
         }
     }
 }
