@@ -313,6 +313,7 @@ static int pruefeDatensatz(const char *xml, const char *datenartVersion, FILE *r
     char text[600];
     xmlDocPtr doc;
     int ergebnis = ERIC_OK;
+    xmlResetLastError();
     if (!datenartVersion || !inListe(datenartVersionen, datenartVersion, strlen(datenartVersion))) {
         snprintf(text, sizeof text, "Die Datenartversion '%s' ist unbekannt.", datenartVersion ? datenartVersion : "");
         ergebnis = ERIC_GLOBAL_DATENARTVERSION_UNBEKANNT;
