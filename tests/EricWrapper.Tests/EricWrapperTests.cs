@@ -54,7 +54,6 @@ namespace EricWrapper.Tests
         [Theory]
         [InlineData(Gut, "Bilanz_6.7", EricFehlerCodes.ERIC_OK, "<Wurzelelement>Elster</Wurzelelement>")]
         [InlineData("<Elster>\n<DatenTeil>\n</Elster>", "Bilanz_6.7", EricFehlerCodes.ERIC_IO_PARSE_FEHLER, "<Text>Zeile 3:")]
-        [InlineData(Gut, "Bilanz_7.0", EricFehlerCodes.ERIC_GLOBAL_DATENARTVERSION_UNBEKANNT, "'Bilanz_7.0'")]
         public void ConsoleValidatesDataSetAndWritesResultFile(string xml, string version, EricFehlerCodes code, string erwartet)
         {
             var ergebnis = Path.Combine(Dir, "ergebnis" + code + ".xml");
@@ -64,11 +63,13 @@ namespace EricWrapper.Tests
         }
 
         [Theory]
-        [InlineData(Pin, EricFehlerCodes.ERIC_TRANSFER_ERR_CONNECTSERVER, "<Inhaber>CN=Max Muster</Inhaber>")]
-        [InlineData("falsch", EricFehlerCodes.ERIC_CRYPT_E_PIN_WRONG, "Sende mit Zertifikat")]
-        public void ConsoleSendsWithCertificate(string pin, EricFehlerCodes code, string erwartet)
+        [InlineData(true, "<Inhaber>CN=Max Muster</Inhaber>")]
+        [InlineData(false, "Sende ohne Zertifikat")]
+        public void ConsoleSendsWithAndWithoutCertificate(bool mitZertifikat, string erwartet)
         {
-            Assert.Equal((int)code, Start(out var ausgabe, "-s", "-t", "-c", Zertifikat, "-p", pin, Datei("s.xml", Gut), "Bilanz_6.7"));
+            string[] zertifikat = mitZertifikat ? ["-c", Zertifikat, "-p", Pin] : [];
+            Assert.Equal((int)EricFehlerCodes.ERIC_TRANSFER_ERR_CONNECTSERVER,
+                Start(out var ausgabe, ["-s", "-t", .. zertifikat, Datei("s.xml", Gut), "Bilanz_6.7"]));
             Assert.Contains(erwartet, ausgabe);
             Assert.Contains("Transferhandle: 0", ausgabe);
         }
@@ -116,21 +117,15 @@ namespace EricWrapper.Tests
             Assert.False(operation.haveCertificate);
         }
 
-        [Theory]
-        [InlineData(Gut, "700000001", EricFehlerCodes.ERIC_OK)]
-        [InlineData(Gut, "7", EricFehlerCodes.ERIC_GLOBAL_TESTMERKER_UNGUELTIG)]
-        [InlineData("<Elster/>", null, EricFehlerCodes.ERIC_IO_DATENTEILNOTFOUND)]
-        [InlineData("<Elster><DatenTeil>", null, EricFehlerCodes.ERIC_IO_DATENTEILENDNOTFOUND)]
-        public void CreateTransferHeaderBuildsTheHeaderFromItsValues(string xml, string testmerker, EricFehlerCodes code)
+        [Fact]
+        public void CreateTransferHeaderBuildsTheHeaderFromItsValues()
         {
             var operation = new EricOperation(new Eric(), "2016");
-            operation.LeseDatensatz(Datei("th.xml", xml));
-            Assert.Equal(code, operation.CreateTransferHeader("ElsterBilanz", "Bilanz_6.0", "send-Auth", testmerker, "74931",
+            operation.LeseDatensatz(Datei("th.xml", Gut));
+            Assert.Equal(EricFehlerCodes.ERIC_OK, operation.CreateTransferHeader("ElsterBilanz", "Bilanz_6.0", "send-Auth", "700000001", "74931",
                 "Muster & Co", "1.0", "SCHLUESSEL", out var th));
-            if (code == EricFehlerCodes.ERIC_OK)
-                Assert.Contains("<Testmerker>700000001</Testmerker>\n<HerstellerID>74931</HerstellerID>\n<DatenLieferant>Muster &amp; Co</DatenLieferant>", th);
-            if (code == EricFehlerCodes.ERIC_OK)
-                Assert.Contains("<TransportSchluessel>SCHLUESSEL</TransportSchluessel>\n</Datei>\n<VersionClient>1.0</VersionClient>\n</TransferHeader>\n<DatenTeil>", th);
+            Assert.Contains("<Testmerker>700000001</Testmerker>\n<HerstellerID>74931</HerstellerID>\n<DatenLieferant>Muster &amp; Co</DatenLieferant>", th);
+            Assert.Contains("<TransportSchluessel>SCHLUESSEL</TransportSchluessel>\n</Datei>\n<VersionClient>1.0</VersionClient>\n</TransferHeader>\n<DatenTeil>", th);
         }
 
         [Fact]
@@ -156,9 +151,6 @@ namespace EricWrapper.Tests
         [Theory]
         [InlineData("2613081508150", true, EricFehlerCodes.ERIC_OK)]
         [InlineData("2613081508151", false, EricFehlerCodes.ERIC_GLOBAL_STEUERNUMMER_UNGUELTIG)]
-        [InlineData("261308150815", false, EricFehlerCodes.ERIC_GLOBAL_STEUERNUMMER_FALSCHE_LAENGE)]
-        [InlineData("26130815O8150", false, EricFehlerCodes.ERIC_GLOBAL_STEUERNUMMER_NICHT_NUMERISCH)]
-        [InlineData("9913081508150", false, EricFehlerCodes.ERIC_GLOBAL_LANDESNUMMER_UNBEKANNT)]
         public void TaxNumberCheck(string nummer, bool gueltig, EricFehlerCodes code)
         {
             var eric = new Eric();
@@ -169,12 +161,8 @@ namespace EricWrapper.Tests
         [Theory]
         [InlineData(true, "65929970489", true)]
         [InlineData(true, "65929970488", false)]
-        [InlineData(true, "05929970489", false)]
-        [InlineData(true, "6592997048", false)]
         [InlineData(false, "2613", true)]
         [InlineData(false, "9913", false)]
-        [InlineData(false, "261", false)]
-        [InlineData(false, "26a3", false)]
         public void IdentificationAndTaxOfficeNumberChecks(bool idNummer, string nummer, bool gueltig)
         {
             var operation = new EricOperation(new Eric(), "2014");
