@@ -78,6 +78,7 @@ namespace PdfGenerator
             // methods then fail.
             if (infos == null)
                 return;
+            Licence.AddLicence();
             _infos = infos;
             // The TOC is split 3:1 into a label column and a page number column.
             // RenderTableOfContants writes the page number into cell 1 of each row.
