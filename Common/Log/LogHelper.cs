@@ -9,11 +9,7 @@ namespace AV.Log
     /// </summary>
     public enum LogLevelEnum
     {
-        Debug,
-        Info,
-        Warn,
-        Error,
-        Fatal
+        Debug
     }
 
     /// <summary>
@@ -39,13 +35,6 @@ public static class ContextLogExtension
     {
         var caller = new StackFrame(1, false).GetMethod();
         string message = (caller == null ? "" : caller.DeclaringType?.Name + "." + caller.Name + ": ") + string.Format(format, args);
-        switch (level)
-        {
-            case AV.Log.LogLevelEnum.Debug: log.Debug(message); break;
-            case AV.Log.LogLevelEnum.Info: log.Info(message); break;
-            case AV.Log.LogLevelEnum.Warn: log.Warn(message); break;
-            case AV.Log.LogLevelEnum.Error: log.Error(message); break;
-            default: log.Fatal(message); break;
-        }
+        if (level == AV.Log.LogLevelEnum.Debug) log.Debug(message);
     }
 }

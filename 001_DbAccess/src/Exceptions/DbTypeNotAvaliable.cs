@@ -9,9 +9,6 @@ namespace DbAccess.Exceptions
     {
         public DbTypeNotAvaliable(string dbType) : base("The database type '" + dbType + "' is not available.")
         {
-            DbType = dbType;
         }
-
-        public string DbType { get; private set; }
     }
 }
