@@ -74,6 +74,18 @@ namespace DbAccess.Tests
         }
 
         [Fact]
+        public void NamesAndDescriptionComeFromTheAttributesAndAddColumnAppends()
+        {
+            var (s, m, _) = Open();
+            using (s)
+            {
+                Assert.Equal(("group", "Groups", "MapCode", "group_id"), (m.GetTableName<MapGroup>(), m.GetTableDescription<MapGroup>(), m.GetTableName<MapCode>(), m.GetColumnName<MapItem>("Group")));
+                m.AddColumn("group", "String", new DbColumnAttribute("note"), null);
+                Assert.Equal(new[] { "id", "name", "note" }, s.Db.GetColumnNames("group"));
+            }
+        }
+
+        [Fact]
         public void SaveInsertsReadsBackTheKeyAndUpdatesOnTheSecondSave()
         {
             var (s, m, group) = Open();

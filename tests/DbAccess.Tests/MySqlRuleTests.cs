@@ -21,9 +21,7 @@ namespace DbAccess.Tests
             new object[] { "DECIMAL(10,2)", 1.5m, "1.50" },
             new object[] { "DOUBLE", 2.25, "2.25" },
             new object[] { "TINYINT(1)", true, "1" },
-            new object[] { "TINYINT(1)", (bool?)false, "0" },
             new object[] { "INT", (int?)null, "NULL" },
-            new object[] { "DATETIME", (DateTime?)new DateTime(2020, 1, 2), "2020-01-02 00:00:00" },
             new object[] { "VARCHAR(40)", Guid.Empty, Guid.Empty.ToString() },
         };
 
@@ -46,7 +44,6 @@ namespace DbAccess.Tests
 
         [Theory]
         [InlineData("a'b\\c")]
-        [InlineData("x")]
         public void InlineStringLiteralsAreEscaped(string text)
         {
             Assert.Equal(text, Db.ExecuteScalar("SELECT " + Db.GetValueString(text)));

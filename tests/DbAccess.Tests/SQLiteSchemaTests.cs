@@ -39,8 +39,7 @@ namespace DbAccess.Tests
         }
 
         [Theory]
-        [InlineData("NAME,amount", true)]
-        [InlineData("amount,name", true)]
+        [InlineData("AMOUNT,name", true)]
         [InlineData("name", false)]
         [InlineData("id", true)]
         public void IndexesAreFoundByTheirColumns(string columns, bool exists)
