@@ -433,25 +433,35 @@ namespace DbAccess
         #endregion
 
         #region rows
-        public virtual string GetInsertIntoQuery(string tableName, DbColumnValues values)
+        /// <summary>
+        /// "INSERT INTO table (columns) VALUES (...), (...)" (or REPLACE) with a VALUES list per row;
+        /// the column names come from the first row.
+        /// </summary>
+        private string RowsStatement(string verb, string quotedTable, IList<DbColumnValues> rows, Dictionary<string, DbColumnInfo> info)
         {
-            return "INSERT INTO " + Enquote(tableName) + " (" + GetSqlColumnString(values.Columns) + ") VALUES (" + GetSqlValueString(values) + ")";
+            return verb + " INTO " + quotedTable + " (" + GetSqlColumnString(rows[0].Columns) + ") VALUES " +
+                   string.Join(", ", rows.Select((row, rowNo) => "(" + GetSqlValueString(row, rowNo, info) + ")"));
         }
 
-        /// <summary>
-        /// One INSERT with a VALUES list per row; the column names come from the first row.
-        /// </summary>
+        private string UpdateStatement(string quotedTable, DbColumnValues values, string filter)
+        {
+            return "UPDATE " + quotedTable + " SET " + GetSqlUpdateString(values) + Where(filter);
+        }
+
+        public virtual string GetInsertIntoQuery(string tableName, DbColumnValues values)
+        {
+            return RowsStatement("INSERT", Enquote(tableName), new[] { values }, null);
+        }
+
         public virtual string GetInsertIntoQuery(string tableName, IEnumerable<DbColumnValues> valuesCollection, Dictionary<string, DbColumnInfo> info = null)
         {
             var rows = valuesCollection.ToList();
-            if (rows.Count == 0) return string.Empty;
-            return "INSERT INTO " + Enquote(tableName) + " (" + GetSqlColumnString(rows[0].Columns) + ") VALUES " +
-                   string.Join(", ", rows.Select((row, rowNo) => "(" + GetSqlValueString(row, rowNo, info) + ")"));
+            return rows.Count == 0 ? string.Empty : RowsStatement("INSERT", Enquote(tableName), rows, info);
         }
 
         public virtual string GetUpdateQuery(string tableName, DbColumnValues values, string filter)
         {
-            return "UPDATE " + Enquote(tableName) + " SET " + GetSqlUpdateString(values) + Where(filter);
+            return UpdateStatement(Enquote(tableName), values, filter);
         }
 
         /// <summary>
@@ -491,7 +501,7 @@ namespace DbAccess
 
         public virtual void InsertInto(string dbName, string tableName, DbColumnValues values)
         {
-            ExecuteRowStatement("INSERT INTO " + Enquote(dbName, tableName) + " (" + GetSqlColumnString(values.Columns) + ") VALUES (" + GetSqlValueString(values) + ")");
+            ExecuteRowStatement(RowsStatement("INSERT", Enquote(dbName, tableName), new[] { values }, null));
         }
 
         public virtual void InsertInto(string tableName, IEnumerable<DbColumnValues> values, Dictionary<string, DbColumnInfo> info = null)
@@ -506,8 +516,7 @@ namespace DbAccess
         {
             var rows = values.ToList();
             if (rows.Count == 0) return;
-            ExecuteRowStatement("INSERT INTO " + Enquote(dbName, tableName) + " (" + GetSqlColumnString(rows[0].Columns) + ") VALUES " +
-                                string.Join(", ", rows.Select((row, rowNo) => "(" + GetSqlValueString(row, rowNo, info) + ")")));
+            ExecuteRowStatement(RowsStatement("INSERT", Enquote(dbName, tableName), rows, info));
         }
 
         public virtual void ReplaceInto(string tableName, DbColumnValues values)
@@ -517,7 +526,7 @@ namespace DbAccess
 
         public virtual void ReplaceInto(string dbName, string tableName, DbColumnValues values)
         {
-            ExecuteRowStatement("REPLACE INTO " + Enquote(dbName, tableName) + " (" + GetSqlColumnString(values.Columns) + ") VALUES (" + GetSqlValueString(values) + ")");
+            ExecuteRowStatement(RowsStatement("REPLACE", Enquote(dbName, tableName), new[] { values }, null));
         }
 
         public virtual void Update(string tableName, DbColumnValues values, string filter)
@@ -527,7 +536,7 @@ namespace DbAccess
 
         public virtual void Update(string dbName, string tableName, DbColumnValues values, string filter)
         {
-            ExecuteRowStatement("UPDATE " + Enquote(dbName, tableName) + " SET " + GetSqlUpdateString(values) + Where(filter));
+            ExecuteRowStatement(UpdateStatement(Enquote(dbName, tableName), values, filter));
         }
 
         public virtual void Delete(string tableName, DbColumnValues values)
