@@ -477,7 +477,7 @@ namespace DbAccess
         /// Runs a row statement whose values are bound on _command; a statement that fails is kept
         /// in SqlQueryList before the error goes on. The parameters are cleared afterwards.
         /// </summary>
-        private int ExecuteRowStatement(string sql)
+        internal int ExecuteRowStatement(string sql)
         {
             try
             {

@@ -473,19 +473,7 @@ namespace DbAccess
         /// </summary>
         private void Execute(MappingQuery query)
         {
-            try
-            {
-                Database.ExecuteNonQuery(query.Sql);
-            }
-            catch (Exception)
-            {
-                Database.SqlQueryList.Add(query.Sql);
-                throw;
-            }
-            finally
-            {
-                Database.ClearComplexCommandTextInDatabaseBase();
-            }
+            Db.ExecuteRowStatement(query.Sql);
             if (query.NewEntity != null) query.KeyProperty.SetValue(query.NewEntity, ToPropertyValue(Database.GetLastInsertId(), query.KeyProperty.PropertyType));
         }
 
