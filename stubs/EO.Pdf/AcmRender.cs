@@ -1,11 +1,10 @@
 // Stand-in for EO.Pdf (see Runtime.cs): AcmRender lays the content tree out on pages from top to
 // bottom (text wrapped in lines, tables row by row, blocks, line and page breaks) and puts what is
-// to be drawn on the pages; PdfDocument.Save draws it with PdfSharpCore.
+// to be drawn on the pages; PdfDocument.Save draws it with PdfSharpCore, and a page image draws it
+// with System.Drawing (PageCanvas.cs).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Imaging;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using EO.Pdf.Contents;
@@ -163,7 +162,7 @@ namespace EO.Pdf.Acm
 
         internal void Line(Color color, float width, float x, float y, float dx, float dy)
         {
-            Items.Add(new PdfContentItem { X = x, Y = y, Width = dx, Height = dy, Color = XColor.FromArgb(color.A, color.R, color.G, color.B), LineWidth = width });
+            Items.Add(new PdfContentItem { X = x, Y = y, Width = dx, Height = dy, Color = color, LineWidth = width });
         }
     }
 
@@ -185,7 +184,7 @@ namespace EO.Pdf.Acm
             else if (content is AcmBlock)
                 flow.Add(Block((AcmBlock)content, width, style));
             else if (content is AcmImage)
-                flow.Add(Image(((AcmImage)content).Image));
+                flow.Add(Image(((AcmImage)content).Image, width, style));
             else if (IsInline(content))
                 Lines(new List<AcmContent> { content }, width, around, flow);
             else
@@ -252,6 +251,29 @@ namespace EO.Pdf.Acm
             internal AcmHorizontalAlign Align;
             internal bool Break;
             internal bool Trim;
+
+            /// <summary>Keeps the first characters and gives the word of the others.</summary>
+            internal Word Split(int at)
+            {
+                Word rest = (Word)MemberwiseClone();
+                rest.Text = Text.Substring(at);
+                rest.Indent = 0;
+                rest.Width = Fonts.Width(rest.Text, Font);
+                Text = Text.Substring(0, at);
+                Width = Fonts.Width(Text, Font);
+                Space = 0;
+                return rest;
+            }
+
+            /// <summary>How many of the first characters fit in the room, fewer than the word has.</summary>
+            internal int Fit(float room)
+            {
+                string visible = Text.TrimEnd();
+                int count = 0;
+                while (count + 1 < visible.Length && Fonts.Width(visible.Substring(0, count + 1), Font) <= room)
+                    count++;
+                return count;
+            }
         }
 
         private static void Words(AcmContent content, TextStyle around, List<Word> words)
@@ -282,8 +304,11 @@ namespace EO.Pdf.Acm
 
         /// <summary>
         /// Sets the inline contents in lines as wide as given, each line a box. Lines break after
-        /// spaces only, and at a line break or a new line in a text; spaces of an AutoTrim text are
-        /// dropped at the start of a line.
+        /// spaces, and at a line break or a new line in a text; a word that is not after a space or
+        /// is wider than the line is broken where the line is full, and a text's indent at the start
+        /// of a line is made smaller where the word would not fit beside it, so no text runs past
+        /// the width (but for one character where not even that fits). Spaces of an AutoTrim text
+        /// are dropped at the start of a line.
         /// </summary>
         private static void Lines(List<AcmContent> run, float width, TextStyle style, List<object> flow)
         {
@@ -296,8 +321,9 @@ namespace EO.Pdf.Acm
             List<List<Word>> lines = new List<List<Word>>();
             List<Word> line = new List<Word>();
             float x = 0;
-            foreach (Word word in words)
+            for (int i = 0; i < words.Count; i++)
             {
+                Word word = words[i];
                 if (word.Break)
                 {
                     if (line.Count == 0)
@@ -315,6 +341,22 @@ namespace EO.Pdf.Acm
                 }
                 if (word.Trim && line.Count == 0)
                     word.Width = word.Space = 0;
+                if (line.Count == 0 && word.Width > word.Space)
+                    word.Indent = Math.Max(0, Math.Min(word.Indent, width - word.Width + word.Space));
+                if (x + word.Indent + word.Width - word.Space > width && word.Width > word.Space)
+                {
+                    int fit = word.Fit(width - x - word.Indent);
+                    if (fit == 0 && line.Count > 0)
+                    {
+                        lines.Add(line);
+                        line = new List<Word>();
+                        x = 0;
+                        i--;
+                        continue;
+                    }
+                    if (Math.Max(fit, 1) < word.Text.TrimEnd().Length)
+                        words.Insert(i + 1, word.Split(Math.Max(fit, 1)));
+                }
                 line.Add(word);
                 x += word.Indent + word.Width;
             }
@@ -331,7 +373,7 @@ namespace EO.Pdf.Acm
                     x += word.Indent;
                     float height = (float)word.Font.GetHeight() / 72f;
                     if (word.Width > 0)
-                        box.Items.Add(new PdfContentItem { Text = word.Text, Font = word.Font, Color = XColor.FromArgb(word.Color.A, word.Color.R, word.Color.G, word.Color.B), X = x, Y = box.Height - height, Width = word.Width, Height = height });
+                        box.Items.Add(new PdfContentItem { Text = word.Text, Font = word.Font, Color = word.Color, X = x, Y = box.Height - height, Width = word.Width, Height = height });
                     x += word.Width;
                 }
                 flow.Add(box);
@@ -434,16 +476,23 @@ namespace EO.Pdf.Acm
             return box;
         }
 
-        private static Box Image(Image image)
+        /// <summary>The image at its size, made smaller where it is wider than the room, placed by the alignment.</summary>
+        private static Box Image(Image image, float room, TextStyle style)
         {
             float width = image.Width / image.HorizontalResolution, height = image.Height / image.VerticalResolution;
+            if (width > room && room > 0)
+            {
+                height *= room / width;
+                width = room;
+            }
+            float x = style.HorizontalAlign == AcmHorizontalAlign.Right ? room - width : style.HorizontalAlign == AcmHorizontalAlign.Center ? (room - width) / 2 : 0;
             Box box = new Box { Height = height };
-            box.Items.Add(new PdfContentItem { Image = image, Width = width, Height = height });
+            box.Items.Add(new PdfContentItem { Image = image, X = x, Width = width, Height = height });
             return box;
         }
     }
 
-    /// <summary>Fonts by name, size and style; names the machine lacks are drawn in DejaVu Sans.</summary>
+    /// <summary>Fonts by name, size and style; names the machine lacks are drawn in another (see FallbackFontResolver).</summary>
     internal static class Fonts
     {
         private static readonly Dictionary<string, XFont> Cache = new Dictionary<string, XFont>();
@@ -470,8 +519,20 @@ namespace EO.Pdf.Acm
             return (float)Measure.MeasureString(text, font).Width / 72f;
         }
 
+        /// <summary>The family a font of this name is drawn in (see FallbackFontResolver).</summary>
+        internal static string Family(string name)
+        {
+            return ((FallbackFontResolver)GlobalFontSettings.FontResolver).Family(name);
+        }
+
+        /// <summary>
+        /// A font the machine has is drawn in itself; Arial, which it lacks, in Liberation Sans, made
+        /// to Arial's widths (the widths 004 sizes its columns for), else in DejaVu Sans.
+        /// </summary>
         private sealed class FallbackFontResolver : PdfSharpCore.Utils.FontResolver
         {
+            private const string Fallback = "DejaVu Sans";
+
             public FallbackFontResolver()
             {
                 NullIfFontNotFound = true;
@@ -479,47 +540,16 @@ namespace EO.Pdf.Acm
 
             public override FontResolverInfo ResolveTypeface(string familyName, bool isBold, bool isItalic)
             {
-                return base.ResolveTypeface(familyName, isBold, isItalic) ?? base.ResolveTypeface("DejaVu Sans", isBold, isItalic);
+                return base.ResolveTypeface(Family(familyName), isBold, isItalic) ?? base.ResolveTypeface(Fallback, isBold, isItalic);
             }
-        }
-    }
-}
 
-namespace EO.Pdf.Contents
-{
-    /// <summary>
-    /// One thing drawn on a page: a text, a line (from X, Y by Width, Height) or an image, in
-    /// inches from the page's top left corner.
-    /// </summary>
-    public sealed class PdfContentItem
-    {
-        internal float X, Y, Width, Height, LineWidth;
-        internal string Text;
-        internal XFont Font;
-        internal XColor Color;
-        internal Image Image;
-
-        internal PdfContentItem MovedBy(float x, float y)
-        {
-            PdfContentItem moved = (PdfContentItem)MemberwiseClone();
-            moved.X += x;
-            moved.Y += y;
-            return moved;
-        }
-
-        internal void Draw(XGraphics graphics)
-        {
-            if (Text != null)
-                graphics.DrawString(Text, Font, new XSolidBrush(Color), new XRect(X * 72, Y * 72, Width * 72, Height * 72), XStringFormats.TopLeft);
-            else if (Image != null)
-                using (MemoryStream png = new MemoryStream())
-                {
-                    Image.Save(png, ImageFormat.Png);
-                    using (XImage image = XImage.FromStream(() => new MemoryStream(png.ToArray())))
-                        graphics.DrawImage(image, X * 72, Y * 72, Width * 72, Height * 72);
-                }
-            else
-                graphics.DrawLine(new XPen(Color, LineWidth * 72), X * 72, Y * 72, (X + Width) * 72, (Y + Height) * 72);
+            internal string Family(string familyName)
+            {
+                foreach (string family in new[] { familyName, familyName == "Arial" ? "Liberation Sans" : null })
+                    if (family != null && base.ResolveTypeface(family, false, false) != null)
+                        return family;
+                return Fallback;
+            }
         }
     }
 }

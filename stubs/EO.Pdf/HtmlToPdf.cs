@@ -1,11 +1,14 @@
-// Stand-in for EO.Pdf (see Runtime.cs): HTML is converted by laying out its text, line by line.
+// Stand-in for EO.Pdf (see Runtime.cs): HTML is converted by laying out its text, line by line;
+// page images are drawn of the laid-out pages.
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using EO.Pdf.Acm;
+using EO.Pdf.Contents;
 
 namespace EO.Pdf
 {
@@ -25,7 +28,8 @@ namespace EO.Pdf
 
         public PdfDocument PdfDocument { get; private set; }
 
-        public Image[] PageImages { get; private set; }
+        /// <summary>One image of each page, of the page's size (150 pixels an inch), when the options asked for them.</summary>
+        public Image[] PageImages { get; internal set; }
     }
 
     public static class HtmlToPdf
@@ -56,27 +60,31 @@ namespace EO.Pdf
         }
 
         /// <summary>
-        /// Lays the text out from the given page on, on pages of its size. Page images are drawn
-        /// by no renderer this stand-in can reach, so asking for them throws.
+        /// Lays the text out from the given page on, on pages of its size, with an image of each
+        /// page if the options ask for them (JpegQualityLevel is not used: the images are bitmaps).
         /// </summary>
         public static HtmlToPdfResult ConvertHtml(string html, PdfPage page, HtmlToPdfOptions options)
         {
-            if (options.GeneratePageImages)
-                throw new PlatformNotSupportedException("Page images cannot be made on this platform.");
             PdfDocument document = new PdfDocument();
             document.Pages.Add(page);
-            new AcmRender(document, page, new AcmPageLayout(new AcmPadding(0.5f, 0.5f, 0.5f, 0.5f))).Render(TextOf(html));
-            return new HtmlToPdfResult(document);
+            AcmPageLayout layout = new AcmPageLayout(new SizeF(page.Size.Width, page.Size.Height), new AcmPadding(0.5f, 0.5f, 0.5f, 0.5f));
+            new AcmRender(document, page, layout).Render(TextOf(html));
+            HtmlToPdfResult result = new HtmlToPdfResult(document);
+            if (options.GeneratePageImages)
+                result.PageImages = document.Pages.Select(ImageCanvas.Draw).ToArray();
+            return result;
         }
 
         /// <summary>
-        /// The HTML's text: head, scripts and styles dropped, a line for each break or closed block.
+        /// The HTML's text: head, scripts and styles dropped, a line for each break or closed block,
+        /// the cells of a table row apart by a gap of three spaces.
         /// </summary>
         private static AcmContent TextOf(string html)
         {
             string text = Regex.Replace(html, @"<(head|script|style)\b.*?</\1\s*>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
             text = Regex.Replace(text, @"\s+", " ");
             text = Regex.Replace(text, @"<(br|/p|/div|/h[1-6]|/li|/tr|/table)\b[^>]*>", "\n", RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, @" *<t[dh]\b[^>]*> *", "   ", RegexOptions.IgnoreCase);
             text = Regex.Replace(text, "<[^>]*>", "");
             AcmContent content = new AcmContent();
             foreach (string line in text.Split('\n'))

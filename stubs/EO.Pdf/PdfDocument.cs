@@ -1,5 +1,6 @@
 // Stand-in for EO.Pdf (see Runtime.cs): documents, pages and bookmarks. Pages keep what was drawn on
-// them, so they can be removed and merged before Save writes them through PdfSharpCore.
+// them, so they can be removed and merged before Save writes them through PdfSharpCore (or a page
+// image is drawn of them).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -62,8 +63,7 @@ namespace EO.Pdf
                 pdfPage.Width = XUnit.FromInch(page.Size.Width);
                 pdfPage.Height = XUnit.FromInch(page.Size.Height);
                 using (XGraphics graphics = XGraphics.FromPdfPage(pdfPage))
-                    foreach (PdfContentItem item in page.Contents)
-                        item.Draw(graphics);
+                    page.Draw(new PdfCanvas(graphics));
             }
             foreach (PdfBookmark bookmark in Bookmarks)
                 if (bookmark.Destination != null && bookmark.Destination.Page.Document == this)
@@ -104,6 +104,12 @@ namespace EO.Pdf
         /// In inches.
         /// </summary>
         public PdfSize Size { get; set; }
+
+        internal void Draw(IPageCanvas canvas)
+        {
+            foreach (PdfContentItem item in Contents)
+                item.Draw(canvas);
+        }
     }
 
     public class PdfPageCollection : Collection<PdfPage>

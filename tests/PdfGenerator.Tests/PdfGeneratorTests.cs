@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using eBalanceKitResources.Localisation;
 using PdfGenerator;
@@ -52,7 +56,30 @@ namespace PdfGenerator.Tests
         private static string Text(string path, int first = 0, int last = 0)
         {
             string pages = first > 0 ? string.Format("-f {0} -l {1} ", first, last) : "";
-            ProcessStartInfo start = new ProcessStartInfo("pdftotext", pages + "-layout \"" + path + "\" -") { RedirectStandardOutput = true };
+            return Pdftotext(pages + "-layout \"" + path + "\" -");
+        }
+
+        /// <summary>Pairs of words drawn over each other (by more than a point) on a page, as pdftotext boxes them.</summary>
+        private static List<string> OverlappingWords(string path)
+        {
+            var words = new List<(int Page, double[] Box, string Text)>();
+            int page = 0;
+            foreach (string line in Pdftotext("-bbox \"" + path + "\" -").Split('\n'))
+            {
+                page += line.Contains("<page ") ? 1 : 0;
+                Match word = Regex.Match(line, "<word xMin=\"(.*?)\" yMin=\"(.*?)\" xMax=\"(.*?)\" yMax=\"(.*?)\">(.*)</word>");
+                if (word.Success)
+                    words.Add((page, Enumerable.Range(1, 4).Select(g => double.Parse(word.Groups[g].Value, CultureInfo.InvariantCulture)).ToArray(), word.Groups[5].Value));
+            }
+            return words.SelectMany((a, i) => words.Skip(i + 1)
+                    .Where(b => a.Page == b.Page && Math.Min(a.Box[2], b.Box[2]) - Math.Max(a.Box[0], b.Box[0]) > 1 && Math.Min(a.Box[3], b.Box[3]) - Math.Max(a.Box[1], b.Box[1]) > 1)
+                    .Select(b => a.Text + " / " + b.Text))
+                .ToList();
+        }
+
+        private static string Pdftotext(string arguments)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("pdftotext", arguments) { RedirectStandardOutput = true };
             using (Process process = Process.Start(start))
             {
                 string text = process.StandardOutput.ReadToEnd();
@@ -110,11 +137,42 @@ namespace PdfGenerator.Tests
         }
 
         [Fact]
-        public void ConvertHtmlToPdf_WritesTheText()
+        public void SavePdf_WithLogoAndDeepSections_DrawsTheLogoAndNoTextOverOtherText()
+        {
+            EoPdfInformations infos = Infos(true);
+            infos.Logo = new Bitmap(96, 24);
+            EoPdfGenerator generator = Report(infos);
+            EoSection section = generator.AddSection("Passiva", new[] { "125.000,00 EUR" });
+            for (int level = 0; level < 3; level++)
+                section = generator.AddSection(section, "Verbindlichkeiten", new[] { "1.000,00 EUR" }, 0);
+            Assert.True(generator.SavePdf());
+
+            Assert.Contains("/Subtype /Image", File.ReadAllText(infos.FilePath));
+            Assert.Contains("2.2.1.1.1.", Text(infos.FilePath));
+            // Numbers and arrows wrap inside their cells instead of running over the labels.
+            Assert.Empty(OverlappingWords(infos.FilePath));
+        }
+
+        [Fact]
+        public void ConvertHtmlToPdf_WritesTheText_TableCellsApart()
         {
             string target = Path.Combine(_dir, "html.pdf");
-            Assert.True(new EoPdfGenerator(Infos(false)).ConvertHtmlToPdf("<html><head><title>T</title></head><body><h1>Bericht &amp; Anhang</h1><p>Erste<br>Zweite</p></body></html>", target));
-            Assert.Matches(new Regex(@"^Bericht & Anhang\s+Erste\s+Zweite\s*$"), Text(target));
+            Assert.True(new EoPdfGenerator(Infos(false)).ConvertHtmlToPdf("<html><head><title>T</title></head><body><h1>Bericht &amp; Anhang</h1><p>Erste<br>Zweite</p>"
+                + "<table><tr><td>Zelle A1</td><td>Zelle B1</td></tr></table></body></html>", target));
+            Assert.Matches(new Regex(@"^Bericht & Anhang\s+Erste\s+Zweite\s+Zelle A1\s+Zelle B1\s*$"), Text(target));
+        }
+
+        [Fact]
+        public void ConvertHtmlToImageArray_DrawsEachPage()
+        {
+            // Pages 3 x 1 inches, half-inch margins: a page for each line.
+            Image[] images = Infos(false).ConvertHtmlToImageArray("<p>Erste</p><p>Zweite</p>", 3);
+            Assert.Equal(2, images.Length);
+            foreach (Bitmap image in images)
+            {
+                Assert.Equal(new SizeF(3, 1), new SizeF(image.Width / image.HorizontalResolution, image.Height / image.VerticalResolution));
+                Assert.Contains(Enumerable.Range(0, image.Width * image.Height), i => image.GetPixel(i % image.Width, i / image.Width).R < 128);
+            }
         }
 
         [Fact]
