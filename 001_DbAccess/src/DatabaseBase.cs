@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Data.Common;
 using System.Data.Odbc;
+using System.Data.OleDb;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -11,6 +12,7 @@ using System.Reflection;
 using System.Text;
 using DbAccess.Exceptions;
 using DbAccess.Structures;
+using Oracle.ManagedDataAccess.Client;
 
 namespace DbAccess
 {
@@ -234,7 +236,8 @@ namespace DbAccess
         }
 
         /// <summary>
-        /// Runs a stored procedure with the given named parameters and returns its first value.
+        /// Runs a stored procedure with the given named parameters and returns its first value;
+        /// ODBC takes the call in its escape, {CALL name(?, ...)}.
         /// </summary>
         public virtual object CallProcedure(string commandText, Dictionary<string, object> parameters)
         {
@@ -246,7 +249,7 @@ namespace DbAccess
                 p.Value = parameter.Value ?? DBNull.Value;
                 _command.Parameters.Add(p);
             }
-            _command.CommandText = commandText;
+            _command.CommandText = _command is OdbcCommand ? "{CALL " + commandText + "(" + string.Join(", ", Enumerable.Repeat("?", _command.Parameters.Count)) + ")}" : commandText;
             _command.CommandType = CommandType.StoredProcedure;
             try
             {
@@ -422,7 +425,7 @@ namespace DbAccess
         /// <summary>
         /// Builds catalog.schema.name from the parts that are set.
         /// </summary>
-        private string QualifiedName(string catalog, string schema, string name)
+        protected virtual string QualifiedName(string catalog, string schema, string name)
         {
             var parts = new[] { catalog, schema }.Where(part => !string.IsNullOrEmpty(part)).Select(Enquote).ToList();
             parts.Add(Enquote(name));
@@ -588,11 +591,13 @@ namespace DbAccess
         }
 
         /// <summary>
-        /// The catalogs that hold the connection's tables.
+        /// The catalogs that hold the connection's tables; over ODBC every catalog, also one without
+        /// tables (SQLTables lists them for the catalog "%" with empty schema and table names).
         /// </summary>
         public virtual List<string> GetSchemaList()
         {
-            return _command.Connection.GetSchema("Tables").Rows.Cast<DataRow>()
+            var tables = _command.Connection is OdbcConnection ? _command.Connection.GetSchema("Tables", new[] { "%", "", "" }) : _command.Connection.GetSchema("Tables");
+            return tables.Rows.Cast<DataRow>()
                 .Where(row => !(row[0] is DBNull)).Select(row => row[0].ToString()).Distinct().ToList();
         }
 
@@ -737,13 +742,19 @@ namespace DbAccess
 
         /// <summary>
         /// The indexes of a table with their columns in lower case, from the connection's schema
-        /// ("IndexColumns" where the provider has it, else "Indexes", which ODBC lists per column).
+        /// ("IndexColumns" where the provider has it, else "Indexes", which ODBC and OLE DB list per
+        /// column). The database name is the first restriction, the table name the third, but the
+        /// fourth in Oracle's IndexColumns (owner, index name, table owner, table name) and the fifth
+        /// in OLE DB's INDEXES (catalog, schema, index name, type, table name).
         /// </summary>
         private Dictionary<string, List<string>> GetIndexColumns(string dbName, string tableName)
         {
             var connection = _command.Connection;
             bool hasIndexColumns = connection.GetSchema("MetaDataCollections").Rows.Cast<DataRow>().Any(row => "IndexColumns".Equals(row[0]));
-            var schema = connection.GetSchema(hasIndexColumns ? "IndexColumns" : "Indexes", new[] { string.IsNullOrEmpty(dbName) ? null : dbName, null, tableName });
+            var restrictions = new string[connection is OleDbConnection ? 5 : connection is OracleConnection ? 4 : 3];
+            restrictions[0] = string.IsNullOrEmpty(dbName) ? null : dbName;
+            restrictions[restrictions.Length - 1] = tableName;
+            var schema = connection.GetSchema(hasIndexColumns ? "IndexColumns" : "Indexes", restrictions);
             var result = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
             string indexColumn = schema.Columns.Contains("INDEX_NAME") ? "INDEX_NAME" : "CONSTRAINT_NAME";
             foreach (DataRow row in schema.Rows)
@@ -799,13 +810,14 @@ namespace DbAccess
         public virtual List<string> GetProcedures(string dbName) { return GetSchemaProcedureNames(dbName); }
 
         /// <summary>
-        /// Procedure names from the connection's "Procedures" schema (column 2). Used by
-        /// ProcedureExists so that it never calls the engines' overrides.
+        /// Procedure names from the connection's "Procedures" schema (column 2, Oracle's
+        /// OBJECT_NAME). Used by ProcedureExists so that it never calls the engines' overrides.
         /// </summary>
         private List<string> GetSchemaProcedureNames(string dbName)
         {
             var procedures = string.IsNullOrEmpty(dbName) ? _command.Connection.GetSchema("Procedures") : _command.Connection.GetSchema("Procedures", new[] { dbName });
-            return procedures.Rows.Cast<DataRow>().Where(row => !(row[2] is DBNull)).Select(row => row[2].ToString()).ToList();
+            int name = procedures.Columns.Contains("OBJECT_NAME") ? procedures.Columns.IndexOf("OBJECT_NAME") : 2;
+            return procedures.Rows.Cast<DataRow>().Where(row => !(row[name] is DBNull)).Select(row => row[name].ToString()).ToList();
         }
 
         public virtual bool ProcedureExists(string procedureName)
@@ -860,7 +872,8 @@ namespace DbAccess
         public virtual List<DbColumnInfo> GetColumnInfos(string dbName, string tableName) { return GetColumnInfosOf(Enquote(dbName, tableName)); }
 
         /// <summary>
-        /// Reads the column descriptions of a table from the schema of an empty result.
+        /// Reads the column descriptions of a table from the schema of an empty result; positions
+        /// count from 1, as the engines' do.
         /// </summary>
         private List<DbColumnInfo> GetColumnInfosOf(string enquotedTable)
         {
@@ -881,9 +894,9 @@ namespace DbAccess
                         IsPrimaryKey = Flag("IsKey"),
                         AutoIncrement = Flag("IsAutoIncrement"),
                         IsIdentity = Flag("IsIdentity"),
-                        OrdinalPosition = Convert.ToInt32(row["ColumnOrdinal"]),
+                        OrdinalPosition = Convert.ToInt32(row["ColumnOrdinal"]) + 1,
                     };
-                    column.OriginalType = reader.GetDataTypeName(column.OrdinalPosition);
+                    column.OriginalType = reader.GetDataTypeName(column.OrdinalPosition - 1);
                     result.Add(column);
                 }
             }
@@ -916,14 +929,16 @@ namespace DbAccess
         }
 
         /// <summary>
-        /// The tables of the connection's "Tables" schema: catalog, schema, name, type and the
-        /// fifth column as description.
+        /// The tables of the connection's "Tables" schema: catalog, schema, name, type and
+        /// description, the columns around TABLE_NAME (Oracle's has no catalog: OWNER, TABLE_NAME, TYPE).
         /// </summary>
         public virtual IEnumerable<DbTableInfo> GetTableInfos()
         {
-            string Text(DataRow row, int i) => row[i] is DBNull ? null : row[i].ToString();
-            return _command.Connection.GetSchema("Tables").Rows.Cast<DataRow>()
-                .Select(row => new DbTableInfo(Text(row, 0), Text(row, 1), Text(row, 2), Text(row, 3), row.Table.Columns.Count > 4 ? Text(row, 4) : null, ""))
+            var tables = _command.Connection.GetSchema("Tables");
+            int name = tables.Columns.IndexOf("TABLE_NAME");
+            string Text(DataRow row, int i) => i < 0 || i >= tables.Columns.Count || row[i] is DBNull ? null : row[i].ToString();
+            return tables.Rows.Cast<DataRow>()
+                .Select(row => new DbTableInfo(Text(row, name - 2), Text(row, name - 1), Text(row, name), Text(row, name + 1), Text(row, name + 2), ""))
                 .ToList();
         }
 

@@ -292,7 +292,8 @@ namespace DbAccess
 
         /// <summary>
         /// The engine's definition of a column read from a table (name, type, NULL, AUTO_INCREMENT),
-        /// followed by its default value.
+        /// followed by its default value. The type is the column's own OriginalType (with its length
+        /// and scale) where one was read, else the engine's type for DbColumnInfo.Type.
         /// </summary>
         public string GetColumnDefinitionFromColumnInfo(DbColumnInfo columnInfo)
         {
@@ -311,7 +312,10 @@ namespace DbAccess
                 default: typeName = "String"; break;
             }
             var dbColumn = new DbColumnAttribute(columnInfo.Name) { Length = columnInfo.MaxLength, AllowDbNull = columnInfo.AllowDBNull, AutoIncrement = columnInfo.AutoIncrement };
-            return GetColumnDefinition(typeName, dbColumn, null) + (columnInfo.HasDefaultValue ? " DEFAULT " + columnInfo.DefaultValue : "");
+            string definition = GetColumnDefinition(typeName, dbColumn, null);
+            if (!string.IsNullOrEmpty(columnInfo.OriginalType))
+                definition = Database.Enquote(columnInfo.Name) + " " + columnInfo.OriginalType + definition.Substring(GetColumnDefinition(typeName, new DbColumnAttribute(columnInfo.Name) { Length = columnInfo.MaxLength }, null).Length);
+            return definition + (columnInfo.HasDefaultValue ? " DEFAULT " + columnInfo.DefaultValue : "");
         }
 
         /// <summary>

@@ -161,7 +161,7 @@ namespace ADODB
         public CursorLocationEnum CursorLocation { get; set; }
         public LockTypeEnum LockType { get; set; }
         public bool EOF { get; private set; }
-        public Fields Fields { get; private set; }
+        public Fields Fields { get; private set; } = new Fields(new List<Field>());
 
         /// <summary>
         /// The source is a Command with its ActiveConnection set.

@@ -109,6 +109,7 @@ namespace DbAccess.Tests
         [Fact]
         public void ExecuteReaderReadsEveryRowOnce()
         {
+            using (var unread = _db.ExecuteReader("SELECT id FROM items")) Assert.Equal(0, unread.FieldCount);
             var rows = ReadAll(_db.ExecuteReader("SELECT id, name, price FROM items ORDER BY id"));
             Assert.Equal(new object[] { 1, "a", 1.5 }, rows[0]);
             Assert.Equal(new[] { 1, 2, 3 }, rows.Select(r => (int)r[0]));

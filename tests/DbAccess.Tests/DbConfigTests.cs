@@ -21,6 +21,13 @@ namespace DbAccess.Tests
             Assert.Contains(expected, config.ConnectionString);
         }
 
+        [Fact]
+        public void SqlServerTakesTheSettingsFromItsConnectionString()
+        {
+            using var db = new DbSpecific.SQLServer.Database("Data Source=sqlhost;Initial Catalog=db;User ID=user;Password=pw");
+            Assert.Equal(("sqlhost", "user", "pw", "db"), (db.DbConfig.Hostname, db.DbConfig.Username, db.DbConfig.Password, db.DbConfig.DbName));
+        }
+
         [Theory]
         [InlineData("Postgres")]
         [InlineData("sqlite")]

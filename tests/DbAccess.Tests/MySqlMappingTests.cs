@@ -94,15 +94,17 @@ namespace DbAccess.Tests
         }
 
         /// <summary>
-        /// RenameColumn rebuilds the definition through the mapping.
+        /// RenameColumn rebuilds the definition through the mapping, with the column's own type.
         /// </summary>
         [Fact]
         public void RenameColumnKeepsItsDefinition()
         {
-            Db.ExecuteNonQuery("CREATE TABLE m (name VARCHAR(10) NOT NULL, amount INT)");
-            Db.RenameColumn("m", "name", "title");
+            Db.ExecuteNonQuery("CREATE TABLE m (name VARCHAR(10) NOT NULL, amount DECIMAL(10,2), day DATE, note TEXT)");
+            Db.ExecuteNonQuery("INSERT INTO m VALUES ('a', 1.25, '2024-01-02', REPEAT('x', 114))");
+            foreach (var (from, to) in new[] { ("name", "title"), ("amount", "sum"), ("day", "dated"), ("note", "remark") }) Db.RenameColumn("m", from, to);
+            Assert.Equal(new[] { "varchar(10)", "decimal(10,2)", "date", "text" }, Db.GetColumnInfos("m").Select(c => c.OriginalType));
             var title = Db.GetColumnInfos("m")[0];
-            Assert.Equal(("title", "varchar(10)", false), (title.Name, title.OriginalType, title.AllowDBNull));
+            Assert.Equal(("title", false), (title.Name, title.AllowDBNull));
             Assert.Throws<InvalidOperationException>(() => Db.RenameColumn("m", "missing", "x"));
         }
 

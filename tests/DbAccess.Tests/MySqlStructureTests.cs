@@ -94,6 +94,8 @@ namespace DbAccess.Tests
             Assert.True(columns["name"].AllowDBNull);
             Assert.Equal((DbColumnTypes.DbText, 40, "the name", 2), (columns["name"].Type, columns["name"].MaxLength, columns["name"].Comment, columns["name"].OrdinalPosition));
             Assert.Equal((DbColumnTypes.DbNumeric, 2), (columns["amount"].Type, columns["amount"].NumericScale));
+            Assert.Equal(0L, Db.CountTableWithFilter(table.Schema, table.Catalog, table.Name, "id > 0"));
+            using (var reader = Db.GetTextReaderFromTable(table)) Assert.False(reader.Read());
         }
 
         [Fact]

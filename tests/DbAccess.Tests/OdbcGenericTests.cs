@@ -80,6 +80,8 @@ namespace DbAccess.Tests
             db.Open();
             Assert.IsType<OdbcConnection>(db.Connection);
             Assert.Equal(serverName == null ? ' ' : '`', db.QuoteStart);
+            Assert.True(db.DatabaseExists(maria.DbName));
+            db.CreateDatabaseIfNotExists(maria.DbName);
             db.ExecuteNonQuery("CREATE TABLE items (id INTEGER PRIMARY KEY, name VARCHAR(20), amount DECIMAL(10,2))");
             db.InsertInto("items", Row("id", 1, "name", "a", "amount", 1.25m));
             db.InsertInto("items", new[] { Row("id", 2, "name", "b", "amount", 2.5m), Row("id", 3, "name", "c", "amount", null) });
@@ -90,7 +92,10 @@ namespace DbAccess.Tests
             db.AddColumnInfos(table);
             Assert.Equal(new[] { DbColumnTypes.DbInt, DbColumnTypes.DbText, DbColumnTypes.DbNumeric }, table.Columns.Select(c => c.Type));
             Assert.True(table.Columns[0].IsPrimaryKey);
+            Assert.Equal(new[] { 1, 2, 3 }, table.Columns.Select(c => c.OrdinalPosition));
             Assert.Equal(2, db.CountTableWithFilter(table.Schema, table.Catalog, table.Name, "id > 1"));
+            db.ExecuteNonQuery("CREATE PROCEDURE add_one(IN x INT) SELECT x + 1");
+            Assert.Equal(42L, Convert.ToInt64(db.CallProcedure("add_one", new Dictionary<string, object> { { "x", 41 } })));
         }
 
         /// <summary>Table items(id, name, amount) with rows 1..4 in a SQLite file, reached through the driver "SQLite3".</summary>
@@ -121,6 +126,8 @@ namespace DbAccess.Tests
             try
             {
                 using var db = OpenSqlite(file, serverName);
+                Assert.Equal(new[] { "id", "name", "amount" }, db.GetColumnNames("items"));
+                Assert.Equal(new[] { "id", "name", "amount" }, db.GetColumnInfos("items").Select(c => c.Name));
                 var table = db.GetTableInfos().Single(t => t.Name == "items");
                 db.AddColumnInfos(table);
                 table.Columns[0].Filter_1 = "> 1";

@@ -69,6 +69,20 @@ namespace DbAccess.DbSpecific.GenericODBC
             }
         }
 
+        /// <summary>
+        /// The table name is used alone: DbName is the driver's Database setting, which for a
+        /// file-based driver such as SQLite3 is the file's path, not a name to put before the table.
+        /// </summary>
+        public override List<string> GetColumnNames(string tableName)
+        {
+            return GetColumnNames(string.Empty, tableName);
+        }
+
+        public override List<DbColumnInfo> GetColumnInfos(string tableName)
+        {
+            return GetColumnInfos(string.Empty, tableName);
+        }
+
        /// <summary>
         /// Returns a data reader for the whole table with the given columns
         /// </summary>

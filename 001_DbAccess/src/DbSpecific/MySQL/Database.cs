@@ -1146,6 +1146,15 @@ namespace DbAccess.DbSpecific.MySQL
         }
 
         /// <summary>
+        /// MySQL names a table by database and table only: the database is the schema of
+        /// MySql.Data's "Tables" (whose catalog is "def") and the catalog of ODBC's.
+        /// </summary>
+        protected override string QualifiedName(string catalog, string schema, string name)
+        {
+            return Enquote(string.IsNullOrEmpty(schema) ? catalog : schema, name);
+        }
+
+        /// <summary>
         /// Reads column metadata through ADO.NET GetSchema("Columns"), restricted to catalog,
         /// schema and table name. Fields are taken by position, and absent values become 0 or null.
         /// </summary>

@@ -23,7 +23,7 @@ namespace DbAccess.DbSpecific.SQLServer
 			: base(new DbConfig("SQLServer") { ConnectionString = connectionString }, '[', ']')
 		{
 			var builder = new SqlConnectionStringBuilder(connectionString);
-			DbConfig.Hostname = builder.WorkstationID;
+			DbConfig.Hostname = builder.DataSource;
 			DbConfig.Username = builder.UserID;
 			DbConfig.Password = builder.Password;
 			DbConfig.DbName = builder.InitialCatalog;
