@@ -476,10 +476,14 @@ namespace EO.Pdf.Acm
             return box;
         }
 
-        /// <summary>The image at its size, made smaller where it is wider than the room, placed by the alignment.</summary>
+        /// <summary>
+        /// The image at its size (at GDI+'s 96 dpi where it has no resolution), made smaller where it is
+        /// wider than the room, placed by the alignment.
+        /// </summary>
         private static Box Image(Image image, float room, TextStyle style)
         {
-            float width = image.Width / image.HorizontalResolution, height = image.Height / image.VerticalResolution;
+            float width = image.Width / (image.HorizontalResolution > 0 ? image.HorizontalResolution : 96);
+            float height = image.Height / (image.VerticalResolution > 0 ? image.VerticalResolution : 96);
             if (width > room && room > 0)
             {
                 height *= room / width;

@@ -56,7 +56,7 @@ namespace PdfGenerator.Tests
         private static string Text(string path, int first = 0, int last = 0)
         {
             string pages = first > 0 ? string.Format("-f {0} -l {1} ", first, last) : "";
-            return Pdftotext(pages + "-layout \"" + path + "\" -");
+            return Poppler("pdftotext", pages + "-layout \"" + path + "\" -");
         }
 
         /// <summary>Pairs of words drawn over each other (by more than a point) on a page, as pdftotext boxes them.</summary>
@@ -64,7 +64,7 @@ namespace PdfGenerator.Tests
         {
             var words = new List<(int Page, double[] Box, string Text)>();
             int page = 0;
-            foreach (string line in Pdftotext("-bbox \"" + path + "\" -").Split('\n'))
+            foreach (string line in Poppler("pdftotext", "-bbox \"" + path + "\" -").Split('\n'))
             {
                 page += line.Contains("<page ") ? 1 : 0;
                 Match word = Regex.Match(line, "<word xMin=\"(.*?)\" yMin=\"(.*?)\" xMax=\"(.*?)\" yMax=\"(.*?)\">(.*)</word>");
@@ -77,9 +77,9 @@ namespace PdfGenerator.Tests
                 .ToList();
         }
 
-        private static string Pdftotext(string arguments)
+        private static string Poppler(string tool, string arguments)
         {
-            ProcessStartInfo start = new ProcessStartInfo("pdftotext", arguments) { RedirectStandardOutput = true };
+            ProcessStartInfo start = new ProcessStartInfo(tool, arguments) { RedirectStandardOutput = true };
             using (Process process = Process.Start(start))
             {
                 string text = process.StandardOutput.ReadToEnd();
@@ -147,7 +147,12 @@ namespace PdfGenerator.Tests
                 section = generator.AddSection(section, "Verbindlichkeiten", new[] { "1.000,00 EUR" }, 0);
             Assert.True(generator.SavePdf());
 
-            Assert.Contains("/Subtype /Image", File.ReadAllText(infos.FilePath));
+            // The logo has no resolution of its own under libgdiplus: one on each page, at 96 dpi on the
+            // cover, shrunk to its cell in the header.
+            string[] logos = Poppler("pdfimages", "-list \"" + infos.FilePath + "\"").Split('\n').Where(l => Regex.IsMatch(l, @"^\s*\d+\s+\d+\s+image\s+96\s+24\s")).ToArray();
+            Assert.Equal(Enumerable.Range(1, Text(infos.FilePath).Split('\f').Length - 1), logos.Select(l => int.Parse(l.Split(' ', StringSplitOptions.RemoveEmptyEntries)[0])));
+            Assert.Matches(@"\s96\s+96\s+\S+\s+\S+$", logos[0]);
+            Assert.All(logos, l => Assert.Matches(@"\s(\d+)\s+\1\s+\S+\s+\S+$", l));
             Assert.Contains("2.2.1.1.1.", Text(infos.FilePath));
             // Numbers and arrows wrap inside their cells instead of running over the labels.
             Assert.Empty(OverlappingWords(infos.FilePath));
