@@ -179,7 +179,7 @@ namespace EricWrapper
         {
             // Order: open the certificate, store its handle and pin, build the transfer header,
             // validate, and only then send. A failed validation returns before sending, but the
-            // finally still closes the first handle and raises Finished.
+            // finally still closes the first handle, and Finished is raised once in every case.
             try
             {
                 UnknownErrorOccured = false;
@@ -244,7 +244,6 @@ namespace EricWrapper
                 finally
                 {
                     ericModel.CloseHandleToCertificate(returnedHandle);
-                    OnFinished();
                 }
             }
             catch (Exception ex)
@@ -253,6 +252,9 @@ namespace EricWrapper
                 // localized file.
                 LastError = ex.Message;
                 UnknownErrorOccured = true;
+            }
+            finally
+            {
                 OnFinished();
             }
         }
@@ -379,10 +381,11 @@ namespace EricWrapper
         /// <returns></returns>
         public bool IsPruefeSteuernummer(string steuernummer)
         {
-            // LastError is taken from the model's ResultMessage before this check runs.
+            // LastError is taken from the model's ResultMessage after this check runs.
+            var gueltig = ericModel.IsPruefeSteuernummer(steuernummer);
             LastError = ericModel.HoleFehlerText(ericModel.ResultMessage);
 
-            return ericModel.IsPruefeSteuernummer(steuernummer);
+            return gueltig;
         }
 
         /// <summary>
@@ -392,9 +395,10 @@ namespace EricWrapper
         /// <returns></returns>
         public bool IsPruefeIdentifikationsMerkmal(string steuerId)
         {
+            var gueltig = ericModel.IsPruefeIdentifikationsMerkmal(steuerId);
             LastError = ericModel.HoleFehlerText(ericModel.ResultMessage);
 
-            return ericModel.IsPruefeIdentifikationsMerkmal(steuerId);
+            return gueltig;
         }
 
         /// <summary>

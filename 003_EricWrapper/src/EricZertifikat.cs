@@ -38,17 +38,17 @@ namespace EricWrapper
         /// <param name="pfad">Der Pfad des Zertifikats oder "_NULL".</param>
         public EricZertifikat(Eric eric, string pin, string pfad)
         {
-            // The handle is opened before any field is set. The PruefeFehler result is not used,
+            // "_NULL" marks an absent value: the path becomes empty and the pin becomes null. With
+            // a null pin, utf8Pin keeps a zero pointer.
+            this.pfad = pfad == "_NULL" ? "" : pfad;
+            // The handle is opened with that path. The PruefeFehler result is not used,
             // so a failed open leaves the handle at 0 and Bearbeite then passes no parameters.
             uint tempHandle = 0;
             uint zertifikatsHandle = 0;
             Eric.PruefeFehler(
-                eric.GetHandleToCertificate(out zertifikatsHandle, out tempHandle, pfad),
-                "EricGetHandleToCertificate (\"" + pfad + "\")");
+                eric.GetHandleToCertificate(out zertifikatsHandle, out tempHandle, this.pfad),
+                "EricGetHandleToCertificate (\"" + this.pfad + "\")");
             this.eric = eric;
-            // "_NULL" marks an absent value: the path becomes empty and the pin becomes null. With
-            // a null pin, utf8Pin keeps a zero pointer.
-            this.pfad = pfad == "_NULL" ? "" : pfad;
             this.pin = pin == "_NULL" ? null : pin;
             if (this.pin != null)
             {

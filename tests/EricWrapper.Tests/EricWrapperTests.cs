@@ -74,6 +74,23 @@ namespace EricWrapper.Tests
             Assert.Contains("Transferhandle: 0", ausgabe);
         }
 
+        [Fact]
+        public void ConsoleOpensTheNoPathMarkerAsAnEmptyPath()
+        {
+            var alt = Console.Error;
+            var fehler = new StringWriter();
+            Console.SetError(fehler);
+            try
+            {
+                Assert.Equal(0, Start(out _, "-c", "_NULL", Datei("n.xml", Gut), "Bilanz_6.7"));
+            }
+            finally
+            {
+                Console.SetError(alt);
+            }
+            Assert.Contains("EricGetHandleToCertificate (\"\")", fehler.ToString());
+        }
+
         [Theory]
         [InlineData("nur.xml")]
         [InlineData("-x", "a.xml", "Bilanz_6.7")]
@@ -115,6 +132,17 @@ namespace EricWrapper.Tests
             Assert.True(operation.haveCertificate);
             operation.CompleteCertificate();
             Assert.False(operation.haveCertificate);
+        }
+
+        [Fact]
+        public void SendDataRaisesFinishedOnceWhenItFails()
+        {
+            var operation = new EricOperation(new Eric(), "2023");
+            var fertig = 0;
+            operation.Finished += (s, e) => fertig++;
+            operation.SendData("druck.pdf", null, Zertifikat, Pin, "Muster GmbH", "1.0");
+            Assert.Equal(1, fertig);
+            Assert.True(operation.UnknownErrorOccured);
         }
 
         [Fact]
