@@ -45,6 +45,9 @@ namespace DbAccess.DbSpecific.Oracle
             // RequiresNew starts its own transaction even when an outer ambient transaction
             // exists, so work inside it commits or rolls back apart from the caller's.
             _transactionScope = new TransactionScope(TransactionScopeOption.RequiresNew, options);
+            // A connection opened later enlists by itself; one already open is enlisted here.
+            if (_command.Connection.State == ConnectionState.Open)
+                _command.Connection.EnlistTransaction(Transaction.Current);
         }
         #endregion
 
@@ -199,6 +202,7 @@ namespace DbAccess.DbSpecific.Oracle
             {
                 _transactionScope.Complete();
                 _transactionScope.Dispose();
+                _transactionScope = null;
             }
         }
         /// <summary>
@@ -209,6 +213,7 @@ namespace DbAccess.DbSpecific.Oracle
             if (_transactionScope != null)
             {
                 _transactionScope.Dispose();
+                _transactionScope = null;
             }
         }
         public override bool HasTransaction()
@@ -486,14 +491,14 @@ namespace DbAccess.DbSpecific.Oracle
             }
             if (primaryKeys.Count > 0)
             {
-                // The constraint is always named pk. Key column names are written unquoted here,
-                // just as field names are in CreateTableField.
+                // The constraint is always named pk. Key column names are quoted here, just as field
+                // names are in CreateTableField.
                 strSQL.Append("CONSTRAINT pk PRIMARY KEY (");
                 for (int i = 0; i < primaryKeys.Count; i++)
                 {
                     if (i > 0)
                         strSQL.Append(",");
-                    strSQL.Append(primaryKeys[i]);
+                    strSQL.Append(this.Enquote(primaryKeys[i]));
                 }
                 strSQL.Append("),");
             }
@@ -507,7 +512,7 @@ namespace DbAccess.DbSpecific.Oracle
         /// </summary>
         private string CreateTableField(DbColumnInfo field)
         {
-            string strSQL = field.Name + " ";
+            string strSQL = this.Enquote(field.Name) + " ";
             switch (field.Type)
             {
                 case DbColumnTypes.DbBool:
@@ -689,6 +694,7 @@ namespace DbAccess.DbSpecific.Oracle
         public override void InsertInto(string database, string tableName, IEnumerable<DbColumnValues> valuesCollection, Dictionary<string, DbColumnInfo> info = null)
         {
             int MAX_ROWS_PER_QUERY = 170;
+            int inserted = 0;
             try
             {
                 if (valuesCollection != null && !valuesCollection.Any())
@@ -711,6 +717,7 @@ namespace DbAccess.DbSpecific.Oracle
                     {
                         var q1 = "INSERT ALL " + string.Join(" ", strSQLS) + "SELECT * FROM dual";
                         this.ExecuteNonQuery(q1);
+                        inserted += strSQLS.Count;
                         strSQLS.Clear();
                         _command.Parameters.Clear();
                     }
@@ -728,7 +735,8 @@ namespace DbAccess.DbSpecific.Oracle
                 _command.Parameters.Clear();
                 try
                 {
-                    foreach (DbColumnValues values in valuesCollection)
+                    // Rows of batches already sent are not inserted again.
+                    foreach (DbColumnValues values in valuesCollection.Skip(inserted))
                     {
                         this.InsertInto(database, tableName, values);
                     }
@@ -856,8 +864,8 @@ namespace DbAccess.DbSpecific.Oracle
             sql = columns.Aggregate(sql,
                                     (current, column) => current + (Enquote(column) + ","));
             sql = sql.Remove(sql.Length - 1, 1);
-            // indexLength is written in parentheses after the last column, inside the column list.
-            sql += " ("+ indexLength.ToString() + ")) initrans 5";
+            // Oracle has no prefix-length index, so indexLength is not written.
+            sql += ") initrans 5";
             ExecuteNonQuery(sql);
         }
 
@@ -886,8 +894,14 @@ namespace DbAccess.DbSpecific.Oracle
             // filter is added as raw SQL after WHERE. Parameters are cleared after the run,
             // because GetSqlUpdateString may have bound text values.
             string sql = "UPDATE " + this.Enquote(tableName) + " SET " + this.GetSqlUpdateString(values) + " WHERE " + filter;
-            this.ExecuteNonQuery(sql);
-            _command.Parameters.Clear();
+            try
+            {
+                this.ExecuteNonQuery(sql);
+            }
+            finally
+            {
+                _command.Parameters.Clear();
+            }
         }
 
         public override string Enquote(string dbName, string tableName)
@@ -942,22 +956,18 @@ namespace DbAccess.DbSpecific.Oracle
                     {
                         // Text becomes a BLOB parameter when the column info says its original
                         // type is blob. Without column info, strings of 4000 characters or more
-                        // become a BLOB, which is over the VARCHAR2 bind limit. A clob column gets
+                        // become a Clob, which is over the VARCHAR2 bind limit. A clob column gets
                         // a Clob parameter. Everything else is Varchar2.
-                        OracleBlob orclBlob = new OracleBlob(_command.Connection as OracleConnection);
                         if (!string.IsNullOrEmpty(originalColumnName) && info != null && info.Any(x => x.Value.Name == originalColumnName))
                         {
                             KeyValuePair<string, DbColumnInfo> kvp = info.FirstOrDefault(x => x.Value.Name == originalColumnName);
                             if (kvp.Value.OriginalType.ToLower() == "blob")
                             {
                                 // The text is encoded as ASCII, so characters outside ASCII are
-                                // written as '?'. The byte count equals the string length, so
-                                // every encoded byte is written.
+                                // written as '?'.
                                 byte[] blobBytes = System.Text.Encoding.ASCII.GetBytes(value.ToString());
-                                orclBlob.Erase();
-                                orclBlob.Write(blobBytes, 0, value.ToString().Length);
                                 param = new OracleParameter(fieldname, OracleDbType.Blob);
-                                param.Value = orclBlob;
+                                param.Value = blobBytes;
 
                             }
                             else
@@ -975,11 +985,7 @@ namespace DbAccess.DbSpecific.Oracle
                             }
                             else
                             {
-                                byte[] blobBytes = System.Text.Encoding.ASCII.GetBytes(value.ToString());
-                                orclBlob.Erase();
-                                orclBlob.Write(blobBytes, 0, value.ToString().Length);
-                                param = new OracleParameter(fieldname, OracleDbType.Blob);
-                                param.Value = orclBlob;
+                                param = new OracleParameter(fieldname, OracleDbType.Clob);
                             }
                         }
 
@@ -991,7 +997,7 @@ namespace DbAccess.DbSpecific.Oracle
                             value = "\u00A0";
                         }
 
-                        // A BLOB parameter already holds the LOB. Other parameters take the string
+                        // A BLOB parameter already holds the bytes. Other parameters take the string
                         // itself, with Size set to its length.
                         if (param.Value == null)
                         {
@@ -1021,6 +1027,7 @@ namespace DbAccess.DbSpecific.Oracle
                     break;
                 case "Decimal":
                 case "Double":
+                case "Single":
                 case "Float":
                     // The decimal comma some cultures produce is turned into a point. Example:
                     // 1234,5 becomes 1234.5. No thousands separators are written, so this is the
@@ -1162,8 +1169,9 @@ namespace DbAccess.DbSpecific.Oracle
 
         /// <summary>
         /// Writes a value as an inline literal with no parameters. Numbers are quoted strings with
-        /// the decimal comma turned into a point, for example 3,5 becomes '3.5'. Dates use
-        /// "yyyy-MM-dd HH:mm:ss" inside quotes. A byte array gives null, not SQL text.
+        /// the decimal comma turned into a point, for example 3,5 becomes '3.5'. Bools are 1 or 0.
+        /// Dates use "yyyy-MM-dd HH:mm:ss" inside TO_TIMESTAMP. A byte array gives null, not SQL
+        /// text.
         /// </summary>
         public override string GetValueString(object value)
         {
@@ -1187,11 +1195,15 @@ namespace DbAccess.DbSpecific.Oracle
                 case "Int64":
                 case "Decimal":
                 case "Double":
+                case "Single":
                 case "Float":
                     retVal = this.GetSqlString(value.ToString()).Replace(',', '.');
                     break;
+                case "Boolean":
+                    retVal = (bool)value ? "1" : "0";
+                    break;
                 case "DateTime":
-                    retVal = GetSqlString(((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss"));
+                    retVal = "TO_TIMESTAMP(" + GetSqlString(((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss")) + ",'YYYY.MM.DD HH24:MI:SS')";
                     break;
                 case "TimeSpan":
                     retVal = ((TimeSpan)value).Ticks.ToString();

@@ -32,8 +32,8 @@ namespace DbAccess.DbSpecific.Oracle
         //uniqueKeyName is limited to 29 chars maximum
         protected override string GetUniqueKeyConstraint(string uniqueKeyName, List<string> columns)
         {
-            // Each column gets its own single-column UNIQUE constraint, all under the same name.
-            // An empty column list leaves sql empty and the Remove below throws.
+            // One UNIQUE constraint over all the columns, under the given name. An empty column
+            // list leaves sql empty and the Remove below throws.
             string sql = string.Empty;
 
             foreach (string column in columns)
@@ -48,18 +48,18 @@ namespace DbAccess.DbSpecific.Oracle
                 }
 
                 //create the string
-                sql += "CONSTRAINT " + uniqueKeyName + " UNIQUE(" + Database.Enquote(column) + "),";
+                sql += Database.Enquote(column) + ",";
             }
 
             //remove last comma
-            sql = sql.Remove(sql.Length - 1, 1);
+            sql = "CONSTRAINT " + uniqueKeyName + " UNIQUE(" + sql.Remove(sql.Length - 1, 1) + ")";
     
             return sql;
         }
 
         /// <summary>
-        /// One PRIMARY KEY constraint per column, each under a fresh random name. An empty list
-        /// throws on the Remove below.
+        /// One PRIMARY KEY constraint over all the columns, under a fresh random name. An empty
+        /// list throws on the Remove below.
         /// </summary>
         protected override string GetPrimaryKeyContraint(List<string> columns)
         {
@@ -67,10 +67,10 @@ namespace DbAccess.DbSpecific.Oracle
 
             foreach (string column in columns)
             {
-                sql += "CONSTRAINT " + GenerateConstraintString() + " PRIMARY KEY(" + Database.Enquote(column) + "),";
+                sql += Database.Enquote(column) + ",";
             }
 
-            sql = sql.Remove(sql.Length - 1, 1);
+            sql = "CONSTRAINT " + GenerateConstraintString() + " PRIMARY KEY(" + sql.Remove(sql.Length - 1, 1) + ")";
 
             return sql;
         }
@@ -93,24 +93,22 @@ namespace DbAccess.DbSpecific.Oracle
         protected override string GetForeignKeyConstraint(string fkeyName, List<KeyValuePair<string,DbForeignKeyAttribute>> columns)
         {
             string sql = string.Empty;
+            string baseColumns = string.Empty;
 
             foreach (KeyValuePair<string, DbForeignKeyAttribute> prop in columns)
             {
-                // Every column points at the base table and column of the first entry only; later
-                // entries' BaseTable and BaseColumn are not read.
-                sql += "CONSTRAINT " + fkeyName + " FOREIGN KEY (" + Database.Enquote(prop.Key) + ") REFERENCES " + Database.Enquote(columns[0].Value.BaseTable) + "(" + Database.Enquote(columns[0].Value.BaseColumn) + "),";
+                // The referenced table comes from the first entry; columns and base columns pair
+                // up by position.
+                sql += Database.Enquote(prop.Key) + ",";
+                baseColumns += Database.Enquote(prop.Value.BaseColumn) + ",";
             }
-            sql = sql.Remove(sql.Length - 1, 1);
+            sql = "CONSTRAINT " + fkeyName + " FOREIGN KEY (" + sql.Remove(sql.Length - 1, 1) + ") REFERENCES " + Database.Enquote(columns[0].Value.BaseTable) + "(" + baseColumns.Remove(baseColumns.Length - 1, 1) + ")";
 
-            // Cascade options also come from the first entry alone and are appended once after the
-            // whole constraint list.
+            // The cascade option comes from the first entry. Oracle has no ON UPDATE clause, so
+            // CascadeOnUpdate is not written.
             if (columns[0].Value.CascadeOnDelete)
             {
                 sql += " ON DELETE CASCADE";
-            }
-            if (columns[0].Value.CascadeOnUpdate)
-            {
-                sql += " ON UPDATE CASCADE";
             }
 
             return sql;
@@ -136,8 +134,7 @@ namespace DbAccess.DbSpecific.Oracle
                 //if nullable
                 if (type2.Name.Equals("Nullable`1"))
                 {
-                    // Nullable value types map to the same column type as their underlying type. A
-                    // Nullable of any type not listed here adds no column at all.
+                    // Nullable value types map to the same column type as their underlying type.
                     if (type2.Equals(typeof(Nullable<DateTime>)))
                     {
                         sql.Append(GetColumnDefinition("DateTime", dbColumn, pi) + ",");
@@ -164,9 +161,7 @@ namespace DbAccess.DbSpecific.Oracle
                     }
                     else if (type2.Equals(typeof(Nullable<Single>)))
                     {
-                        // Single is passed as "Float", which GetColumnDefinition has no case for,
-                        // so it throws NotImplementedException.
-                        sql.Append(GetColumnDefinition("Float", dbColumn, pi) + ",");
+                        sql.Append(GetColumnDefinition("Single", dbColumn, pi) + ",");
                     }
                     else if (type2.Equals(typeof(Nullable<Double>)))
                     {
@@ -179,6 +174,10 @@ namespace DbAccess.DbSpecific.Oracle
                     else if (type2.Equals(typeof(Nullable<TimeSpan>)))
                     {
                         sql.Append(GetColumnDefinition("TimeSpan", dbColumn, pi) + ",");
+                    }
+                    else
+                    {
+                        sql.Append(GetColumnDefinition(GetColumnTypeName(type2), dbColumn, pi) + ",");
                     }
                 }
                 else if (IsDbMapping(type2))
@@ -335,10 +334,9 @@ namespace DbAccess.DbSpecific.Oracle
                 case "Boolean":
                     sql += "NUMBER(1,0)";
                     break;
+                case "Single":
                 case "Double":
-                    // Double is stored with only two decimal places, so e.g. 1.2345 comes back as
-                    // 1.23.
-                    sql += "DECIMAL(24,2)";
+                    sql += "FLOAT";
                     break;
                 case "Decimal":
                     sql += "DECIMAL(24,2)";

@@ -44,7 +44,7 @@ namespace DbAccess.DbSpecific.Oracle
                 int.TryParse(ConnectionTimeout, out timeout);
 
                 return
-                    $"User Id={UserID}; Password={Password}; POOLING=true; {(timeout > 0 ? "Connection Lifetime=" + ConnectionTimeout + ";Connection Timeout=" + ConnectionTimeout + "; " : string.Empty)}incr pool size=10; Data Source=(DESCRIPTION=(ADDRESS=(PROTOCOL=TCP)(HOST={source}){(!string.IsNullOrEmpty(port) ? "(PORT=" + port + ")" : string.Empty)})(CONNECT_DATA=(SID={SID}){(!string.IsNullOrEmpty(ServiceName) ? "\n(SERVICE_NAME=" + ServiceName + ")" : string.Empty)}));";
+                    $"User Id={UserID}; Password={Password}; POOLING=true; {(timeout > 0 ? "Connection Lifetime=" + ConnectionTimeout + ";Connection Timeout=" + ConnectionTimeout + "; " : string.Empty)}incr pool size=10; Data Source=(DESCRIPTION=(ADDRESS=(PROTOCOL=TCP)(HOST={source}){(!string.IsNullOrEmpty(port) ? "(PORT=" + port + ")" : string.Empty)})(CONNECT_DATA={(!string.IsNullOrEmpty(SID) ? "(SID=" + SID + ")" : string.Empty)}{(!string.IsNullOrEmpty(ServiceName) ? "\n(SERVICE_NAME=" + ServiceName + ")" : string.Empty)}));";
             }
         }
     }
