@@ -74,13 +74,12 @@ namespace DbAccess.DbSpecific.Access
                     returnValue = GetSqlString(value.ToString());
                     break;
                 case "Decimal":
-                case "Float":
+                case "Single":
                 case "Double":
-                    // The current culture decides the decimal separator; the dot is swapped for a
-                    // comma so the literal is read as a floating-point number rather than as
-                    // Currency, e.g. 3.5 becomes '3,5'. The nullable float, double and decimal
-                    // branches below swap the other way.
-                    returnValue = GetSqlString(value.ToString()).Replace('.', ','); // wenn mit Punkt, dann als Fließkommzahl und NICHT als Currency erkannt
+                    // The current culture decides the decimal separator; a comma is swapped for a
+                    // dot so the literal is read as a floating-point number rather than as
+                    // Currency, e.g. 3,5 becomes '3.5', as in the nullable branches below.
+                    returnValue = GetSqlString(value.ToString()).Replace(',', '.'); // wenn mit Punkt, dann als Fließkommzahl und NICHT als Currency erkannt
                     break;
                 case "Boolean":
                     // Booleans become the digits 1 and 0 here, while the nullable bool branch

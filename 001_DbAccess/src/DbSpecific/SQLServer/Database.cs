@@ -96,6 +96,7 @@ namespace DbAccess.DbSpecific.SQLServer
 		{
 			if (((DbConnection)Connection).ServerVersion != null)
 			{
+				int inserted = 0;
 				try
 				{
 					if (valuesCollection != null && !valuesCollection.Any())
@@ -105,13 +106,14 @@ namespace DbAccess.DbSpecific.SQLServer
 
 					foreach (var item in valuesCollection)
 					{
-						string newSqlStatement = " INTO " + Enquote(tableName) + " ( " + GetSqlColumnString(item.Columns) +
+						string newSqlStatement = " INTO " + Enquote(database, tableName) + " ( " + GetSqlColumnString(item.Columns) +
 						                         ") VALUES(" + GetSqlValueString(item, 0, info) + ") ";
 
 						statement.Add(newSqlStatement);
 
 						string sql = "INSERT " + String.Join(" ", statement);
 						ExecuteNonQuery(sql);
+						inserted++;
 
 						statement.Clear();
 						_command.Parameters.Clear();
@@ -130,7 +132,7 @@ namespace DbAccess.DbSpecific.SQLServer
 				{
 					try
 					{
-						foreach (var item in valuesCollection)
+						foreach (var item in valuesCollection.Skip(inserted))
 						{
 							InsertInto(database, tableName, item);
 						}
@@ -178,6 +180,8 @@ namespace DbAccess.DbSpecific.SQLServer
 		/// <param name="tableName">Table name.</param>
 		public override string Enquote(string dbName, string tableName)
 		{
+			if (string.IsNullOrEmpty(dbName))
+				return Enquote(tableName);
 			if (tableName.StartsWith("dbo."))
 			{
 				tableName = tableName.Substring(4);
@@ -219,7 +223,7 @@ namespace DbAccess.DbSpecific.SQLServer
 				return base.TableExists(dbName, tableName);
 			try
 			{
-				_command.CommandText = "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_CATALOG= @table_catalog" +
+				_command.CommandText = "SELECT COUNT(*) FROM " + EnquoteNameWithEscape(dbName) + ".INFORMATION_SCHEMA.TABLES WHERE TABLE_CATALOG= @table_catalog" +
 				                       " AND TABLE_NAME= @table_name";
 				_command.Parameters.Clear();
 				_command.Parameters.Add(new SqlParameter("TABLE_CATALOG", dbName));
@@ -269,7 +273,7 @@ namespace DbAccess.DbSpecific.SQLServer
 			try
 			{
 				_command.CommandText =
-					"SELECT COUNT(*) FROM information_schema.routines WHERE routine_type = N'PROCEDURE' " +
+					"SELECT COUNT(*) FROM " + EnquoteNameWithEscape(dbName) + ".information_schema.routines WHERE routine_type = N'PROCEDURE' " +
 					"AND routine_catalog = @routine_catalog" +
 					" AND routine_name = @procedure_name";
 				_command.Parameters.Clear();
@@ -318,7 +322,7 @@ namespace DbAccess.DbSpecific.SQLServer
 		{
 			if (ProcedureExists(dbName, procedureName))
 			{
-				ExecuteNonQuery("DROP PROCEDURE " + Enquote(dbName, procedureName));
+				ExecuteNonQuery("EXEC " + EnquoteNameWithEscape(dbName) + "..sp_executesql N" + GetSqlString("DROP PROCEDURE " + Enquote(procedureName)));
 			}
 		}
 
@@ -379,7 +383,7 @@ namespace DbAccess.DbSpecific.SQLServer
 		{
 			try
 			{
-				return GetColumnStringValues("SELECT name FROM sysobjects WHERE type='U'");
+				return GetColumnStringValues("SELECT name FROM " + EnquoteNameWithEscape(dbName) + "..sysobjects WHERE type='U'");
 			}
 			catch (Exception e)
 			{
@@ -625,10 +629,14 @@ namespace DbAccess.DbSpecific.SQLServer
 				case "Byte[]":
 					s = null;
 					break;
+				case "Boolean":
+					s = (bool)value ? "1" : "0";
+					break;
 				case "DateTime":
 					s = GetSqlString(((DateTime)SafeDateValue(value)).ToString("yyyy-MM-ddTHH:mm:ss"));
 					break;
 				case "Double":
+				case "Single":
 				case "Float":
 				case "Decimal":
 					s = GetSqlString(value.ToString()).Replace(',', '.');
@@ -781,11 +789,16 @@ namespace DbAccess.DbSpecific.SQLServer
 				Connection.ChangeDatabase(dbName);
 			}
 
-			ExecuteNonQuery("sp_rename " + GetSqlString(tableName ?? string.Empty) + ", " + GetSqlString(newName ?? string.Empty));
-
-			if (currentDb != dbName)
+			try
 			{
-				Connection.ChangeDatabase(currentDb);
+				ExecuteNonQuery("sp_rename " + GetSqlString(tableName ?? string.Empty) + ", " + GetSqlString(newName ?? string.Empty));
+			}
+			finally
+			{
+				if (currentDb != dbName)
+				{
+					Connection.ChangeDatabase(currentDb);
+				}
 			}
 		}
 
@@ -952,7 +965,7 @@ namespace DbAccess.DbSpecific.SQLServer
 			List<string> indexNames = new List<string>();
 
 			using (IDataReader reader = ExecuteReader(string.Format("SELECT i.name FROM {0}.sys.tables t" +
-				" JOIN sys.indexes i ON t.object_id = i.object_id WHERE t.name = {1}", EnquoteNameWithEscape(dbName), GetSqlString(tableName ?? string.Empty))))
+				" JOIN {0}.sys.indexes i ON t.object_id = i.object_id WHERE t.name = {1}", EnquoteNameWithEscape(dbName), GetSqlString(tableName ?? string.Empty))))
 			{
 				while (reader.Read())
 				{
@@ -986,7 +999,7 @@ namespace DbAccess.DbSpecific.SQLServer
 		public override string GetProcedureDefinition(string dbName, string procedureName)
 		{
 			StringBuilder builder = new StringBuilder();
-			using (IDataReader reader = ExecuteReader(string.Format("EXEC sp_helptext {0}", GetSqlString(Enquote(dbName, procedureName)))))
+			using (IDataReader reader = ExecuteReader(string.Format("EXEC {0}..sp_helptext {1}", EnquoteNameWithEscape(dbName), GetSqlString(Enquote(procedureName)))))
 			{
 				while (reader.Read())
 				{
@@ -1046,7 +1059,7 @@ namespace DbAccess.DbSpecific.SQLServer
 		{
 			try
 			{
-				string statement = "CREATE TABLE IF NOT EXISTS " + Enquote(tableName) + " " + CreateTableFields(fields);
+				string statement = "IF OBJECT_ID(" + GetSqlString(Enquote(tableName)) + ", 'U') IS NULL CREATE TABLE " + Enquote(tableName) + " " + CreateTableFields(fields);
 				ExecuteNonQuery(statement);
 			}
 			catch (Exception e)
@@ -1066,7 +1079,7 @@ namespace DbAccess.DbSpecific.SQLServer
 		{
 			try
 			{
-				string statement = "CREATE TABLE IF NOT EXISTS " + Enquote(database, tableName) + " " +
+				string statement = "IF OBJECT_ID(" + GetSqlString(Enquote(database, tableName)) + ", 'U') IS NULL CREATE TABLE " + Enquote(database, tableName) + " " +
 				                   CreateTableFields(fields);
 				ExecuteNonQuery(statement);
 			}
@@ -1259,9 +1272,9 @@ namespace DbAccess.DbSpecific.SQLServer
 		public override void LoadCSVData(CsvInformation info)
 		{
 			var loadQuery =
-				" BULK INSERT TABLE " + (String.IsNullOrEmpty(info.Database) ? "" : Enquote(info.Database) + ".") + Enquote(info.TableName) + " FROM " +
-				   info.FileName + " CODEPAGE= " + info.Encoding + " FIELDTERMINATOR = '" +
-				   info.FieldSeperator + "' ROWTERMINATOR  ='" + info.LineSeperator + "' FIRSTROW = 1 KEEPIDENTITY";
+				" BULK INSERT " + Enquote(info.Database, info.TableName) + " FROM " +
+				   GetSqlString(info.FileName) + " WITH (CODEPAGE = '" + Encoding.GetEncoding(info.Encoding).CodePage + "', FIELDTERMINATOR = " +
+				   GetSqlString(info.FieldSeperator) + ", ROWTERMINATOR = " + GetSqlString(info.LineSeperator) + ", FIRSTROW = " + (info.IgnoreLines + 1) + ", KEEPIDENTITY)";
 
 			ExecuteNonQuery(loadQuery);
 		}
