@@ -37,6 +37,14 @@ namespace DbAccess.Tests
         [DbColumn("text")] public string Text { get; set; }
     }
 
+    [DbTable("extra")]
+    public class MapExtra
+    {
+        [DbColumn("id", AllowDbNull = false, AutoIncrement = true), DbPrimaryKey] public int Id { get; set; }
+        [DbColumn("kind")] public MapKind? Kind { get; set; }
+        [DbColumn("ratio")] public float? Ratio { get; set; }
+    }
+
     public class MappingTests
     {
         /// <summary>Both tables, with the group "Tools" saved.</summary>
@@ -71,6 +79,18 @@ namespace DbAccess.Tests
                 m.DropTableIfExists<MapItem>();
                 Assert.False(s.Db.TableExists("item"));
             }
+        }
+
+        [Fact]
+        public void NullableEnumAndFloatGetTheirColumns()
+        {
+            using var s = new TempSqlite();
+            var m = s.Db.DbMapping;
+            m.CreateTableIfNotExists<MapExtra>();
+            Assert.Equal(new[] { "id", "kind", "ratio" }, s.Db.GetColumnNames("extra"));
+            m.Save(new MapExtra { Kind = MapKind.Special, Ratio = 0.5f });
+            var back = m.Load<MapExtra>(1);
+            Assert.Equal((MapKind.Special, 0.5f), (back.Kind, back.Ratio));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using DbAccess.Exceptions;
@@ -40,6 +41,22 @@ namespace DbAccess.Tests
                 Assert.True(reader.Read());
                 Assert.Equal(expected, Db.DbValueToString(reader.GetValue(0)));
             }
+        }
+
+        /// <summary>Under a culture with a decimal comma a float is still written with a point, inline and in a row.</summary>
+        [Fact]
+        public void FloatKeepsItsPointUnderADecimalCommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(2.5, Convert.ToDouble(Db.ExecuteScalar("SELECT " + Db.GetValueString(2.5f)), CultureInfo.InvariantCulture));
+                Db.ExecuteNonQuery("CREATE TABLE f (x DOUBLE)");
+                Db.InsertInto("f", Row(("x", 2.5f)));
+                Assert.Equal(2.5, Convert.ToDouble(Db.ExecuteScalar("SELECT x FROM f")));
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         [Theory]

@@ -72,14 +72,14 @@ namespace DbAccess.Tests
         [Fact]
         public void GetColumnNamesAndInfos()
         {
-            Db.ExecuteNonQuery("CREATE TABLE c (id INT NOT NULL AUTO_INCREMENT PRIMARY KEY, name VARCHAR(40) DEFAULT 'x', at DATETIME, d DATE, blobby LONGBLOB, body TEXT, big BIGINT)");
-            Assert.Equal(new[] { "id", "name", "at", "d", "blobby", "body", "big" }, Db.GetColumnNames("c"));
+            Db.ExecuteNonQuery("CREATE TABLE c (id INT NOT NULL AUTO_INCREMENT PRIMARY KEY, name VARCHAR(40) DEFAULT 'x', at DATETIME, d DATE, blobby LONGBLOB, body TEXT, big BIGINT, ts TIMESTAMP NULL)");
+            Assert.Equal(new[] { "id", "name", "at", "d", "blobby", "body", "big", "ts" }, Db.GetColumnNames("c"));
             var infos = Db.GetColumnInfos("c").ToDictionary(c => c.Name);
             Assert.True(infos["id"].IsPrimaryKey && infos["id"].AutoIncrement && !infos["id"].AllowDBNull);
             Assert.Equal((DbColumnTypes.DbText, 40, "x", true), (infos["name"].Type, infos["name"].MaxLength, infos["name"].DefaultValue, infos["name"].AllowDBNull));
-            Assert.Equal(new[] { DbColumnTypes.DbDateTime, DbColumnTypes.DbDate, DbColumnTypes.DbBinary, DbColumnTypes.DbLongText, DbColumnTypes.DbBigInt },
-                         new[] { "at", "d", "blobby", "body", "big" }.Select(n => infos[n].Type));
-            Assert.Equal(7, Db.GetColumnCount("c"));
+            Assert.Equal(new[] { DbColumnTypes.DbDateTime, DbColumnTypes.DbDate, DbColumnTypes.DbBinary, DbColumnTypes.DbLongText, DbColumnTypes.DbBigInt, DbColumnTypes.DbDateTime },
+                         new[] { "at", "d", "blobby", "body", "big", "ts" }.Select(n => infos[n].Type));
+            Assert.Equal(8, Db.GetColumnCount("c"));
         }
 
         [Fact]

@@ -52,6 +52,8 @@ namespace DbAccess.Tests
             Assert.True(db.ProcedureExists("p_items"));
             Assert.True(db.ProcedureExists(maria.DbName, "p_items"));
             Assert.False(db.ProcedureExists("p_missing"));
+            db.SetHighTimeout();
+            Assert.Equal("99999", db.ExecuteScalar("SELECT @@session.net_read_timeout").ToString());
         }
 
         /// <summary>With UseODBC set, the settings are written under the keys the ODBC drivers read, also in a clone; unset, the engine's own keys return.</summary>

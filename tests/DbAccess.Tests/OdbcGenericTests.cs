@@ -120,6 +120,7 @@ namespace DbAccess.Tests
         [Theory]
         [InlineData(null, new[] { "1,a", "2,b", "3,c", "4,d" })]
         [InlineData("SQLite", new[] { "2,b", "3,c" })]
+        [InlineData("MsSQL", new[] { "2,b", "3,c" })]
         public void TextReaderFromTableWithChosenColumnsAndFilters(string serverName, string[] expected)
         {
             string file = SqliteFile();

@@ -21,6 +21,16 @@ namespace DbAccess.Tests
         }
 
         [Fact]
+        public void AutoIncrementColumnNumbersTheRows()
+        {
+            using var s = new TempSqlite();
+            s.Db.CreateTable("a", new[] { new DbColumnInfo { Name = "id", Type = DbColumnTypes.DbInt, IsPrimaryKey = true, AllowDBNull = false, AutoIncrement = true },
+                                          new DbColumnInfo { Name = "name", Type = DbColumnTypes.DbText } });
+            s.Db.InsertInto("a", new[] { Row("name", "x"), Row("name", "y") });
+            Assert.Equal(new[] { "1", "2" }, s.Db.GetColumnStringValues("SELECT id FROM a ORDER BY id"));
+        }
+
+        [Fact]
         public void DropClearRenameAndCopyStructure()
         {
             using var s = new TempSqlite().WithTable();

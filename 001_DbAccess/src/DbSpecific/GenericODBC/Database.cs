@@ -339,22 +339,14 @@ namespace DbAccess.DbSpecific.GenericODBC
             DbAccess.DbSpecific.SQLServer.Database sql
                 = new DbAccess.DbSpecific.SQLServer.Database((DbConfig)dbConfig.Clone());
             StringBuilder sbColumnList = new StringBuilder();
-            // Logic is reversed from the other servers: null columns list every table column,
-            // while a given list selects *.
-            if (columns == null)
+            // Null columns list every table column, like the other servers.
+            foreach (var item in columns ?? tableInfo.Columns)
             {
-                foreach (var item in tableInfo.Columns)
+                if (sbColumnList.Length > 0)
                 {
-                    if (sbColumnList.Length > 0)
-                    {
-                        sbColumnList.Append(',');
-                    }
-                    sbColumnList.Append(sql.EnquoteNameWithEscape(item.Name));
+                    sbColumnList.Append(',');
                 }
-            }
-            else
-            {
-                sbColumnList.Append("*");
+                sbColumnList.Append(sql.EnquoteNameWithEscape(item.Name));
             }
             sbColumnList.Append(" FROM ");
             StringBuilder sbFullName = new StringBuilder();

@@ -248,7 +248,7 @@ namespace DbAccess.DbSpecific.MySQL
                 // When the current culture writes 1.5 as "1,5", the comma is replaced, giving the
                 // literal '1.5'. A culture that uses commas as group separators would also have
                 // them turned into dots.
-                case "Float":
+                case "Single":
                 case "Double":
                 case "Decimal":
                     result = GetSqlString(value.ToString()).Replace(',', '.');
@@ -422,7 +422,7 @@ namespace DbAccess.DbSpecific.MySQL
                 case "String":
                     result = GetSqlString(value.ToString());
                     break;
-                case "Float":
+                case "Single":
                 case "Double":
                 case "Decimal":
                     // Same rule as the parameter variant: a culture comma becomes a dot, so 2,25
@@ -683,7 +683,7 @@ namespace DbAccess.DbSpecific.MySQL
                     }
                     // Type detection uses prefix matching, so order matters. "datetime" must be
                     // tested before "date", or datetime columns would be classified as dates.
-                    if (column.OriginalType.StartsWith("datetime"))
+                    if (column.OriginalType.StartsWith("datetime") || column.OriginalType.StartsWith("timestamp"))
                     {
                         column.Type = DbColumnTypes.DbDateTime;
                     }
@@ -926,7 +926,7 @@ namespace DbAccess.DbSpecific.MySQL
 
         public override void SetHighTimeout() {
             // Both timeouts are raised for the current session only, on the base connection.
-            new MySqlCommand("set net_write_timeout=99999; set net_read_timeout=99999", (MySqlConnection)base.Connection).ExecuteNonQuery();
+            ExecuteNonQuery("set net_write_timeout=99999, net_read_timeout=99999");
         }
 
         public override string PrepareCreateFromSelect(string dbNameFrom, string tableNameFrom, string selection, string dbNameCreate, string tableNameCreate)

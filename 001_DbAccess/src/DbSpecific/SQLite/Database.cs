@@ -432,7 +432,7 @@ namespace DbAccess.DbSpecific.SQLite
             {
                 sb.Append(CreateTableField(field) + ",");
 
-                if (field.IsPrimaryKey)
+                if (field.IsPrimaryKey && !field.AutoIncrement)
                 {
                     primaryFields.Add(field.Name);
                 }
@@ -513,8 +513,8 @@ namespace DbAccess.DbSpecific.SQLite
 
             if (field.AutoIncrement == true)
             {
-                // The keyword is appended exactly as written here.
-                value += "AUTO_INCREMENT ";
+                // SQLite numbers only an inline INTEGER PRIMARY KEY, so the key is written here.
+                value += "PRIMARY KEY AUTOINCREMENT ";
             }
 
             if (field.HasDefaultValue == true)

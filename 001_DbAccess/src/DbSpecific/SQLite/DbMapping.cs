@@ -9,8 +9,8 @@ namespace DbAccess.DbSpecific.SQLite {
         public DbMapping(IDatabase database) : base(database) { }
 
         /// <summary>
-        /// Maps a CLR type name to a SQLite storage class; any name not listed, "Float" included,
-        /// throws NotImplementedException.
+        /// Maps a CLR type name to a SQLite storage class; any name not listed throws
+        /// NotImplementedException.
         /// </summary>
         protected override string GetColumnDefinition(string typeName, DbColumnAttribute dbColumn, PropertyInfo pi) {
             string newColumn = Database.Enquote(dbColumn.Name) + " ";
@@ -29,6 +29,7 @@ namespace DbAccess.DbSpecific.SQLite {
                 case "Boolean":
                     newColumn += "INTEGER";
                     break;
+                case "Float":
                 case "Double":
                 case "Decimal":
                     newColumn += "NUMERIC";
@@ -113,6 +114,8 @@ namespace DbAccess.DbSpecific.SQLite {
                         builder.Append(GetColumnDefinition("Decimal", dbColumn, pi) + ",");
                     } else if (t.Equals(typeof(TimeSpan?))) {
                         builder.Append(GetColumnDefinition("TimeSpan", dbColumn, pi) + ",");
+                    } else {
+                        builder.Append(GetColumnDefinition(GetColumnTypeName(t), dbColumn, pi) + ",");
                     }
                 } else if (IsDbMapping(t)) { // ...ist ein DbMapping
                     builder.Append(GetColumnDefinition("DbMappingKey", dbColumn, pi) + ",");
