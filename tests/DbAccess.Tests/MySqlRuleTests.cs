@@ -81,9 +81,9 @@ namespace DbAccess.Tests
         }
 
         [Fact]
-        public void GetColumnInfosOfAMissingTableIsNull()
+        public void GetColumnInfosOfAMissingTableThrows()
         {
-            Assert.Null(Db.GetColumnInfos("missing"));
+            Assert.ThrowsAny<Exception>(() => Db.GetColumnInfos("missing"));
         }
 
         [Fact]

@@ -78,10 +78,9 @@ namespace DbAccess.Structures
 			}
 			set
 			{
-				_dbType = value;
 				// Replacing the builder drops any host, user or port values held by the previous
 				// one, so set DbType before the other fields.
-				InitWithType(_dbType); //Change the Builder with given DbType!
+				InitWithType(value); //Change the Builder with given DbType!
 			}
 		}
 
@@ -290,7 +289,7 @@ namespace DbAccess.Structures
 			// DbTemplate is not carried over.
 			return new DbConfig(DbType)
 			{
-				UseODBC = UseODBC,
+				UseODBC = _useODBC,
 				Hostname = Hostname,
 				DbName = DbName,
 				Username = Username,

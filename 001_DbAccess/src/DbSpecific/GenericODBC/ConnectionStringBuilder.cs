@@ -129,12 +129,14 @@ namespace DbAccess.DbSpecific.GenericODBC
 
         public void AddParam(string paramName, string caption, ConnectionStringParamType type)
         {
-            _params.Add(new ConnectionStringParam
+            var param = new ConnectionStringParam
             {
                 Name = paramName,
                 Caption= caption,
                 Type = type
-            });
+            };
+            param.PropertyChanged += param_PropertyChanged;
+            _params.Add(param);
         }
 
         public void SetTemplateParams(IEnumerable<IConnectionStringParam> templateParams)

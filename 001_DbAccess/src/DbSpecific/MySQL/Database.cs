@@ -67,7 +67,7 @@ namespace DbAccess.DbSpecific.MySQL
         public override bool TableExists(string dbName, string tableName)
         {
             if (this.DbConfig.UseODBC)
-                return base.TableExists(tableName);
+                return base.TableExists(dbName, tableName);
 
             // SHOW TABLES names its result column "Tables_in_" plus the database name, so that
             // column is built from dbName. The table name is escaped and embedded as a literal,
@@ -154,7 +154,7 @@ namespace DbAccess.DbSpecific.MySQL
             .Replace(Convert.ToString('\u00C3') + Convert.ToString('\u009C'), "Ü")
             .Replace(Convert.ToString('\u00C3') + Convert.ToString('\u0153'), "Ü")
             .Replace(Convert.ToString('\u00C3') + Convert.ToString('\u00BC'), "ü")
-            .Replace(Convert.ToString('\u00C3') + Convert.ToString('\u0083'), "ß")
+            .Replace(Convert.ToString('\u00C3') + Convert.ToString('\u0178'), "ß")
             .Replace(Convert.ToString('\u00C3') + Convert.ToString('\u009F'), "ß");
         }
 
@@ -769,9 +769,9 @@ namespace DbAccess.DbSpecific.MySQL
             }
             catch (Exception)
             {
-                // Any error, including a parse failure in the type suffixes above, ends in null
+                // Any error, including a parse failure in the type suffixes above, is passed on
                 // rather than a partial list.
-                return null;
+                throw;
             }
             finally
             {

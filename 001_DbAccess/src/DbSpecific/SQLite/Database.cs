@@ -272,8 +272,8 @@ namespace DbAccess.DbSpecific.SQLite
                 case "Nullable`1":
                     throw new NotImplementedException("Type not implemented.");
                 default:
-                    // Unknown types are returned unquoted.
-                    return value.ToString();
+                    // Unknown types are returned as quoted text.
+                    return GetSqlString(value.ToString());
             }
         }
 
