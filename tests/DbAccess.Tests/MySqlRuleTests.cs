@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using DbAccess.Exceptions;
@@ -42,6 +43,22 @@ namespace DbAccess.Tests
             }
         }
 
+        /// <summary>Under a culture with a decimal comma a float is still written with a point, inline and in a row.</summary>
+        [Fact]
+        public void FloatKeepsItsPointUnderADecimalCommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(2.5, Convert.ToDouble(Db.ExecuteScalar("SELECT " + Db.GetValueString(2.5f)), CultureInfo.InvariantCulture));
+                Db.ExecuteNonQuery("CREATE TABLE f (x DOUBLE)");
+                Db.InsertInto("f", Row(("x", 2.5f)));
+                Assert.Equal(2.5, Convert.ToDouble(Db.ExecuteScalar("SELECT x FROM f")));
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
         [Theory]
         [InlineData("a'b\\c")]
         public void InlineStringLiteralsAreEscaped(string text)
@@ -64,9 +81,9 @@ namespace DbAccess.Tests
         }
 
         [Fact]
-        public void GetColumnInfosOfAMissingTableIsNull()
+        public void GetColumnInfosOfAMissingTableThrows()
         {
-            Assert.Null(Db.GetColumnInfos("missing"));
+            Assert.ThrowsAny<Exception>(() => Db.GetColumnInfos("missing"));
         }
 
         [Fact]

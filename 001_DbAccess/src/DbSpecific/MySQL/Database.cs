@@ -67,7 +67,7 @@ namespace DbAccess.DbSpecific.MySQL
         public override bool TableExists(string dbName, string tableName)
         {
             if (this.DbConfig.UseODBC)
-                return base.TableExists(tableName);
+                return base.TableExists(dbName, tableName);
 
             // SHOW TABLES names its result column "Tables_in_" plus the database name, so that
             // column is built from dbName. The table name is escaped and embedded as a literal,
@@ -154,7 +154,7 @@ namespace DbAccess.DbSpecific.MySQL
             .Replace(Convert.ToString('\u00C3') + Convert.ToString('\u009C'), "Ü")
             .Replace(Convert.ToString('\u00C3') + Convert.ToString('\u0153'), "Ü")
             .Replace(Convert.ToString('\u00C3') + Convert.ToString('\u00BC'), "ü")
-            .Replace(Convert.ToString('\u00C3') + Convert.ToString('\u0083'), "ß")
+            .Replace(Convert.ToString('\u00C3') + Convert.ToString('\u0178'), "ß")
             .Replace(Convert.ToString('\u00C3') + Convert.ToString('\u009F'), "ß");
         }
 
@@ -248,7 +248,7 @@ namespace DbAccess.DbSpecific.MySQL
                 // When the current culture writes 1.5 as "1,5", the comma is replaced, giving the
                 // literal '1.5'. A culture that uses commas as group separators would also have
                 // them turned into dots.
-                case "Float":
+                case "Single":
                 case "Double":
                 case "Decimal":
                     result = GetSqlString(value.ToString()).Replace(',', '.');
@@ -422,7 +422,7 @@ namespace DbAccess.DbSpecific.MySQL
                 case "String":
                     result = GetSqlString(value.ToString());
                     break;
-                case "Float":
+                case "Single":
                 case "Double":
                 case "Decimal":
                     // Same rule as the parameter variant: a culture comma becomes a dot, so 2,25
@@ -683,7 +683,7 @@ namespace DbAccess.DbSpecific.MySQL
                     }
                     // Type detection uses prefix matching, so order matters. "datetime" must be
                     // tested before "date", or datetime columns would be classified as dates.
-                    if (column.OriginalType.StartsWith("datetime"))
+                    if (column.OriginalType.StartsWith("datetime") || column.OriginalType.StartsWith("timestamp"))
                     {
                         column.Type = DbColumnTypes.DbDateTime;
                     }
@@ -769,9 +769,9 @@ namespace DbAccess.DbSpecific.MySQL
             }
             catch (Exception)
             {
-                // Any error, including a parse failure in the type suffixes above, ends in null
+                // Any error, including a parse failure in the type suffixes above, is passed on
                 // rather than a partial list.
-                return null;
+                throw;
             }
             finally
             {
@@ -926,7 +926,7 @@ namespace DbAccess.DbSpecific.MySQL
 
         public override void SetHighTimeout() {
             // Both timeouts are raised for the current session only, on the base connection.
-            new MySqlCommand("set net_write_timeout=99999; set net_read_timeout=99999", (MySqlConnection)base.Connection).ExecuteNonQuery();
+            ExecuteNonQuery("set net_write_timeout=99999, net_read_timeout=99999");
         }
 
         public override string PrepareCreateFromSelect(string dbNameFrom, string tableNameFrom, string selection, string dbNameCreate, string tableNameCreate)
