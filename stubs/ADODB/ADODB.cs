@@ -139,6 +139,7 @@ namespace ADODB
         bool EOF { get; }
         Fields Fields { get; }
         void MoveNext();
+        void Close();
     }
 
     /// <summary>

@@ -26,7 +26,8 @@ namespace DbAccess.Tests
                 conn.Open();
                 foreach (var sql in new[] {
                     "CREATE TABLE items (id INTEGER NOT NULL, name VARCHAR(20) NOT NULL, price DOUBLE, made DATETIME, data BLOB, flag BOOLEAN)",
-                    "CREATE TABLE notes (id INTEGER, text VARCHAR(50), big BIGINT)",
+                    "CREATE TABLE notes (id INTEGER, text VARCHAR(50), big BIGINT, small SMALLINT)",
+                    "INSERT INTO notes (id, small) VALUES (7, 5)",
                     "INSERT INTO items VALUES (1, 'a', 1.5, '2020-01-02 03:04:05', NULL, 1), (2, 'b', 2.5, NULL, NULL, 0), (3, 'c', 3.5, NULL, NULL, 1)" })
                     new OdbcCommand(sql, conn).ExecuteNonQuery();
             }
@@ -130,6 +131,66 @@ namespace DbAccess.Tests
             var all = ReadAll(_db.GetTextReaderFromTable(items));
             Assert.Equal(2, all.Count);
             Assert.Equal(6, all[0].Length);
+        }
+
+        [Fact]
+        public void IndexersIsDBNullAndGetCharsReadTheValuesOfTheCurrentRow()
+        {
+            using (var reader = _db.ExecuteReader("SELECT id, name, made FROM items WHERE id = 2"))
+            {
+                Assert.True(reader.Read());
+                Assert.Equal(2, reader[0]);
+                Assert.Equal("b", reader["name"]);
+                Assert.False(reader.IsDBNull(1));
+                Assert.True(reader.IsDBNull(2));
+                var chars = new char[1];
+                Assert.Equal(1, reader.GetChars(1, 0, chars, 0, 1));
+                Assert.Equal('b', chars[0]);
+            }
+        }
+
+        [Theory]
+        [InlineData("GetByte", "SELECT small FROM notes", 5)]
+        [InlineData("GetInt32", "SELECT small FROM notes", 5)]
+        [InlineData("GetFloat", "SELECT small FROM notes", 5)]
+        [InlineData("GetInt64", "SELECT id FROM notes", 7)]
+        [InlineData("GetDecimal", "SELECT id FROM notes", 7)]
+        [InlineData("GetDouble", "SELECT id FROM notes", 7)]
+        [InlineData("GetDecimal", "SELECT price FROM items WHERE id = 1", 1.5)]
+        public void TypedGettersConvertTheValuesOfTheTypesTheyAccept(string getter, string sql, double expected)
+        {
+            using (var reader = _db.ExecuteReader(sql))
+            {
+                Assert.True(reader.Read());
+                Assert.Equal(expected, Convert.ToDouble(typeof(IDataRecord).GetMethod(getter).Invoke(reader, new object[] { 0 })));
+            }
+        }
+
+        [Fact]
+        public void OnMariaDbNextResultGoesOnToTheNextResultFromItsFirstRow()
+        {
+            using var maria = new OdbcMariaDb();
+            using (var conn = new OdbcConnection(maria.ConnectionString))
+            {
+                conn.Open();
+                new OdbcCommand("CREATE TABLE n (t TINYINT UNSIGNED, f FLOAT)", conn).ExecuteNonQuery();
+                new OdbcCommand("INSERT INTO n VALUES (7, 2.5)", conn).ExecuteNonQuery();
+            }
+            using var db = new AdoDatabase(new DbConfig("ADO") { ConnectionString = maria.ConnectionString + ";OPTION=67108864" });
+            using var reader = db.ExecuteReader("SELECT 'x'; SELECT t, f FROM n");
+            Assert.True(reader.Read());
+            Assert.True(reader.NextResult());
+            Assert.True(reader.Read());
+            Assert.Equal(7, reader.GetInt16(0));
+            Assert.Equal(2.5, reader.GetDouble(1));
+            Assert.False(reader.Read());
+            Assert.False(reader.NextResult());
+        }
+
+        [Fact]
+        public void ConstructionOnAnUnreachableDatabaseThrowsItsError()
+        {
+            Assert.Throws<OdbcException>(() => new AdoDatabase(new DbConfig("ADO") { ConnectionString = "Driver=SQLite3;Database=/nonexistent/dir/x.db" }));
         }
 
         [Fact]

@@ -29,6 +29,7 @@ namespace DbAccess.DbSpecific.ADO
             switch (dbColumnInfo.OriginalType)
             {
             case "3":
+            case "16":
             case "17":
                 dbColumnInfo.Type = DbColumnTypes.DbInt;
                 break;
@@ -40,7 +41,6 @@ namespace DbAccess.DbSpecific.ADO
                 dbColumnInfo.Type = DbColumnTypes.DbNumeric;
                 break;
             case "11":
-            case "16":
                 dbColumnInfo.Type = DbColumnTypes.DbBool;
                 break;
             case "20":

@@ -17,7 +17,7 @@ namespace DbAccess.DbSpecific.ADO
         {
             // The file is named after the table in the root of drive C. Passing false means any
             // earlier file of that name is overwritten, not appended to.
-            var file = new StreamWriter(@"C:\" + table.Name + ".txt", false);
+            using var file = new StreamWriter(@"C:\" + table.Name + ".txt", false);
             // This header describes the count lines only. The column lines written further down
             // carry four values instead of three.
             file.WriteLine("table;enum;count");
@@ -33,6 +33,7 @@ namespace DbAccess.DbSpecific.ADO
                 count++;
                 r.MoveNext();
             }
+            r.Close();
             // Each count line has the form "table;schema kind;count", using the enum name as the
             // middle value.
             file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaColumns.ToString() + ";" + count);
@@ -40,6 +41,7 @@ namespace DbAccess.DbSpecific.ADO
             // the provider rejects just leaves its line out, and the queries after it still run.
             try
             {
+                count = 0;
                 // All three restrictions are null, so the provider returns column rows for every
                 // table it can see, not just this one. Each row becomes one line in the file.
                 r = this.Connection.OpenSchema(SchemaEnum.adSchemaColumns, new object[] {
@@ -58,6 +60,7 @@ namespace DbAccess.DbSpecific.ADO
                         (r.Fields["COLUMN_NAME"].Value == null || String.IsNullOrEmpty(r.Fields["COLUMN_NAME"].Value.ToString()) ? String.Empty : r.Fields["COLUMN_NAME"].Value.ToString()));
                     r.MoveNext();
                 }
+                r.Close();
 
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaColumns.ToString() + ";" + count);
             }
@@ -67,12 +70,14 @@ namespace DbAccess.DbSpecific.ADO
             }
             try
             {
+                count = 0;
                 r = this.Connection.OpenSchema(SchemaEnum.adSchemaColumnPrivileges, new object[] { String.IsNullOrEmpty(table.Catalog) ? null : table.Catalog, String.IsNullOrEmpty(table.Schema) ? null : table.Schema, table.Name });
                 while (r.EOF == false)
                 {
                     count++;
                     r.MoveNext();
                 }
+                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaColumnPrivileges.ToString() + ";" + count);
             }
             catch (Exception)
@@ -88,6 +93,7 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
+                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaColumnsDomainUsage.ToString() + ";" + count);
             }
             catch (Exception)
@@ -103,6 +109,7 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
+                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaConstraintColumnUsage.ToString() + ";" + count);
             }
             catch (Exception)
@@ -118,6 +125,7 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
+                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaDimensions.ToString() + ";" + count);
             }
             catch (Exception)
@@ -136,6 +144,7 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
+                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaKeyColumnUsage.ToString() + ";" + count);
             }
             catch (Exception)
@@ -154,6 +163,7 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
+                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaTables.ToString() + ";" + count);
             }
             catch (Exception)
@@ -169,6 +179,7 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
+                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaViewColumnUsage.ToString() + ";" + count);
             }
             catch (Exception)
@@ -188,6 +199,7 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
+                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaStatistics.ToString() + ";" + count);
             }
             catch (Exception)
@@ -208,6 +220,7 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
+                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaSQLLanguages.ToString() + ";" + count);
             }
             catch (Exception)
@@ -226,6 +239,7 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
+                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaProcedureColumns.ToString() + ";" + count);
             }
             catch (Exception)
@@ -244,6 +258,7 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
+                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaMembers.ToString() + ";" + count);
             }
             catch (Exception)

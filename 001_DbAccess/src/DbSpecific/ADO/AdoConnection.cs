@@ -98,20 +98,21 @@ namespace DbAccess.DbSpecific.ADO
         public IEnumerable<DbTableInfo> GetTableList()
         {
             var tableList = new List<DbTableInfo>();
-            // Each row is read in the order catalog, schema, name, type, description, and a null
-            // field stays null rather than becoming an empty string.
+            // Each row is read in the order catalog, schema, name, type, description, and a database
+            // null field stays null rather than becoming an empty string.
             var recordSetTables = (_Recordset)Connection.OpenSchema(
                                         SchemaEnum.adSchemaTables);
             while (!recordSetTables.EOF)
             {
                 tableList.Add(new DbTableInfo(
-                                    recordSetTables.Fields["TABLE_CATALOG"].Value == null ? null : recordSetTables.Fields["TABLE_CATALOG"].Value.ToString(),
-                                    recordSetTables.Fields["TABLE_SCHEMA"].Value == null ? null : recordSetTables.Fields["TABLE_SCHEMA"].Value.ToString(),
-                                    recordSetTables.Fields["TABLE_NAME"].Value == null ? null : recordSetTables.Fields["TABLE_NAME"].Value.ToString(),
-                                    recordSetTables.Fields["TABLE_TYPE"].Value == null ? null : recordSetTables.Fields["TABLE_TYPE"].Value.ToString(),
-                                    recordSetTables.Fields["DESCRIPTION"].Value == null ? null : recordSetTables.Fields["DESCRIPTION"].Value.ToString()));
+                                    recordSetTables.Fields["TABLE_CATALOG"].Value is DBNull ? null : recordSetTables.Fields["TABLE_CATALOG"].Value.ToString(),
+                                    recordSetTables.Fields["TABLE_SCHEMA"].Value is DBNull ? null : recordSetTables.Fields["TABLE_SCHEMA"].Value.ToString(),
+                                    recordSetTables.Fields["TABLE_NAME"].Value is DBNull ? null : recordSetTables.Fields["TABLE_NAME"].Value.ToString(),
+                                    recordSetTables.Fields["TABLE_TYPE"].Value is DBNull ? null : recordSetTables.Fields["TABLE_TYPE"].Value.ToString(),
+                                    recordSetTables.Fields["DESCRIPTION"].Value is DBNull ? null : recordSetTables.Fields["DESCRIPTION"].Value.ToString()));
                 recordSetTables.MoveNext();
             }
+            recordSetTables.Close();
 
             return tableList;
         }
@@ -134,6 +135,7 @@ namespace DbAccess.DbSpecific.ADO
                 table.Columns.Add(GetColumnInfo(columns));
                 columns.MoveNext();
             }
+            columns.Close();
 
             // As observed in certain versions of 
             // "Microsoft.Jet.OLEDB.4.0", 
@@ -157,6 +159,7 @@ namespace DbAccess.DbSpecific.ADO
                     }
                     columns.MoveNext();
                 }
+                columns.Close();
             }
 
         }

@@ -94,13 +94,12 @@ namespace DbAccess.DbSpecific.ADO
             get 
             {
                 // The match compares names with case-sensitive string.Equals and returns the
-                // ADODB.Field object itself, not its value. Null means no field has that exact
-                // name.
+                // field's value in the current row. Null means no field has that exact name.
                 foreach (ADODB.Field field in RecordSet.Fields) 
                 {
                     if (field.Name.Equals(name)) 
                     {
-                        return field;
+                        return field.Value;
                     }
                 }
                 return null;
@@ -109,9 +108,8 @@ namespace DbAccess.DbSpecific.ADO
 
         public object this[int i]
         {
-            // This returns the ADODB.Field at index i, not its value, the same as the name
-            // indexer.
-            get { return RecordSet.Fields[i]; }
+            // This returns the value of the ADODB.Field at index i, the same as the name indexer.
+            get { return RecordSet.Fields[i].Value; }
         }
 
         /// <summary>
@@ -174,16 +172,18 @@ namespace DbAccess.DbSpecific.ADO
         {
             object output = null;
             // The value returned through output becomes RecordsAffected. A null output converts to
-            // 0, so NextResult then returns false.
-            RecordSet.NextRecordset(out output);
+            // 0.
+            ADODB.Recordset next = RecordSet.NextRecordset(out output);
             System.IFormatProvider provider = new System.Globalization.NumberFormatInfo();
             RecordsAffected = System.Convert.ToInt32(output,provider);
-            // The result is judged by the affected-record count alone. A following result that
-            // reports zero affected records is treated as no further result.
-            if (RecordsAffected == 0) 
+            // No next recordset means no further result; otherwise the reader goes on with it,
+            // and its first Read stays on its first row.
+            if (next == null) 
             {
                 return false;
             }
+            RecordSet = next;
+            recordCount = 0;
             return true;
         }
 
@@ -254,10 +254,10 @@ namespace DbAccess.DbSpecific.ADO
         /// <param name="i">The field index (0 based)</param>
         public byte GetByte(int i)
         {
-            // Only adSmallInt fields pass this check before the value is cast to byte.
+            // Only adSmallInt fields pass this check before the value is converted to byte.
             if (RecordSet.Fields[i].Type.Equals(ADODB.DataTypeEnum.adSmallInt))
             {
-                return (byte)RecordSet.Fields[i].Value;
+                return Convert.ToByte(RecordSet.Fields[i].Value);
             }
             else 
             {
@@ -299,7 +299,7 @@ namespace DbAccess.DbSpecific.ADO
         {
             if (RecordSet.Fields[i].Type.Equals(ADODB.DataTypeEnum.adChar))
             {
-                return (char)RecordSet.Fields[i].Value;
+                return Convert.ToChar(RecordSet.Fields[i].Value);
             }
             else
             {
@@ -317,9 +317,9 @@ namespace DbAccess.DbSpecific.ADO
         /// <param name="length">How much should be copied</param>
         public long GetChars(int i, long fieldoffset, char[] buffer, int bufferoffset, int length)
         {
-            char[] source = (char[])RecordSet.Fields[i].Value;
+            char[] source = ((string)RecordSet.Fields[i].Value).ToCharArray();
             // This applies the same bounds rule as GetBytes, counted in chars. The field value
-            // must be a char array for the cast above to succeed.
+            // must be a string for the cast above to succeed.
             if (source.Length >= fieldoffset + length && buffer.Length >= bufferoffset + length)
             {
                 System.Array.Copy(source, fieldoffset, buffer, (long)bufferoffset, (long)length);
@@ -379,7 +379,7 @@ namespace DbAccess.DbSpecific.ADO
         public decimal GetDecimal(int i)
         {
             // This check accepts every integer, floating and exact numeric ADO type, including
-            // 64-bit and unsigned ones, before casting to decimal.
+            // 64-bit and unsigned ones, before converting to decimal.
             if (RecordSet.Fields[i].Type.Equals(ADODB.DataTypeEnum.adBigInt) ||
                 RecordSet.Fields[i].Type.Equals(ADODB.DataTypeEnum.adDecimal) ||
                 RecordSet.Fields[i].Type.Equals(ADODB.DataTypeEnum.adDouble) ||
@@ -394,7 +394,7 @@ namespace DbAccess.DbSpecific.ADO
                 RecordSet.Fields[i].Type.Equals(ADODB.DataTypeEnum.adUnsignedTinyInt)
             ) 
             {
-                return (decimal)RecordSet.Fields[i].Value;
+                return Convert.ToDecimal(RecordSet.Fields[i].Value);
             }
             else 
             {
@@ -421,7 +421,7 @@ namespace DbAccess.DbSpecific.ADO
                 RecordSet.Fields[i].Type.Equals(ADODB.DataTypeEnum.adUnsignedTinyInt)
             ) 
             {
-                return (double)RecordSet.Fields[i].Value;
+                return Convert.ToDouble(RecordSet.Fields[i].Value);
             }
             else 
             {
@@ -457,7 +457,7 @@ namespace DbAccess.DbSpecific.ADO
                 RecordSet.Fields[i].Type.Equals(ADODB.DataTypeEnum.adUnsignedTinyInt)
             ) 
             {
-                return (float)RecordSet.Fields[i].Value;
+                return Convert.ToSingle(RecordSet.Fields[i].Value);
             }
             else 
             {
@@ -489,7 +489,7 @@ namespace DbAccess.DbSpecific.ADO
                 RecordSet.Fields[i].Type.Equals(ADODB.DataTypeEnum.adUnsignedSmallInt) ||
                 RecordSet.Fields[i].Type.Equals(ADODB.DataTypeEnum.adUnsignedTinyInt)) 
             {
-                return (short)RecordSet.Fields[i].Value;
+                return Convert.ToInt16(RecordSet.Fields[i].Value);
             }
             else 
             {
@@ -512,7 +512,7 @@ namespace DbAccess.DbSpecific.ADO
                 RecordSet.Fields[i].Type.Equals(ADODB.DataTypeEnum.adUnsignedSmallInt) ||
                 RecordSet.Fields[i].Type.Equals(ADODB.DataTypeEnum.adUnsignedTinyInt)) 
             {
-                return (int)RecordSet.Fields[i].Value;
+                return Convert.ToInt32(RecordSet.Fields[i].Value);
             }
             else 
             {
@@ -538,7 +538,7 @@ namespace DbAccess.DbSpecific.ADO
                 RecordSet.Fields[i].Type.Equals(ADODB.DataTypeEnum.adBigInt)
             ) 
             {
-                return (long)RecordSet.Fields[i].Value;
+                return Convert.ToInt64(RecordSet.Fields[i].Value);
             }
             else
             {
@@ -628,9 +628,8 @@ namespace DbAccess.DbSpecific.ADO
         /// <returns></returns>
         public bool IsDBNull(int i)
         {
-            // The result depends only on the field's declared type being adEmpty, not on the value
-            // in the current row.
-            return RecordSet.Fields[i].Type.Equals(ADODB.DataTypeEnum.adEmpty);
+            // The result depends on the value in the current row being a database null.
+            return RecordSet.Fields[i].Value is DBNull;
         }
         #endregion
     }

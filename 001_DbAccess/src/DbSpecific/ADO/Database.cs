@@ -38,10 +38,8 @@ namespace DbAccess.DbSpecific.ADO
             // onto the live connection object.
             DbConfig.PropertyChanged += (DbConfig_PropertyChanged);
 
-            // Connection failures are swallowed so construction still succeeds, but if
-            // GetDbCommand or the connection's constructor throws, _command can stay null and
-            // every member that touches _command.Connection then throws NullReferenceException.
-            try { InitConnection(); } catch (Exception) { }
+            // The connection is opened here, so a connection failure is thrown from construction.
+            InitConnection();
 
             // The mapping class is looked up by name in this assembly, built from the configured
             // DbType; for a DbType of "ADO" the name is "DbAccess.DbSpecific.ADO.DbMapping".
