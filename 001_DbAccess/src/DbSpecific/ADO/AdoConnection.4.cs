@@ -33,7 +33,6 @@ namespace DbAccess.DbSpecific.ADO
                 count++;
                 r.MoveNext();
             }
-            r.Close();
             // Each count line has the form "table;schema kind;count", using the enum name as the
             // middle value.
             file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaColumns.ToString() + ";" + count);
@@ -60,7 +59,6 @@ namespace DbAccess.DbSpecific.ADO
                         (r.Fields["COLUMN_NAME"].Value == null || String.IsNullOrEmpty(r.Fields["COLUMN_NAME"].Value.ToString()) ? String.Empty : r.Fields["COLUMN_NAME"].Value.ToString()));
                     r.MoveNext();
                 }
-                r.Close();
 
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaColumns.ToString() + ";" + count);
             }
@@ -77,7 +75,6 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
-                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaColumnPrivileges.ToString() + ";" + count);
             }
             catch (Exception)
@@ -93,7 +90,6 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
-                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaColumnsDomainUsage.ToString() + ";" + count);
             }
             catch (Exception)
@@ -109,7 +105,6 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
-                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaConstraintColumnUsage.ToString() + ";" + count);
             }
             catch (Exception)
@@ -125,7 +120,6 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
-                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaDimensions.ToString() + ";" + count);
             }
             catch (Exception)
@@ -144,7 +138,6 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
-                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaKeyColumnUsage.ToString() + ";" + count);
             }
             catch (Exception)
@@ -163,7 +156,6 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
-                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaTables.ToString() + ";" + count);
             }
             catch (Exception)
@@ -179,7 +171,6 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
-                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaViewColumnUsage.ToString() + ";" + count);
             }
             catch (Exception)
@@ -199,7 +190,6 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
-                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaStatistics.ToString() + ";" + count);
             }
             catch (Exception)
@@ -220,7 +210,6 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
-                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaSQLLanguages.ToString() + ";" + count);
             }
             catch (Exception)
@@ -239,7 +228,6 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
-                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaProcedureColumns.ToString() + ";" + count);
             }
             catch (Exception)
@@ -258,7 +246,6 @@ namespace DbAccess.DbSpecific.ADO
                     count++;
                     r.MoveNext();
                 }
-                r.Close();
                 file.WriteLine(table.Name + ";" + SchemaEnum.adSchemaMembers.ToString() + ";" + count);
             }
             catch (Exception)

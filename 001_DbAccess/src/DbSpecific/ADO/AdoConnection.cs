@@ -105,11 +105,11 @@ namespace DbAccess.DbSpecific.ADO
             while (!recordSetTables.EOF)
             {
                 tableList.Add(new DbTableInfo(
-                                    recordSetTables.Fields["TABLE_CATALOG"].Value is DBNull ? null : recordSetTables.Fields["TABLE_CATALOG"].Value.ToString(),
-                                    recordSetTables.Fields["TABLE_SCHEMA"].Value is DBNull ? null : recordSetTables.Fields["TABLE_SCHEMA"].Value.ToString(),
-                                    recordSetTables.Fields["TABLE_NAME"].Value is DBNull ? null : recordSetTables.Fields["TABLE_NAME"].Value.ToString(),
-                                    recordSetTables.Fields["TABLE_TYPE"].Value is DBNull ? null : recordSetTables.Fields["TABLE_TYPE"].Value.ToString(),
-                                    recordSetTables.Fields["DESCRIPTION"].Value is DBNull ? null : recordSetTables.Fields["DESCRIPTION"].Value.ToString()));
+                                    recordSetTables.Fields["TABLE_CATALOG"].Value is null or DBNull ? null : recordSetTables.Fields["TABLE_CATALOG"].Value.ToString(),
+                                    recordSetTables.Fields["TABLE_SCHEMA"].Value is null or DBNull ? null : recordSetTables.Fields["TABLE_SCHEMA"].Value.ToString(),
+                                    recordSetTables.Fields["TABLE_NAME"].Value is null or DBNull ? null : recordSetTables.Fields["TABLE_NAME"].Value.ToString(),
+                                    recordSetTables.Fields["TABLE_TYPE"].Value is null or DBNull ? null : recordSetTables.Fields["TABLE_TYPE"].Value.ToString(),
+                                    recordSetTables.Fields["DESCRIPTION"].Value is null or DBNull ? null : recordSetTables.Fields["DESCRIPTION"].Value.ToString()));
                 recordSetTables.MoveNext();
             }
             recordSetTables.Close();
