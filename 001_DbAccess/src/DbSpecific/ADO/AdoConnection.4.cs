@@ -17,7 +17,7 @@ namespace DbAccess.DbSpecific.ADO
         {
             // The file is named after the table in the root of drive C. Passing false means any
             // earlier file of that name is overwritten, not appended to.
-            var file = new StreamWriter(@"C:\" + table.Name + ".txt", false);
+            using var file = new StreamWriter(@"C:\" + table.Name + ".txt", false);
             // This header describes the count lines only. The column lines written further down
             // carry four values instead of three.
             file.WriteLine("table;enum;count");
@@ -40,6 +40,7 @@ namespace DbAccess.DbSpecific.ADO
             // the provider rejects just leaves its line out, and the queries after it still run.
             try
             {
+                count = 0;
                 // All three restrictions are null, so the provider returns column rows for every
                 // table it can see, not just this one. Each row becomes one line in the file.
                 r = this.Connection.OpenSchema(SchemaEnum.adSchemaColumns, new object[] {
@@ -67,6 +68,7 @@ namespace DbAccess.DbSpecific.ADO
             }
             try
             {
+                count = 0;
                 r = this.Connection.OpenSchema(SchemaEnum.adSchemaColumnPrivileges, new object[] { String.IsNullOrEmpty(table.Catalog) ? null : table.Catalog, String.IsNullOrEmpty(table.Schema) ? null : table.Schema, table.Name });
                 while (r.EOF == false)
                 {
