@@ -118,6 +118,11 @@ namespace PdfGenerator
                     EoPdfGenerator.PdfPageCount++;
                     EoPdfGenerator.PageRowCount = 0;
                 }
+
+                if (table.Rows.Count > 0)
+                {
+                    this.Children.Add(table);
+                }
             }
             else
             {
@@ -125,7 +130,7 @@ namespace PdfGenerator
                 AcmText text = new AcmText();
                 // A fourth value is shown in parentheses after the label. For example, label
                 // "Cash" with value[3] "1200" gives "Cash - (1200)".
-                if (value.Length == 4 && !string.IsNullOrEmpty(value[3]))
+                if (value != null && value.Length == 4 && !string.IsNullOrEmpty(value[3]))
                 {
                     text.Text = label + " - (" + value[3].ToString() + ")";
                 }

@@ -1171,7 +1171,7 @@ namespace PdfGenerator
                                 EoPdfGenerator.PageRowCount = 0;
                             }
                         }
-                        else if (EoPdfGenerator.IsBilanz && !EoPdfGenerator.IsReconciliationHeader && !EoPdfGenerator.IsAppendix && EoPdfGenerator.PageRowCount > 10)
+                        else if (EoPdfGenerator.IsBilanz && !EoPdfGenerator.IsReconciliationHeader && !EoPdfGenerator.IsAppendix && EoPdfGenerator.PageRowCount > rowPerPageCountSelect(isHeaderRowHypercube))
                         {
                             if (ptable.Rows.Count > 0) k.Children.Add(ptable);
                             k.Children.Add(new AcmPageBreak());
@@ -1532,7 +1532,7 @@ namespace PdfGenerator
                 tmpValue = tmpValue.Substring(0, index);
                 line = line.Substring(index, line.Length - index);
             }
-            else if (tmpValue.StartsWith("<ol>"))
+            else if (tmpValue.StartsWith("<ol>") || tmpValue.StartsWith("<ol start="))
             {
                 index = tmpValue.IndexOf("</ol>") + 5;
                 tmpValue = tmpValue.Substring(0, index);
@@ -1540,11 +1540,11 @@ namespace PdfGenerator
             }
             else
             {
-                // "l>" ends both "<ul>" and "<ol>", so subtracting 2 gives the index of the '<'
-                // that opens the list. For "abc<ul>", "l>" is at 5 and the list starts at 3. When
-                // no list tag exists, the result is negative and the whole remaining line is taken
-                // as one part.
-                index = tmpValue.IndexOf("l>") - 2;
+                // The part ends where the first opening list tag ("<ul>", "<ol>" or "<ol start=")
+                // begins. For "abc<ul>" the list starts at 3. When no list tag exists, the index
+                // is negative and the whole remaining line is taken as one part.
+                Match listStart = Regex.Match(tmpValue, "<ul>|<ol>|<ol start=");
+                index = listStart.Success ? listStart.Index : -1;
                 if (index > -1)
                 {
                     tmpValue = tmpValue.Substring(0, index);

@@ -431,9 +431,10 @@ namespace PdfGenerator
                     _toc.Rows.Add(keyValuePair.Key);
                 }
             }
-            // The TOC document starts with its own cover page. The constructor leaves out the
+            // With a cover page the TOC document starts with it. The constructor leaves out the
             // cover when a TOC is requested, which prevents a second cover.
-            _renderTOC.Render(CreateCoverPage());
+            if (_infos.CoverPage)
+                _renderTOC.Render(CreateCoverPage());
             _renderTOC.Render(new AcmContent(_toc));
         }
 
@@ -489,7 +490,7 @@ namespace PdfGenerator
             if (_infos.TableOfContacts)
             {
                 // One empty page break per TOC page; these placeholders are cut off again after
-                // rendering if a cover page is shown.
+                // rendering.
                 for (int i = 0; i < max; i++)
                 {
 
@@ -513,15 +514,14 @@ namespace PdfGenerator
             if (_infos.TableOfContacts)
             {
                 RenderTableOfContants();
-                // With a cover page, the TOC document brings its own cover, so the leading
-                // placeholder pages are removed from the report before merging. Example: max = 2
-                // removes pages 0 and 1.
-                if (_infos.CoverPage)
-                    for (int i = 0; i < max; i++)
-                        _document.Pages.RemoveAt(0);
+                // The TOC document (with a cover page, its own cover) takes the place of the
+                // leading placeholder pages, so they are removed from the report before merging.
+                // Example: max = 2 removes pages 0 and 1.
+                for (int i = 0; i < max; i++)
+                    _document.Pages.RemoveAt(0);
 
-                // When a table of contents is wanted, the TOC document (its own cover page plus
-                // the TOC table) goes in front of the report pages.
+                // When a table of contents is wanted, the TOC document (any cover page plus the
+                // TOC table) goes in front of the report pages.
                 PdfDocument.Merge(_documentTOC, _document).Save(_infos.FilePath);
 
             }
@@ -569,7 +569,7 @@ namespace PdfGenerator
         public EoSection AddSection(string number, string label, string[] value = null, int spacing = 0, bool needToc = true,
           string[] value2 = null, string comment = null, bool isTaxBalanceValue = true, bool needHeadNumber = true, EoSection parent = null, bool isLastValue = false)
         {
-            CurrentEoSection = CurrentEoPdfChapter.AddChildSection(null, label, value, spacing, needToc, value2,
+            CurrentEoSection = CurrentEoPdfChapter.AddChildSection(parent, label, value, spacing, needToc, value2,
                 comment, number, isTaxBalanceValue, needHeadNumber, false, isLastValue, true, false);
             return CurrentEoSection;
         }

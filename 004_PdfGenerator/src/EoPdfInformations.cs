@@ -601,7 +601,7 @@ namespace PdfGenerator
                 EO.Pdf.PdfDocument htmldoc = result.PdfDocument;
                 return htmldoc;
             }
-            catch (Exception) { return null; }
+            catch (Exception) { throw; }
         }
 
         //Converts the HTMLstring to Images Arrarys for all pages
@@ -621,7 +621,7 @@ namespace PdfGenerator
                 Image[] htmldoc = result.PageImages;
                 return htmldoc;
             }
-            catch (Exception) { return null; }
+            catch (Exception) { throw; }
         }
 
 

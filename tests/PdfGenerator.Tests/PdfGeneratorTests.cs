@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using eBalanceKitResources.Localisation;
 using PdfGenerator;
 using Xunit;
@@ -189,6 +190,54 @@ namespace PdfGenerator.Tests
             Assert.True(generator.ConvertUrlToPdf(new Uri(html).AbsoluteUri, target));
             Assert.Matches(new Regex(@"Punkt eins\s+Punkt zwei"), Text(target));
             Assert.False(generator.ConvertUrlToPdf(new Uri(Path.Combine(_dir, "missing.html")).AbsoluteUri, Path.Combine(_dir, "none.pdf")));
+        }
+
+        [Fact]
+        public void SavePdf_TocWithoutCoverPage_PutsTheTocFirstAndPointsAtTheChapterPages()
+        {
+            EoPdfInformations infos = Infos(true);
+            infos.CoverPage = false;
+            Assert.True(Report(infos).SavePdf());
+
+            string[] pages = Text(infos.FilePath).Split('\f');
+            Assert.Equal(4, pages.Length);
+            Assert.DoesNotContain("Erstellt von", pages[0]);
+            Assert.Matches(new Regex(@"1\.\s+" + ResourcesExport.Balance + @"\s+2\s"), pages[0]);
+            Assert.Matches(new Regex(@"2\.\s+" + ResourcesExport.IncomeStatement + @"\s+3\s"), pages[0]);
+            Assert.Contains("Aktiva", pages[1]);
+            Assert.Contains("Warenverkauf", pages[2]);
+        }
+
+        [Theory]
+        [InlineData("<ol start=\"2\"><li>Zweite</li></ol>")]
+        [InlineData("<ol start=\"2\"><li><b>Zweite</b></ol>")]
+        public void AddChapter_ValueWithAnOrderedListThatStartsLater_IsWritten(string list)
+        {
+            EoPdfInformations infos = Infos(false);
+            EoPdfGenerator generator = new EoPdfGenerator(infos);
+            Task add = Task.Run(() => generator.AddChapter(ResourcesExport.Notes, false, value: "<ol><li>Erste</li></ol>Mitte" + list));
+            Assert.True(add.Wait(TimeSpan.FromSeconds(10)));
+            Assert.True(generator.SavePdf());
+            Assert.Matches(new Regex(@"1\. Erste\s+Mitte\s+2\. Zweite"), Text(infos.FilePath));
+        }
+
+        [Fact]
+        public void AddSectionContant_BlankRowsAndRowsWithoutValues_AreWritten()
+        {
+            EoPdfInformations infos = Infos(false);
+            EoPdfGenerator generator = new EoPdfGenerator(infos);
+            generator.AddChapter(ResourcesExport.Balance, true);
+            generator.AddSection("Aktiva", new[] { "125.000,00 EUR" });
+            generator.AddSectionContant("Kasse", null);
+            // Enough blank rows for a page break: the next page starts with the column header.
+            for (int i = 0; i < EoPdfGenerator.RowPerPageAccount; i++)
+                generator.AddEmptyContant();
+            generator.AddSectionContant("Bank", new[] { "1.000,00" });
+            Assert.True(generator.SavePdf());
+
+            string[] pages = Text(infos.FilePath).Split('\f');
+            Assert.Contains("Kasse", pages[0]);
+            Assert.Equal(ResourcesExport.Handeksbilanzwert + "/" + ResourcesExport.Steuerbilanzwert + "-Bank1.000,00", Regex.Replace(pages[1], @"\s", ""));
         }
 
         [Theory]
