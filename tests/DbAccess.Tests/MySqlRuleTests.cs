@@ -47,16 +47,13 @@ namespace DbAccess.Tests
         [Fact]
         public void FloatKeepsItsPointUnderADecimalCommaCulture()
         {
-            var culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-            try
+            using (new GermanCulture())
             {
                 Assert.Equal(2.5, Convert.ToDouble(Db.ExecuteScalar("SELECT " + Db.GetValueString(2.5f)), CultureInfo.InvariantCulture));
                 Db.ExecuteNonQuery("CREATE TABLE f (x DOUBLE)");
                 Db.InsertInto("f", Row(("x", 2.5f)));
                 Assert.Equal(2.5, Convert.ToDouble(Db.ExecuteScalar("SELECT x FROM f")));
             }
-            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         [Theory]

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Text.RegularExpressions;
 using DbAccess.Structures;
 using Xunit;
@@ -62,13 +61,8 @@ namespace DbAccess.Tests
         public void LiteralsUnderGermanCultureAreSql(object value, string expected)
         {
             using var db = Open();
-            var culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-            try
-            {
+            using (new GermanCulture())
                 Assert.Equal(expected, db.GetValueString(value));
-            }
-            finally { CultureInfo.CurrentCulture = culture; }
         }
     }
 }

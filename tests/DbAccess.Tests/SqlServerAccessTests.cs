@@ -1,4 +1,3 @@
-using System.Globalization;
 using DbAccess.Structures;
 using Xunit;
 
@@ -21,13 +20,8 @@ namespace DbAccess.Tests
         {
             using var sqlServer = new DbSpecific.SQLServer.Database("Data Source=host;Initial Catalog=db");
             var access = new AccessDb();
-            var culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-            try
-            {
+            using (new GermanCulture())
                 Assert.Equal((expected, expected), (sqlServer.GetValueString(value), access.Literal(value)));
-            }
-            finally { CultureInfo.CurrentCulture = culture; }
         }
     }
 }
