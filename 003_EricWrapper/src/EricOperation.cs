@@ -209,8 +209,8 @@ namespace EricWrapper
                     var paraSigVerschl = haveCertificate ? eric_Par : null;
                     // Test runs use manufacturer id "74931" and pass the test marker "700000001".
                     // Production runs use "00855" and pass no test marker.
-                    var TH = IsTest ? "74931" : "00855";
-                    var th = IsTest ? "700000001" : null;
+                    var herstellerId = IsTest ? "74931" : "00855";
+                    var testmerker = IsTest ? "700000001" : null;
                     var publicKey = ericModel.GetPublicKey(paraSigVerschl);
                     var th_ret = "";
                     result = ericModel.CreateTH(
@@ -218,8 +218,8 @@ namespace EricWrapper
                         "ElsterBilanz", /*Verfahren*/
                         taxonomyVersion, /*DatenartVersion*/
                         "send-Auth",
-                        th, //th_Testmerker
-                        TH, /*TH_Hersteller-ID*/
+                        testmerker, //th_Testmerker
+                        herstellerId, /*TH_Hersteller-ID*/
                         datenLieferant, //datenLieferant
                         versionInfo,
                         publicKey,
