@@ -185,14 +185,14 @@ namespace EricWrapper
                 UnknownErrorOccured = false;
                 SendSucceed = false;
                 uint returnedHandle = 0;
-                uint tempHandle = 0;
+                uint pinSupport = 0;
                 try
                 {
                     EricFehlerCodes result;
                     // This handle is separate from the one SetCertificate opens. It is closed in
                     // the finally below, while the SetCertificate handle stays open until
                     // CompleteCertificate.
-                    result = ericModel.GetHandleToCertificate(out returnedHandle, out tempHandle, certFile);
+                    result = ericModel.GetHandleToCertificate(out returnedHandle, out pinSupport, certFile);
                     HandleException(result);
                     SetCertificate(certFile, pin);
 
@@ -421,10 +421,10 @@ namespace EricWrapper
             // An earlier certificate is closed first, so this instance keeps at most one handle of
             // its own.
             CompleteCertificate();
-            uint szert = 0;
+            uint pinSupport = 0;
             // On failure haveCertificate stays false and no pin pointer is set. Later calls then
             // pass no signing parameters.
-            if (!Eric.PruefeFehler(ericModel.GetHandleToCertificate(out certificate, out szert, dateiname), "EricGetHandleToCertificate"))
+            if (!Eric.PruefeFehler(ericModel.GetHandleToCertificate(out certificate, out pinSupport, dateiname), "EricGetHandleToCertificate"))
             {
                 return;
             }

@@ -43,10 +43,10 @@ namespace EricWrapper
             this.pfad = pfad == "_NULL" ? "" : pfad;
             // The handle is opened with that path. The PruefeFehler result is not used,
             // so a failed open leaves the handle at 0 and Bearbeite then passes no parameters.
-            uint tempHandle = 0;
+            uint pinSupport = 0;
             uint zertifikatsHandle = 0;
             Eric.PruefeFehler(
-                eric.GetHandleToCertificate(out zertifikatsHandle, out tempHandle, this.pfad),
+                eric.GetHandleToCertificate(out zertifikatsHandle, out pinSupport, this.pfad),
                 "EricGetHandleToCertificate (\"" + this.pfad + "\")");
             this.eric = eric;
             this.pin = pin == "_NULL" ? null : pin;
