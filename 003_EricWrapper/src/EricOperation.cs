@@ -196,8 +196,8 @@ namespace EricWrapper
                     HandleException(result);
                     SetCertificate(certFile, pin);
 
-                    var hackedUTF16 = Encoding.UTF8.GetBytes(data.ToString());
-                    xmlData = Encoding.UTF8.GetString(hackedUTF16);
+                    var utf8Bytes = Encoding.UTF8.GetBytes(data.ToString());
+                    xmlData = Encoding.UTF8.GetString(utf8Bytes);
                     var eric_Par = new Eric_Verschluesselungs_Parameter
                     {
                         pin = certificatePin,
@@ -268,8 +268,8 @@ namespace EricWrapper
             // UnknownErrorOccured instead of VerificationSucceed.
             try
             {
-                var hackedUTF16 = Encoding.UTF8.GetBytes(data.ToString());
-                var validationData = Encoding.UTF8.GetString(hackedUTF16);
+                var utf8Bytes = Encoding.UTF8.GetBytes(data.ToString());
+                var validationData = Encoding.UTF8.GetString(utf8Bytes);
                 VerificationSucceed = Validate(validationData);
             }
             catch (Exception ex)
@@ -295,12 +295,12 @@ namespace EricWrapper
         /// Flag 2 asks the library to validate without sending. No print parameters and no
         /// certificate are passed. Returns true only for ERIC_OK.
         /// </summary>
-        private bool Validate(string dataArray)
+        private bool Validate(string xml)
         {
             string rueckgabeXml;
             string serveranwortXml;
 
-            EricFehlerCodes result = ericModel.BearbeiteVorgang(dataArray, taxonomyVersion, 2, /*DrcukenNichtMoeglich/EricValidate*/
+            EricFehlerCodes result = ericModel.BearbeiteVorgang(xml, taxonomyVersion, 2, /*DrcukenNichtMoeglich/EricValidate*/
                         null/*druckParam*/, null/*paraSigVerschl*/, ref TransferHandle, out rueckgabeXml, out serveranwortXml, /*DrcukenMoeglich*/false);
             HandleException(result, new StringBuilder(rueckgabeXml));
             return result == EricFehlerCodes.ERIC_OK;
