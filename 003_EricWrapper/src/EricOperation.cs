@@ -344,8 +344,7 @@ namespace EricWrapper
             {
                 if (l.Contains("<Text>"))
                 {
-                    var line = l;
-                    line = line.Replace("<Text>", "");
+                    var line = l.Replace("<Text>", "");
                     line = line.Replace("</Text>", "");
                     line = line.Trim();
 
