@@ -488,7 +488,7 @@ namespace EricWrapper
             if (isSend)
             {
                 flags |= 4;
-                flags |= 32; //Kein Druck durchfhren
+                flags |= 32; //Kein Druck durchführen
             }
 
             var eric_Par = new Eric_Verschluesselungs_Parameter
