@@ -185,19 +185,19 @@ namespace EricWrapper
                 UnknownErrorOccured = false;
                 SendSucceed = false;
                 uint returnedHandle = 0;
-                uint tempHandle = 0;
+                uint pinSupport = 0;
                 try
                 {
                     EricFehlerCodes result;
                     // This handle is separate from the one SetCertificate opens. It is closed in
                     // the finally below, while the SetCertificate handle stays open until
                     // CompleteCertificate.
-                    result = ericModel.GetHandleToCertificate(out returnedHandle, out tempHandle, certFile);
+                    result = ericModel.GetHandleToCertificate(out returnedHandle, out pinSupport, certFile);
                     HandleException(result);
                     SetCertificate(certFile, pin);
 
-                    var hackedUTF16 = Encoding.UTF8.GetBytes(data.ToString());
-                    xmlData = Encoding.UTF8.GetString(hackedUTF16);
+                    var utf8Bytes = Encoding.UTF8.GetBytes(data.ToString());
+                    xmlData = Encoding.UTF8.GetString(utf8Bytes);
                     var eric_Par = new Eric_Verschluesselungs_Parameter
                     {
                         pin = certificatePin,
@@ -209,8 +209,8 @@ namespace EricWrapper
                     var paraSigVerschl = haveCertificate ? eric_Par : null;
                     // Test runs use manufacturer id "74931" and pass the test marker "700000001".
                     // Production runs use "00855" and pass no test marker.
-                    var TH = IsTest ? "74931" : "00855";
-                    var th = IsTest ? "700000001" : null;
+                    var herstellerId = IsTest ? "74931" : "00855";
+                    var testmerker = IsTest ? "700000001" : null;
                     var publicKey = ericModel.GetPublicKey(paraSigVerschl);
                     var th_ret = "";
                     result = ericModel.CreateTH(
@@ -218,8 +218,8 @@ namespace EricWrapper
                         "ElsterBilanz", /*Verfahren*/
                         taxonomyVersion, /*DatenartVersion*/
                         "send-Auth",
-                        th, //th_Testmerker
-                        TH, /*TH_Hersteller-ID*/
+                        testmerker, //th_Testmerker
+                        herstellerId, /*TH_Hersteller-ID*/
                         datenLieferant, //datenLieferant
                         versionInfo,
                         publicKey,
@@ -268,8 +268,8 @@ namespace EricWrapper
             // UnknownErrorOccured instead of VerificationSucceed.
             try
             {
-                var hackedUTF16 = Encoding.UTF8.GetBytes(data.ToString());
-                var validationData = Encoding.UTF8.GetString(hackedUTF16);
+                var utf8Bytes = Encoding.UTF8.GetBytes(data.ToString());
+                var validationData = Encoding.UTF8.GetString(utf8Bytes);
                 VerificationSucceed = Validate(validationData);
             }
             catch (Exception ex)
@@ -295,12 +295,12 @@ namespace EricWrapper
         /// Flag 2 asks the library to validate without sending. No print parameters and no
         /// certificate are passed. Returns true only for ERIC_OK.
         /// </summary>
-        private bool Validate(string dataArray)
+        private bool Validate(string xml)
         {
             string rueckgabeXml;
             string serveranwortXml;
 
-            EricFehlerCodes result = ericModel.BearbeiteVorgang(dataArray, taxonomyVersion, 2, /*DrcukenNichtMoeglich/EricValidate*/
+            EricFehlerCodes result = ericModel.BearbeiteVorgang(xml, taxonomyVersion, 2, /*DrcukenNichtMoeglich/EricValidate*/
                         null/*druckParam*/, null/*paraSigVerschl*/, ref TransferHandle, out rueckgabeXml, out serveranwortXml, /*DrcukenMoeglich*/false);
             HandleException(result, new StringBuilder(rueckgabeXml));
             return result == EricFehlerCodes.ERIC_OK;
@@ -344,8 +344,7 @@ namespace EricWrapper
             {
                 if (l.Contains("<Text>"))
                 {
-                    var line = l;
-                    line = line.Replace("<Text>", "");
+                    var line = l.Replace("<Text>", "");
                     line = line.Replace("</Text>", "");
                     line = line.Trim();
 
@@ -421,10 +420,10 @@ namespace EricWrapper
             // An earlier certificate is closed first, so this instance keeps at most one handle of
             // its own.
             CompleteCertificate();
-            uint szert = 0;
+            uint pinSupport = 0;
             // On failure haveCertificate stays false and no pin pointer is set. Later calls then
             // pass no signing parameters.
-            if (!Eric.PruefeFehler(ericModel.GetHandleToCertificate(out certificate, out szert, dateiname), "EricGetHandleToCertificate"))
+            if (!Eric.PruefeFehler(ericModel.GetHandleToCertificate(out certificate, out pinSupport, dateiname), "EricGetHandleToCertificate"))
             {
                 return;
             }
@@ -489,7 +488,7 @@ namespace EricWrapper
             if (isSend)
             {
                 flags |= 4;
-                flags |= 32; //Kein Druck durchfhren
+                flags |= 32; //Kein Druck durchführen
             }
 
             var eric_Par = new Eric_Verschluesselungs_Parameter
