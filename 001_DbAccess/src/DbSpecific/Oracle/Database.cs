@@ -715,8 +715,8 @@ namespace DbAccess.DbSpecific.Oracle
                     // the rest of the rows.
                     if (strSQLS.Count >= MAX_ROWS_PER_QUERY)
                     {
-                        var q1 = "INSERT ALL " + string.Join(" ", strSQLS) + "SELECT * FROM dual";
-                        this.ExecuteNonQuery(q1);
+                        var insertAll = "INSERT ALL " + string.Join(" ", strSQLS) + "SELECT * FROM dual";
+                        this.ExecuteNonQuery(insertAll);
                         inserted += strSQLS.Count;
                         strSQLS.Clear();
                         _command.Parameters.Clear();
@@ -725,8 +725,8 @@ namespace DbAccess.DbSpecific.Oracle
 
                 if (strSQLS.Count > 0)
                 {
-                    var q1 = "INSERT ALL " + string.Join(" ", strSQLS) + "SELECT * FROM dual";
-                    this.ExecuteNonQuery(q1);
+                    var insertAll = "INSERT ALL " + string.Join(" ", strSQLS) + "SELECT * FROM dual";
+                    this.ExecuteNonQuery(insertAll);
                     _command.Parameters.Clear();
                 }
             }
@@ -1053,20 +1053,20 @@ namespace DbAccess.DbSpecific.Oracle
                 case "Nullable":
                     DateTime? dttm = null;
 
-                    var val = value.GetType().Equals(typeof(Nullable<int>)) ? (Nullable<int>)value : null;
-                    if (val != null) return val.HasValue ? val.Value.ToString() : "NULL";
+                    var intValue = value.GetType().Equals(typeof(Nullable<int>)) ? (Nullable<int>)value : null;
+                    if (intValue != null) return intValue.HasValue ? intValue.Value.ToString() : "NULL";
 
-                    var val1 = value.GetType().Equals(typeof(Nullable<long>)) ? (Nullable<long>)value : null;
-                    if (val1 != null) return val1.HasValue ? val1.Value.ToString() : "NULL";
+                    var longValue = value.GetType().Equals(typeof(Nullable<long>)) ? (Nullable<long>)value : null;
+                    if (longValue != null) return longValue.HasValue ? longValue.Value.ToString() : "NULL";
 
-                    var val2 = value.GetType().Equals(typeof(Nullable<uint>)) ? (Nullable<uint>)value : null;
-                    if (val2 != null) return val2.HasValue ? val2.Value.ToString() : "NULL";
+                    var uintValue = value.GetType().Equals(typeof(Nullable<uint>)) ? (Nullable<uint>)value : null;
+                    if (uintValue != null) return uintValue.HasValue ? uintValue.Value.ToString() : "NULL";
 
-                    var val3 = value.GetType().Equals(typeof(Nullable<ulong>)) ? (Nullable<ulong>)value : null;
-                    if (val3 != null) return val3.HasValue ? val3.Value.ToString() : "NULL";
+                    var ulongValue = value.GetType().Equals(typeof(Nullable<ulong>)) ? (Nullable<ulong>)value : null;
+                    if (ulongValue != null) return ulongValue.HasValue ? ulongValue.Value.ToString() : "NULL";
 
-                    var val4 = value.GetType().Equals(typeof(Nullable<bool>)) ? (Nullable<bool>)value : null;
-                    if (val4 != null) return val4.HasValue ? val4.Value.ToString() : "NULL";
+                    var boolValue = value.GetType().Equals(typeof(Nullable<bool>)) ? (Nullable<bool>)value : null;
+                    if (boolValue != null) return boolValue.HasValue ? boolValue.Value.ToString() : "NULL";
 
                     if (value.GetType().Equals(typeof(Nullable<DateTime>)))
                     {
@@ -1081,14 +1081,14 @@ namespace DbAccess.DbSpecific.Oracle
                             return "NULL";
                         }
                     }
-                    var val5 = value.GetType().Equals(typeof(Nullable<float>)) ? (Nullable<float>)value : null;
-                    if (val5 != null) return val5.HasValue ? val5.Value.ToString().Replace(',', '.') : "NULL";
+                    var floatValue = value.GetType().Equals(typeof(Nullable<float>)) ? (Nullable<float>)value : null;
+                    if (floatValue != null) return floatValue.HasValue ? floatValue.Value.ToString().Replace(',', '.') : "NULL";
 
-                    var val6 = value.GetType().Equals(typeof(Nullable<double>)) ? (Nullable<double>)value : null;
-                    if (val6 != null) return val6.HasValue ? val6.Value.ToString().Replace(',', '.') : "NULL";
+                    var doubleValue = value.GetType().Equals(typeof(Nullable<double>)) ? (Nullable<double>)value : null;
+                    if (doubleValue != null) return doubleValue.HasValue ? doubleValue.Value.ToString().Replace(',', '.') : "NULL";
 
-                    var val7 = value.GetType().Equals(typeof(Nullable<decimal>)) ? (Nullable<decimal>)value : null;
-                    if (val7 != null) return val7.HasValue ? val7.Value.ToString().Replace(',', '.') : "NULL";
+                    var decimalValue = value.GetType().Equals(typeof(Nullable<decimal>)) ? (Nullable<decimal>)value : null;
+                    if (decimalValue != null) return decimalValue.HasValue ? decimalValue.Value.ToString().Replace(',', '.') : "NULL";
 
                     TimeSpan? tsp = null;
                     if (value.GetType().Equals(typeof(Nullable<TimeSpan>)))
@@ -1226,29 +1226,29 @@ namespace DbAccess.DbSpecific.Oracle
                             return "NULL";
                         }
                     }
-                    var val = value.GetType().Equals(typeof(Nullable<int>)) ? (Nullable<int>)value : null;
-                    if (val != null) return val.HasValue ? val.Value.ToString() : "NULL";
+                    var intValue = value.GetType().Equals(typeof(Nullable<int>)) ? (Nullable<int>)value : null;
+                    if (intValue != null) return intValue.HasValue ? intValue.Value.ToString() : "NULL";
 
-                    var val1 = value.GetType().Equals(typeof(Nullable<long>)) ? (Nullable<long>)value : null;
-                    if (val1 != null) return val1.HasValue ? val1.Value.ToString() : "NULL";
+                    var longValue = value.GetType().Equals(typeof(Nullable<long>)) ? (Nullable<long>)value : null;
+                    if (longValue != null) return longValue.HasValue ? longValue.Value.ToString() : "NULL";
 
-                    var val2 = value.GetType().Equals(typeof(Nullable<uint>)) ? (Nullable<uint>)value : null;
-                    if (val2 != null) return val2.HasValue ? val2.Value.ToString() : "NULL";
+                    var uintValue = value.GetType().Equals(typeof(Nullable<uint>)) ? (Nullable<uint>)value : null;
+                    if (uintValue != null) return uintValue.HasValue ? uintValue.Value.ToString() : "NULL";
 
-                    var val3 = value.GetType().Equals(typeof(Nullable<ulong>)) ? (Nullable<ulong>)value : null;
-                    if (val3 != null) return val3.HasValue ? val3.Value.ToString() : "NULL";
+                    var ulongValue = value.GetType().Equals(typeof(Nullable<ulong>)) ? (Nullable<ulong>)value : null;
+                    if (ulongValue != null) return ulongValue.HasValue ? ulongValue.Value.ToString() : "NULL";
 
-                    var val4 = value.GetType().Equals(typeof(Nullable<bool>)) ? (Nullable<bool>)value : null;
-                    if (val4 != null) return val4.HasValue ? val4.Value.ToString() : "NULL";
+                    var boolValue = value.GetType().Equals(typeof(Nullable<bool>)) ? (Nullable<bool>)value : null;
+                    if (boolValue != null) return boolValue.HasValue ? boolValue.Value.ToString() : "NULL";
 
-                    var val5 = value.GetType().Equals(typeof(Nullable<float>)) ? (Nullable<float>)value : null;
-                    if (val5 != null) return val5.HasValue ? val5.Value.ToString().Replace(',', '.') : "NULL";
+                    var floatValue = value.GetType().Equals(typeof(Nullable<float>)) ? (Nullable<float>)value : null;
+                    if (floatValue != null) return floatValue.HasValue ? floatValue.Value.ToString().Replace(',', '.') : "NULL";
 
-                    var val6 = value.GetType().Equals(typeof(Nullable<double>)) ? (Nullable<double>)value : null;
-                    if (val6 != null) return val6.HasValue ? val6.Value.ToString().Replace(',', '.') : "NULL";
+                    var doubleValue = value.GetType().Equals(typeof(Nullable<double>)) ? (Nullable<double>)value : null;
+                    if (doubleValue != null) return doubleValue.HasValue ? doubleValue.Value.ToString().Replace(',', '.') : "NULL";
 
-                    var val7 = value.GetType().Equals(typeof(Nullable<decimal>)) ? (Nullable<decimal>)value : null;
-                    if (val7 != null) return val7.HasValue ? val7.Value.ToString().Replace(',', '.') : "NULL";
+                    var decimalValue = value.GetType().Equals(typeof(Nullable<decimal>)) ? (Nullable<decimal>)value : null;
+                    if (decimalValue != null) return decimalValue.HasValue ? decimalValue.Value.ToString().Replace(',', '.') : "NULL";
 
                     TimeSpan? tsp = null;
                     if (value.GetType().Equals(typeof(Nullable<TimeSpan>)))
