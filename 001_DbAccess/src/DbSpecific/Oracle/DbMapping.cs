@@ -129,58 +129,58 @@ namespace DbAccess.DbSpecific.Oracle
             {
                 var pi = columns[dbColumn];
                 //get the underlying type of the property
-                Type type2 = columns[dbColumn].PropertyType;
+                Type propertyType = columns[dbColumn].PropertyType;
 
                 //if nullable
-                if (type2.Name.Equals("Nullable`1"))
+                if (propertyType.Name.Equals("Nullable`1"))
                 {
                     // Nullable value types map to the same column type as their underlying type.
-                    if (type2.Equals(typeof(Nullable<DateTime>)))
+                    if (propertyType.Equals(typeof(Nullable<DateTime>)))
                     {
                         sql.Append(GetColumnDefinition("DateTime", dbColumn, pi) + ",");
                     }
-                    else if (type2.Equals(typeof(Nullable<Int32>)))
+                    else if (propertyType.Equals(typeof(Nullable<Int32>)))
                     {
                         sql.Append(GetColumnDefinition("Int32", dbColumn, pi) + ",");
                     }
-                    else if (type2.Equals(typeof(Nullable<Int64>)))
+                    else if (propertyType.Equals(typeof(Nullable<Int64>)))
                     {
                         sql.Append(GetColumnDefinition("Int64", dbColumn, pi) + ",");
                     }
-                    else if (type2.Equals(typeof(Nullable<UInt32>)))
+                    else if (propertyType.Equals(typeof(Nullable<UInt32>)))
                     {
                         sql.Append(GetColumnDefinition("UInt32", dbColumn, pi) + ",");
                     }
-                    else if (type2.Equals(typeof(Nullable<UInt64>)))
+                    else if (propertyType.Equals(typeof(Nullable<UInt64>)))
                     {
                         sql.Append(GetColumnDefinition("UInt64", dbColumn, pi) + ",");
                     }
-                    else if (type2.Equals(typeof(Nullable<Boolean>)))
+                    else if (propertyType.Equals(typeof(Nullable<Boolean>)))
                     {
                         sql.Append(GetColumnDefinition("Boolean", dbColumn, pi) + ",");
                     }
-                    else if (type2.Equals(typeof(Nullable<Single>)))
+                    else if (propertyType.Equals(typeof(Nullable<Single>)))
                     {
                         sql.Append(GetColumnDefinition("Single", dbColumn, pi) + ",");
                     }
-                    else if (type2.Equals(typeof(Nullable<Double>)))
+                    else if (propertyType.Equals(typeof(Nullable<Double>)))
                     {
                         sql.Append(GetColumnDefinition("Double", dbColumn, pi) + ",");
                     }
-                    else if (type2.Equals(typeof(Nullable<Decimal>)))
+                    else if (propertyType.Equals(typeof(Nullable<Decimal>)))
                     {
                         sql.Append(GetColumnDefinition("Decimal", dbColumn, pi) + ",");
                     }
-                    else if (type2.Equals(typeof(Nullable<TimeSpan>)))
+                    else if (propertyType.Equals(typeof(Nullable<TimeSpan>)))
                     {
                         sql.Append(GetColumnDefinition("TimeSpan", dbColumn, pi) + ",");
                     }
                     else
                     {
-                        sql.Append(GetColumnDefinition(GetColumnTypeName(type2), dbColumn, pi) + ",");
+                        sql.Append(GetColumnDefinition(GetColumnTypeName(propertyType), dbColumn, pi) + ",");
                     }
                 }
-                else if (IsDbMapping(type2))
+                else if (IsDbMapping(propertyType))
                 {
                     sql.Append(GetColumnDefinition("DbMappingKey", dbColumn, pi) + ",");
 
@@ -189,7 +189,7 @@ namespace DbAccess.DbSpecific.Oracle
                     // Finds the first property of the referenced type carrying
                     // DbPrimaryKeyAttribute; public and non-public instance properties are
                     // searched.
-                    foreach (System.Reflection.PropertyInfo subTypeProp in type2.GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                    foreach (System.Reflection.PropertyInfo subTypeProp in propertyType.GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
                     {
                         foreach (Attribute attrib in Attribute.GetCustomAttributes(subTypeProp))
                         {
