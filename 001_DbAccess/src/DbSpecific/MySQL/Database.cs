@@ -256,9 +256,9 @@ namespace DbAccess.DbSpecific.MySQL
                 case "Byte[]":
                     // The blob parameter size is the array length, so a 3-byte array is declared
                     // with size 3.
-                    MySqlParameter param = new MySqlParameter(parameterName, MySqlDbType.LongBlob, ((byte[])value).Length);
-                    _command.Parameters.Add(param);
-                    param.Value = value;
+                    MySqlParameter blobParameter = new MySqlParameter(parameterName, MySqlDbType.LongBlob, ((byte[])value).Length);
+                    _command.Parameters.Add(blobParameter);
+                    blobParameter.Value = value;
                     result = "?" + parameterName;
                     paramCount += 1;
                     break;
@@ -281,9 +281,9 @@ namespace DbAccess.DbSpecific.MySQL
                     result = GetSqlString(((DateTime) value).ToString("yyyy-MM-dd HH:mm:ss"));
                     break;
                 case "MySqlDateTime":
-                    MySqlParameter param2 = new MySqlParameter(parameterName, MySqlDbType.DateTime);
-                    _command.Parameters.Add(param2);
-                    param2.Value = value;
+                    MySqlParameter dateTimeParameter = new MySqlParameter(parameterName, MySqlDbType.DateTime);
+                    _command.Parameters.Add(dateTimeParameter);
+                    dateTimeParameter.Value = value;
                     result = "?" + parameterName;
                     paramCount += 1;
                     break;
@@ -393,9 +393,9 @@ namespace DbAccess.DbSpecific.MySQL
 
                 // Any other type is bound as a string parameter holding its ToString() text.
                 default:
-                    MySqlParameter param3 = new MySqlParameter(parameterName, MySqlDbType.String);
-                    _command.Parameters.Add(param3);
-                    param3.Value = value.ToString();
+                    MySqlParameter textParameter = new MySqlParameter(parameterName, MySqlDbType.String);
+                    _command.Parameters.Add(textParameter);
+                    textParameter.Value = value.ToString();
                     result = "?" + parameterName;
                     paramCount += 1;
                     break;
@@ -636,12 +636,12 @@ namespace DbAccess.DbSpecific.MySQL
         /// <returns></returns>
         public override List<DbColumnInfo> GetColumnInfos(string dbName, string tableName)
         {
-            string showIndex = "EXPLAIN " + Enquote(dbName) + "." + Enquote(tableName);
+            string explainSql = "EXPLAIN " + Enquote(dbName) + "." + Enquote(tableName);
             IDataReader reader = null;
             List<DbColumnInfo> result = new List<DbColumnInfo>();
             try
             {
-                reader = ExecuteReader(showIndex);
+                reader = ExecuteReader(explainSql);
                 while (reader.Read())
                 {
                     DbColumnInfo column = new DbColumnInfo();
