@@ -102,81 +102,81 @@ namespace DbAccess.DbSpecific.Access
                 case "Nullable`1":
                     if (value.GetType().Equals(typeof(DateTime?)))
                     {
-                        DateTime? paramTime = (DateTime?)value;
-                        if (paramTime.HasValue)
-                            returnValue = GetSqlString(paramTime.Value.ToString("yyyy-MM-dd HH:mm:ss"));
+                        DateTime? nullableValue = (DateTime?)value;
+                        if (nullableValue.HasValue)
+                            returnValue = GetSqlString(nullableValue.Value.ToString("yyyy-MM-dd HH:mm:ss"));
                         else
                             return "NULL";
                     }
                     else if (value.GetType().Equals(typeof(int?)))
                     {
-                        int? paramTime = (int?)value;
-                        if (paramTime.HasValue)
-                            returnValue = paramTime.Value.ToString();
+                        int? nullableValue = (int?)value;
+                        if (nullableValue.HasValue)
+                            returnValue = nullableValue.Value.ToString();
                         else
                             return "NULL";
                     }
                     else if (value.GetType().Equals(typeof(long?)))
                     {
-                        long? paramTime = (long?)value;
-                        if (paramTime.HasValue)
-                            returnValue = paramTime.Value.ToString();
+                        long? nullableValue = (long?)value;
+                        if (nullableValue.HasValue)
+                            returnValue = nullableValue.Value.ToString();
                         else
                             return "NULL";
                     }
                     else if (value.GetType().Equals(typeof(uint?)))
                     {
-                        uint? paramTime = (uint?)value;
-                        if (paramTime.HasValue)
-                            returnValue = paramTime.Value.ToString();
+                        uint? nullableValue = (uint?)value;
+                        if (nullableValue.HasValue)
+                            returnValue = nullableValue.Value.ToString();
                         else
                             return "NULL";
                     }
                     else if (value.GetType().Equals(typeof(ulong?)))
                     {
-                        ulong? paramTime = (ulong?)value;
-                        if (paramTime.HasValue)
-                            returnValue = paramTime.Value.ToString();
+                        ulong? nullableValue = (ulong?)value;
+                        if (nullableValue.HasValue)
+                            returnValue = nullableValue.Value.ToString();
                         else
                             return "NULL";
                     }
                     else if (value.GetType().Equals(typeof(bool?)))
                     {
-                        bool? paramTime = (bool?)value;
-                        if (paramTime.HasValue)
-                            returnValue = paramTime.Value.ToString();
+                        bool? nullableValue = (bool?)value;
+                        if (nullableValue.HasValue)
+                            returnValue = nullableValue.Value.ToString();
                         else
                             return "NULL";
                     }
                     else if (value.GetType().Equals(typeof(float?)))
                     {
-                        float? paramTime = (float?)value;
-                        if (paramTime.HasValue)
-                            returnValue = paramTime.Value.ToString().Replace(',', '.');
+                        float? nullableValue = (float?)value;
+                        if (nullableValue.HasValue)
+                            returnValue = nullableValue.Value.ToString().Replace(',', '.');
                         else
                             return "NULL";
                     }
                     else if (value.GetType().Equals(typeof(double?)))
                     {
-                        double? paramTime = (double?)value;
-                        if (paramTime.HasValue)
-                            returnValue = paramTime.Value.ToString().Replace(',', '.');
+                        double? nullableValue = (double?)value;
+                        if (nullableValue.HasValue)
+                            returnValue = nullableValue.Value.ToString().Replace(',', '.');
                         else
                             return "NULL";
                     }
                     else if (value.GetType().Equals(typeof(decimal?)))
                     {
-                        decimal? paramTime = (decimal?)value;
-                        if (paramTime.HasValue)
-                            returnValue = paramTime.Value.ToString().Replace(',', '.');
+                        decimal? nullableValue = (decimal?)value;
+                        if (nullableValue.HasValue)
+                            returnValue = nullableValue.Value.ToString().Replace(',', '.');
                         else
                             return "NULL";
                     }
                     else if (value.GetType().Equals(typeof(TimeSpan?)))
                     {
-                        TimeSpan? paramTime = (TimeSpan?)value;
-                        if (paramTime.HasValue)
-                            returnValue = paramTime.Value.Ticks.ToString();
+                        TimeSpan? nullableValue = (TimeSpan?)value;
+                        if (nullableValue.HasValue)
+                            returnValue = nullableValue.Value.Ticks.ToString();
                         else
                             return "NULL";
                     }
