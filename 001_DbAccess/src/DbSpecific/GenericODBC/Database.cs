@@ -336,7 +336,7 @@ namespace DbAccess.DbSpecific.GenericODBC
         {
             // The SQL Server class is used only for its escaping quote rules; it gets a clone so
             // the shared configuration is not changed.
-            DbAccess.DbSpecific.SQLServer.Database sql
+            DbAccess.DbSpecific.SQLServer.Database sqlServer
                 = new DbAccess.DbSpecific.SQLServer.Database((DbConfig)dbConfig.Clone());
             StringBuilder sbColumnList = new StringBuilder();
             // Null columns list every table column, like the other servers.
@@ -346,13 +346,13 @@ namespace DbAccess.DbSpecific.GenericODBC
                 {
                     sbColumnList.Append(',');
                 }
-                sbColumnList.Append(sql.EnquoteNameWithEscape(item.Name));
+                sbColumnList.Append(sqlServer.EnquoteNameWithEscape(item.Name));
             }
             sbColumnList.Append(" FROM ");
             StringBuilder sbFullName = new StringBuilder();
             if (!string.IsNullOrEmpty(tableInfo.Catalog))
             {
-                sbFullName.Append(sql.EnquoteNameWithEscape(tableInfo.Catalog));
+                sbFullName.Append(sqlServer.EnquoteNameWithEscape(tableInfo.Catalog));
             }
             if (!string.IsNullOrEmpty(tableInfo.Schema))
             {
@@ -360,13 +360,13 @@ namespace DbAccess.DbSpecific.GenericODBC
                 {
                     sbFullName.Append('.');
                 }
-                sbFullName.Append(sql.EnquoteNameWithEscape(tableInfo.Schema));
+                sbFullName.Append(sqlServer.EnquoteNameWithEscape(tableInfo.Schema));
             }
             if (sbFullName.Length > 0)
             {
                 sbFullName.Append('.');
             }
-            sbFullName.Append(sql.EnquoteNameWithEscape(tableInfo.Name));
+            sbFullName.Append(sqlServer.EnquoteNameWithEscape(tableInfo.Name));
             sbColumnList.Append(sbFullName.ToString());
             sbColumnList.Append(" ");
             sbColumnList.Append(tableInfo.Filter);
