@@ -281,7 +281,7 @@ namespace DbAccess.DbSpecific.ADO
             // return value is always the requested length.
             if (source.Length >= fieldOffset + length && buffer.Length >= bufferoffset + length) 
             {
-                System.Array.Copy(source, fieldOffset, buffer, (long)bufferoffset, (long)length);
+                System.Array.Copy(source, fieldOffset, buffer, bufferoffset, length);
                 return length;
             }
             else
@@ -322,7 +322,7 @@ namespace DbAccess.DbSpecific.ADO
             // must be a string for the cast above to succeed.
             if (source.Length >= fieldoffset + length && buffer.Length >= bufferoffset + length)
             {
-                System.Array.Copy(source, fieldoffset, buffer, (long)bufferoffset, (long)length);
+                System.Array.Copy(source, fieldoffset, buffer, bufferoffset, length);
                 return length;
             }
             else 
@@ -583,8 +583,7 @@ namespace DbAccess.DbSpecific.ADO
         public string GetString(int i)
         {
             // ToString is called on the field value directly, so that value must be non-null.
-            string val = RecordSet.Fields[i].Value.ToString();
-            return val;
+            return RecordSet.Fields[i].Value.ToString();
         }
 
         /// <summary>

@@ -210,7 +210,7 @@ namespace DbAccess.DbSpecific.Access
 
             // This requires the command's connection to be a DbConnection that is already open,
             // since GetSchema is called on it.
-            DataTable tables = ((DbConnection)this._command.Connection).GetSchema("Tables");
+            DataTable tables = this._command.Connection.GetSchema("Tables");
             foreach (DataRow row in tables.Rows)
             {
                 // Only rows of type "Table" are kept, in any letter case, so views and system

@@ -1073,7 +1073,6 @@ namespace DbAccess.DbSpecific.MySQL
             }
 
             // Abschluss ")"
-            sb.ToString();
             return sb.ToString().Remove(sb.Length - 1) + ")";
         }
 
@@ -1161,7 +1160,7 @@ namespace DbAccess.DbSpecific.MySQL
         public override void AddColumnInfos(DbTableInfo table)
         {
 
-            foreach (DataRow row in ((DbConnection)_command.Connection).GetSchema("Columns", new string[] { table.Catalog, table.Schema, table.Name }).Rows)
+            foreach (DataRow row in _command.Connection.GetSchema("Columns", new string[] { table.Catalog, table.Schema, table.Name }).Rows)
             {
                 DbColumnInfo column = new DbColumnInfo();
                 column.Name = row.Field<object>(3) == null ? null : row.Field<object>(3).ToString();

@@ -912,8 +912,7 @@ namespace DbAccess.DbSpecific.Oracle
 
         public override string ReplaceSpecialChars(string value)
         {
-            string oracleValue = value.Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0x84), "Ä").Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0x201E), "Ä").Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0xA4), "ä").Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0x96), "Ö").Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0x2013), "Ö").Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0xB6), "ö").Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0x9C), "Ü").Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0x0153), "Ü").Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0xBC), "ü").Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0x9F), "ß");
-            return oracleValue;
+            return value.Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0x84), "Ä").Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0x201E), "Ä").Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0xA4), "ä").Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0x96), "Ö").Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0x2013), "Ö").Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0xB6), "ö").Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0x9C), "Ü").Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0x0153), "Ü").Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0xBC), "ü").Replace(Convert.ToString((char)0xC3) + Convert.ToString((char)0x9F), "ß");
         }
 
         /// <summary>
