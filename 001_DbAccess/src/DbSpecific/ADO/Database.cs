@@ -105,11 +105,11 @@ namespace DbAccess.DbSpecific.ADO
         }
 
         // MARK: - Open and Close
-        public IDbConnection GetDbConnection() { IDbConnection sqlConnection = new AdoConnection(); sqlConnection.ConnectionString = ConnectionString; sqlConnection.Open(); _command.Connection = sqlConnection; return sqlConnection; }
         /// <summary>
         /// Creates, opens and installs a fresh connection on the shared command each call, so any
         /// earlier connection stays as it was and is no longer reached through Connection.
         /// </summary>
+        public IDbConnection GetDbConnection() { IDbConnection sqlConnection = new AdoConnection(); sqlConnection.ConnectionString = ConnectionString; sqlConnection.Open(); _command.Connection = sqlConnection; return sqlConnection; }
         public IDbCommand GetDbCommand() { return new AdoCommand(); }
         public IDbDataAdapter GetDbAdapter() { throw new NotImplementedException(new System.Diagnostics.StackTrace().GetFrame(1).GetMethod().Name); }
         /// <summary>
