@@ -139,12 +139,12 @@ namespace PdfGenerator
                     if (_infos.CoverPage && p.Index == 0)
                     {
 
-                        AcmTable tableFolterCoverpage = new AcmTable(new float[] { p.Size.Width - 1.7f, 1.7f });
-                        AcmTableRow rowTest2 = new AcmTableRow();
-                        tableFolterCoverpage.Rows.Add(rowTest2);
-                        AcmTableRow rowTest3 = new AcmTableRow();
-                        rowTest3.Style.HorizontalAlign = AcmHorizontalAlign.Center;
-                        tableFolterCoverpage.Rows.Add(rowTest3);
+                        AcmTable tableFooterCoverpage = new AcmTable(new float[] { p.Size.Width - 1.7f, 1.7f });
+                        AcmTableRow rowDate = new AcmTableRow();
+                        tableFooterCoverpage.Rows.Add(rowDate);
+                        AcmTableRow rowFileName = new AcmTableRow();
+                        rowFileName.Style.HorizontalAlign = AcmHorizontalAlign.Center;
+                        tableFooterCoverpage.Rows.Add(rowFileName);
 
                         AcmText creationDate = new AcmText(_createDate);
                         creationDate.Style.FontName = _infos.DefaultFontName;
@@ -152,15 +152,15 @@ namespace PdfGenerator
                         creationDate.Style.FontStyle = FontStyle.Italic;
                         creationDate.Style.HorizontalAlign = AcmHorizontalAlign.Center;
 
-                        AcmTableCell cellTest2 = new AcmTableCell(creationDate);
-                        cellTest2.Style.HorizontalAlign = AcmHorizontalAlign.Center;
-                        rowTest2.Cells.Add(cellTest2);
+                        AcmTableCell cellDate = new AcmTableCell(creationDate);
+                        cellDate.Style.HorizontalAlign = AcmHorizontalAlign.Center;
+                        rowDate.Cells.Add(cellDate);
 
                         if (logo != null)
                         {
                             AcmTableCell cellLogo = new AcmTableCell(logo);
-                            rowTest2.Cells.Add(cellLogo);
-                            rowTest2.Cells[1].Style.HorizontalAlign = AcmHorizontalAlign.Right;
+                            rowDate.Cells.Add(cellLogo);
+                            rowDate.Cells[1].Style.HorizontalAlign = AcmHorizontalAlign.Right;
                         }
 
                         AcmText fileFilename = new AcmText(_infos.FileName);
@@ -170,10 +170,10 @@ namespace PdfGenerator
                         fileFilename.Style.HorizontalAlign = AcmHorizontalAlign.Center;
                         fileFilename.Style.VerticalAlign = AcmVerticalAlign.Top;
 
-                        AcmTableCell cellTest3 = new AcmTableCell(fileFilename);
-                        rowTest3.Cells.Add(cellTest3);
+                        AcmTableCell cellFileName = new AcmTableCell(fileFilename);
+                        rowFileName.Cells.Add(cellFileName);
 
-                        AcmBlock blockFile = new AcmBlock(tableFolterCoverpage);
+                        AcmBlock blockFile = new AcmBlock(tableFooterCoverpage);
                         // The cover footer sits 0.3 higher than the normal footer because it has
                         // two rows, date and logo above and file name below.
                         blockFile.Style.Top = _infos.PageHeigt - _footerPadding - 0.3f;
@@ -182,27 +182,27 @@ namespace PdfGenerator
                     }
                     else
                     {
-                        AcmTable tableFolter = new AcmTable(new float[] { 0.8f, p.Size.Width - 0.8f });
-                        tableFolter.Columns[1].Style.HorizontalAlign = AcmHorizontalAlign.Right;
-                        AcmTableRow rowTest2 = new AcmTableRow();
-                        tableFolter.Rows.Add(rowTest2);
+                        AcmTable tableFooter = new AcmTable(new float[] { 0.8f, p.Size.Width - 0.8f });
+                        tableFooter.Columns[1].Style.HorizontalAlign = AcmHorizontalAlign.Right;
+                        AcmTableRow rowFooter = new AcmTableRow();
+                        tableFooter.Rows.Add(rowFooter);
 
                         AcmText creationDate = new AcmText(_createDate);
                         creationDate.Style.FontName = _infos.DefaultFontName;
                         creationDate.Style.FontSize = 9;
                         creationDate.Style.FontStyle = FontStyle.Italic;
-                        AcmTableCell cellTest2 = new AcmTableCell(creationDate);
-                        rowTest2.Cells.Add(cellTest2);
+                        AcmTableCell cellDate = new AcmTableCell(creationDate);
+                        rowFooter.Cells.Add(cellDate);
 
                         AcmText fileFilename = new AcmText(_infos.FileName);
                         fileFilename.Style.FontName = _infos.DefaultFontName;
                         fileFilename.Style.FontSize = 9;
                         fileFilename.Style.FontStyle = FontStyle.Italic;
                         fileFilename.Style.HorizontalAlign = AcmHorizontalAlign.Right;
-                        AcmTableCell cellTest3 = new AcmTableCell(fileFilename);
-                        rowTest2.Cells.Add(cellTest3);
+                        AcmTableCell cellFileName = new AcmTableCell(fileFilename);
+                        rowFooter.Cells.Add(cellFileName);
 
-                        AcmBlock blockFile = new AcmBlock(tableFolter);
+                        AcmBlock blockFile = new AcmBlock(tableFooter);
                         blockFile.Style.Top = _infos.PageHeigt - _footerPadding;
                         tablerender.Render(blockFile);
 
@@ -219,21 +219,21 @@ namespace PdfGenerator
                     AcmTableRow rowHeader = new AcmTableRow();
                     tableHeader.Rows.Add(rowHeader);
 
-                    AcmTableCell cellTest2 = new AcmTableCell();
-                    rowHeader.Cells.Add(cellTest2);
+                    AcmTableCell cellTitle = new AcmTableCell();
+                    rowHeader.Cells.Add(cellTitle);
 
                     if (!string.IsNullOrEmpty(_infos.Name))
                     {
                         AcmText actualName = _infos.GetText(_infos.Name.ToUpper() + @":", 14,
                             verAlign: AcmVerticalAlign.Middle, style: FontStyle.Bold);
-                        cellTest2.Children.Add(actualName);
+                        cellTitle.Children.Add(actualName);
                     }
 
                     if (!string.IsNullOrEmpty(_infos.SubName))
                     {
                         AcmText actualSubName = _infos.GetText(@" " + _infos.SubName, 14,
                             verAlign: AcmVerticalAlign.Middle, style: FontStyle.Regular);
-                        cellTest2.Children.Add(actualSubName);
+                        cellTitle.Children.Add(actualSubName);
                     }
                     if (!string.IsNullOrEmpty(_infos.FinancialYear))
                     {
@@ -242,18 +242,18 @@ namespace PdfGenerator
                         actualFinancialYear.Style.FontSize = 14;
                         actualFinancialYear.Style.FontStyle = FontStyle.Italic;
 
-                        cellTest2.Children.Add(actualFinancialYear);
+                        cellTitle.Children.Add(actualFinancialYear);
                     }
 
                     // Page number as "current/total". The total comes from the main document at
                     // render time, so on the TOC document's pages it still reports the main
                     // document's count.
-                    AcmTableCell cellTest4 = new AcmTableCell(new AcmText(string.Format(@"{0}/{1}", p.Index + 1, _document.Pages.Count)));
-                    cellTest4.Style.FontName = _infos.DefaultFontName;
-                    cellTest4.Style.FontSize = 10;
-                    cellTest4.Style.FontStyle = FontStyle.Regular;
-                    cellTest4.Style.HorizontalAlign = AcmHorizontalAlign.Right;
-                    rowHeader.Cells.Add(cellTest4);
+                    AcmTableCell cellPageNumber = new AcmTableCell(new AcmText(string.Format(@"{0}/{1}", p.Index + 1, _document.Pages.Count)));
+                    cellPageNumber.Style.FontName = _infos.DefaultFontName;
+                    cellPageNumber.Style.FontSize = 10;
+                    cellPageNumber.Style.FontStyle = FontStyle.Regular;
+                    cellPageNumber.Style.HorizontalAlign = AcmHorizontalAlign.Right;
+                    rowHeader.Cells.Add(cellPageNumber);
                     if (!string.IsNullOrEmpty(_infos.ProgramVersion))
                     {
                         AcmTableRow rowPVersion = new AcmTableRow();
