@@ -486,7 +486,7 @@ namespace PdfGenerator
             {
                 // The reconciliation header is three empty cells followed by three right-aligned
                 // captions. The first caption stacks the current and previous period labels.
-                AcmText vorperioden = new AcmText(ResourcesExport.Überleitung_aktuell + " / ")
+                AcmText currentPeriod = new AcmText(ResourcesExport.Überleitung_aktuell + " / ")
                 {
                     Style =
                     {
@@ -505,7 +505,7 @@ namespace PdfGenerator
                         FontStyle = FontStyle.Bold,
                     },
                 };
-                AcmTableCell vorperiodenCell = new AcmTableCell(vorperioden, new AcmLineBreak(), prevPeriod)
+                AcmTableCell periodCell = new AcmTableCell(currentPeriod, new AcmLineBreak(), prevPeriod)
                 {
                     Style =
                     {
@@ -551,7 +551,7 @@ namespace PdfGenerator
                 AcmTableRow row = new AcmTableRow(new AcmTableCell());
                 row.Cells.Add(new AcmTableCell());
                 row.Cells.Add(new AcmTableCell());
-                row.Cells.Add(vorperiodenCell);
+                row.Cells.Add(periodCell);
                 row.Cells.Add(handelksbilanzCell);
                 row.Cells.Add(steuerBilanzCell);
                 return row;

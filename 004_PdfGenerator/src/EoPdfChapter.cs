@@ -1924,22 +1924,22 @@ namespace PdfGenerator
             AcmTableRow row;
             if (EoPdfGenerator.IsReconciliationHeader)
             {
-                AcmText standardPostAmortizer = new AcmText(Localisation.ResourcesExport.Überleitung_aktuell + " / ");
-                standardPostAmortizer.Style.SetFontSize(8.5f);
-                standardPostAmortizer.Style.FontName = Infos.DefaultFontName;
-                standardPostAmortizer.Style.SetFontStyle(FontStyle.Bold);
-                AcmText voridloden = new AcmText(Localisation.ResourcesExport.Vorperloden);
-                voridloden.Style.SetFontSize(8.5f);
-                voridloden.Style.FontName = Infos.DefaultFontName;
-                voridloden.Style.SetFontStyle(FontStyle.Bold);
-                AcmTableCell headerCellStandardPostAmortizer = new AcmTableCell(standardPostAmortizer, new AcmLineBreak(), voridloden);
-                headerCellStandardPostAmortizer.Style.SetHorizontalAlign(AcmHorizontalAlign.Right);
-                AcmText deltaP = new AcmText(Localisation.ResourcesExport.Handeksbilanzwert);
-                deltaP.Style.SetFontSize(8.5f);
-                deltaP.Style.FontName = Infos.DefaultFontName;
-                deltaP.Style.SetFontStyle(FontStyle.Bold);
-                AcmTableCell headerCelldeltaP = new AcmTableCell(deltaP);
-                headerCelldeltaP.Style.SetHorizontalAlign(AcmHorizontalAlign.Right);
+                AcmText currentPeriod = new AcmText(Localisation.ResourcesExport.Überleitung_aktuell + " / ");
+                currentPeriod.Style.SetFontSize(8.5f);
+                currentPeriod.Style.FontName = Infos.DefaultFontName;
+                currentPeriod.Style.SetFontStyle(FontStyle.Bold);
+                AcmText previousPeriod = new AcmText(Localisation.ResourcesExport.Vorperloden);
+                previousPeriod.Style.SetFontSize(8.5f);
+                previousPeriod.Style.FontName = Infos.DefaultFontName;
+                previousPeriod.Style.SetFontStyle(FontStyle.Bold);
+                AcmTableCell headerCellPeriod = new AcmTableCell(currentPeriod, new AcmLineBreak(), previousPeriod);
+                headerCellPeriod.Style.SetHorizontalAlign(AcmHorizontalAlign.Right);
+                AcmText commercialValue = new AcmText(Localisation.ResourcesExport.Handeksbilanzwert);
+                commercialValue.Style.SetFontSize(8.5f);
+                commercialValue.Style.FontName = Infos.DefaultFontName;
+                commercialValue.Style.SetFontStyle(FontStyle.Bold);
+                AcmTableCell headerCellCommercialValue = new AcmTableCell(commercialValue);
+                headerCellCommercialValue.Style.SetHorizontalAlign(AcmHorizontalAlign.Right);
                 AcmText steuerbilanz = new AcmText(Localisation.ResourcesExport.Steuerbilanzwert);
                 steuerbilanz.Style.SetFontSize(8.5f);
                 steuerbilanz.Style.FontName = Infos.DefaultFontName;
@@ -1947,8 +1947,8 @@ namespace PdfGenerator
                 AcmTableCell headerCellSteuerbilanz = new AcmTableCell(steuerbilanz);
                 headerCellSteuerbilanz.Style.SetHorizontalAlign(AcmHorizontalAlign.Right);
                 row = new AcmTableRow(new AcmTableCell(), new AcmTableCell(), new AcmTableCell(),
-                    headerCellStandardPostAmortizer,
-                    headerCelldeltaP,
+                    headerCellPeriod,
+                    headerCellCommercialValue,
                     headerCellSteuerbilanz);
             }
             else
@@ -1959,25 +1959,25 @@ namespace PdfGenerator
                 // SteuerbilanzwertOrHandeksbilanzwert.
                 if (EoPdfGenerator.IsTaxBValue && !EoPdfGenerator.IsGermanTaxBalanceSheet)
                 {
-                    AcmText deltaPtaxvalue = new AcmText(Localisation.ResourcesExport.Handeksbilanzwert + " /");
-                    deltaPtaxvalue.Style.SetFontSize(8.5f);
-                    deltaPtaxvalue.Style.FontName = Infos.DefaultFontName;
-                    deltaPtaxvalue.Style.SetFontStyle(FontStyle.Bold);
+                    AcmText commercialValue = new AcmText(Localisation.ResourcesExport.Handeksbilanzwert + " /");
+                    commercialValue.Style.SetFontSize(8.5f);
+                    commercialValue.Style.FontName = Infos.DefaultFontName;
+                    commercialValue.Style.SetFontStyle(FontStyle.Bold);
                     AcmText steuerbilanzvalue = new AcmText(Localisation.ResourcesExport.Steuerbilanzwert);
                     steuerbilanzvalue.Style.SetFontSize(8.5f);
                     steuerbilanzvalue.Style.FontName = Infos.DefaultFontName;
                     steuerbilanzvalue.Style.SetFontStyle(FontStyle.Bold);
-                    AcmTableCell headerCelldeltaPsteuerbilanz = new AcmTableCell(deltaPtaxvalue, new AcmLineBreak(), steuerbilanzvalue);
-                    headerCelldeltaPsteuerbilanz.Style.SetHorizontalAlign(AcmHorizontalAlign.Right);
-                    row.Cells.Add(headerCelldeltaPsteuerbilanz);
+                    AcmTableCell headerCellValues = new AcmTableCell(commercialValue, new AcmLineBreak(), steuerbilanzvalue);
+                    headerCellValues.Style.SetHorizontalAlign(AcmHorizontalAlign.Right);
+                    row.Cells.Add(headerCellValues);
                 }
                 else if(!Label.Contains(Localisation.ResourcesCommon.ManagementReportWithBalances) && !Label.Contains(Localisation.ResourcesCommon.AppendixWithBalances))
                 {
-                    AcmText tmpText = new AcmText(EoPdfGenerator.SteuerbilanzwertOrHandeksbilanzwert ? Localisation.ResourcesExport.Steuerbilanzwert : Localisation.ResourcesExport.Handeksbilanzwert);
-                    tmpText.Style.SetFontSize(8.5f); 
-                    tmpText.Style.FontName = Infos.DefaultFontName;
-                    tmpText.Style.SetFontStyle(FontStyle.Bold);
-                    AcmTableCell headerCell = new AcmTableCell(tmpText);
+                    AcmText valueText = new AcmText(EoPdfGenerator.SteuerbilanzwertOrHandeksbilanzwert ? Localisation.ResourcesExport.Steuerbilanzwert : Localisation.ResourcesExport.Handeksbilanzwert);
+                    valueText.Style.SetFontSize(8.5f); 
+                    valueText.Style.FontName = Infos.DefaultFontName;
+                    valueText.Style.SetFontStyle(FontStyle.Bold);
+                    AcmTableCell headerCell = new AcmTableCell(valueText);
                     headerCell.Style.SetHorizontalAlign(AcmHorizontalAlign.Right);
                     row.Cells.Add(headerCell);
                 }
