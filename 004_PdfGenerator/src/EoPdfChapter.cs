@@ -202,13 +202,12 @@ namespace PdfGenerator
 	                {
 		                emptyHeader[i] = string.Empty;
 	                }
-                    AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                    maintable = mainTable;
+                    maintable = Infos.CreateTable(emptyHeader);
                     
                     // Notes chapters get the page break but no column header on the new page.
                     if (!EoPdfGenerator.IsAppendix)
                     {
-                        mainTable.Rows.Add(AddColumnHeader());
+                        maintable.Rows.Add(AddColumnHeader());
                         EoPdfGenerator.PdfPageCount++;
                         EoPdfGenerator.PageRowCount = 0;
                     }
@@ -225,8 +224,7 @@ namespace PdfGenerator
                 {
                     emptyHeader[i] = string.Empty;
                 }
-                AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                maintable = mainTable;
+                maintable = Infos.CreateTable(emptyHeader);
                 maintable.Rows.Add(AddColumnHeader());
                 EoPdfGenerator.PdfPageCount++;
                 EoPdfGenerator.PageRowCount = 0;
@@ -653,8 +651,7 @@ namespace PdfGenerator
                             {
                                 emptyHeader[i] = string.Empty;
                             }
-                            AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                            ptable = mainTable;
+                            ptable = Infos.CreateTable(emptyHeader);
 
                             if (!isHeaderRowHypercube)
                             {
@@ -676,8 +673,7 @@ namespace PdfGenerator
                         {
                             emptyHeader[i] = string.Empty;
                         }
-                        AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                        ptable = mainTable;
+                        ptable = Infos.CreateTable(emptyHeader);
 
                         if (!isHeaderRowHypercube)
                         {
@@ -711,8 +707,7 @@ namespace PdfGenerator
                             {
                                 emptyHeader[i] = string.Empty;
                             }
-                            AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                            ptable3 = mainTable;
+                            ptable3 = Infos.CreateTable(emptyHeader);
 
                             if (!isHeaderRowHypercube)
                             {
@@ -734,8 +729,7 @@ namespace PdfGenerator
                         {
                             emptyHeader[i] = string.Empty;
                         }
-                        AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                        ptable = mainTable;
+                        ptable = Infos.CreateTable(emptyHeader);
 
                         if (!isHeaderRowHypercube)
                         {
@@ -778,8 +772,7 @@ namespace PdfGenerator
                         {
                             emptyHeader[i] = string.Empty;
                         }
-                        AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                        ptable = mainTable;
+                        ptable = Infos.CreateTable(emptyHeader);
 
                         // When the last value overflows, the new page gets no repeated column
                         // header.
@@ -803,8 +796,7 @@ namespace PdfGenerator
                     {
                         emptyHeader[i] = string.Empty;
                     }
-                    AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                    ptable = mainTable;
+                    ptable = Infos.CreateTable(emptyHeader);
 
                     if (!isHeaderRowHypercube)
                     {
@@ -886,8 +878,7 @@ namespace PdfGenerator
                                     {
                                         emptyHeader[i] = string.Empty;
                                     }
-                                    AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                                    ptable = mainTable;
+                                    ptable = Infos.CreateTable(emptyHeader);
 
                                     if (!isHeaderRowHypercube)
                                     {
@@ -909,8 +900,7 @@ namespace PdfGenerator
                                 {
                                     emptyHeader[i] = string.Empty;
                                 }
-                                AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                                ptable = mainTable;
+                                ptable = Infos.CreateTable(emptyHeader);
 
                                 if (!isHeaderRowHypercube)
                                 {
@@ -1047,8 +1037,7 @@ namespace PdfGenerator
                         {
                             emptyHeader[i] = string.Empty;
                         }
-                        AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                        ptable = mainTable;
+                        ptable = Infos.CreateTable(emptyHeader);
 
                         if (!isHeaderRowHypercube)
                         {
@@ -1075,8 +1064,7 @@ namespace PdfGenerator
                         {
                             emptyHeader[i] = string.Empty;
                         }
-                        AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                        ptable = mainTable;
+                        ptable = Infos.CreateTable(emptyHeader);
 
                         // Sections without a number postfix get no repeated column header after
                         // the break.
@@ -1159,8 +1147,7 @@ namespace PdfGenerator
                                 {
                                     emptyHeader[i] = string.Empty;
                                 }
-                                AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                                ptable = mainTable;
+                                ptable = Infos.CreateTable(emptyHeader);
 
                                 if (!isHeaderRowHypercube)
                                 {
@@ -1181,8 +1168,7 @@ namespace PdfGenerator
                             {
                                 emptyHeader[i] = string.Empty;
                             }
-                            AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                            ptable = mainTable;
+                            ptable = Infos.CreateTable(emptyHeader);
 
                             if (!isHeaderRowHypercube)
                             {

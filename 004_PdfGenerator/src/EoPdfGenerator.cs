@@ -328,8 +328,7 @@ namespace PdfGenerator
             AcmTable table; AcmTableRow row1; AcmTableRow row2; AcmTableRow row3; AcmTableRow row4; AcmTableRow row5; AcmTableRow row6;
             InitTableParts(out table, out row1, out row2, out row3, out row4, out row5, out row6);
 
-            var title = ResourcesExport.MainTitle;
-            AcmText titleText = new AcmText() { Text = title };
+            AcmText titleText = new AcmText() { Text = ResourcesExport.MainTitle };
             titleText.Style.FontName = _infos.DefaultFontName;
             titleText.Style.FontSize = 24;
             titleText.Style.FontStyle = FontStyle.Bold;
@@ -381,8 +380,7 @@ namespace PdfGenerator
             AcmTableCell versionCell = new AcmTableCell(versionText);
             row6.Cells.Add(versionCell);
             AcmContent tablePage = new AcmContent(table);
-            AcmContent coverPage = new AcmContent(tablePage, new AcmPageBreak());
-            return coverPage;
+            return new AcmContent(tablePage, new AcmPageBreak());
         }
 
         /// <summary>

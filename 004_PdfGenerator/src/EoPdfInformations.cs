@@ -598,8 +598,7 @@ namespace PdfGenerator
                 string HTML = htmlString.Replace("&amp;lt;", "<").Replace("&amp;gt;", ">");
                 System.IO.Stream output = new System.IO.MemoryStream();
                 EO.Pdf.HtmlToPdfResult result = EO.Pdf.HtmlToPdf.ConvertHtml(HTML, output);
-                EO.Pdf.PdfDocument htmldoc = result.PdfDocument;
-                return htmldoc;
+                return result.PdfDocument;
             }
             catch (Exception) { throw; }
         }
@@ -618,8 +617,7 @@ namespace PdfGenerator
                 options.GeneratePageImages = true;
                 options.JpegQualityLevel = 2147483647;
                 EO.Pdf.HtmlToPdfResult result = EO.Pdf.HtmlToPdf.ConvertHtml(HTML, page, options);
-                Image[] htmldoc = result.PageImages;
-                return htmldoc;
+                return result.PageImages;
             }
             catch (Exception) { throw; }
         }
