@@ -132,7 +132,7 @@ namespace PdfGenerator
                 // "Cash" with value[3] "1200" gives "Cash - (1200)".
                 if (value != null && value.Length == 4 && !string.IsNullOrEmpty(value[3]))
                 {
-                    text.Text = label + " - (" + value[3].ToString() + ")";
+                    text.Text = label + " - (" + value[3] + ")";
                 }
                 else
                 {
@@ -147,7 +147,7 @@ namespace PdfGenerator
                 // Two columns: a narrow arrow cell and a wider text cell.
                 AcmTable itemTable = new AcmTable(new float[] { 0.5f, -3 });
                 AcmTableRow itemRow;
-                AcmTableCell arrowCell = new AcmTableCell(parentEoPdfChapter.Infos.AddAccountArrow((float)text.Style.FontSize.Value));
+                AcmTableCell arrowCell = new AcmTableCell(parentEoPdfChapter.Infos.AddAccountArrow(text.Style.FontSize.Value));
                 arrowCell.Style.VerticalAlign = AcmVerticalAlign.Middle;
                 AcmTableCell itemCell = new AcmTableCell(text);
                 itemRow = new AcmTableRow(new AcmTableCell[] { arrowCell, itemCell });

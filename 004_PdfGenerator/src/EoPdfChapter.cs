@@ -281,7 +281,7 @@ namespace PdfGenerator
             float padding = 0.3f;
             if (deep.Length == 1)
             {
-                AcmText lblNumberTOC = new AcmText(pNumber.ToString(CultureInfo.InvariantCulture));
+                AcmText lblNumberTOC = new AcmText(pNumber);
                 lblNumberTOC.Style.FontName = Infos.DefaultFontName;
                 lblNumberTOC.Style.SetFontStyle(FontStyle.Bold);
                 lblNumberTOC.Style.SetFontSize(10);
