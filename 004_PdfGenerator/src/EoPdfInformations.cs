@@ -615,7 +615,7 @@ namespace PdfGenerator
                 page.Size = new EO.Pdf.Drawing.PdfSize(colWidth, 1);
                 EO.Pdf.HtmlToPdfOptions options = new EO.Pdf.HtmlToPdfOptions();
                 options.GeneratePageImages = true;
-                options.JpegQualityLevel = 2147483647;
+                options.JpegQualityLevel = int.MaxValue;
                 EO.Pdf.HtmlToPdfResult result = EO.Pdf.HtmlToPdf.ConvertHtml(HTML, page, options);
                 return result.PageImages;
             }
