@@ -239,10 +239,10 @@ namespace PdfGenerator
                 }
                 else
                 {
-                    EoPdfInformations pdfGenerator = new EoPdfInformations();
+                    EoPdfInformations defaultInfos = new EoPdfInformations();
 
                     // Convert the HTML tag in string to words
-                    pdfGenerator.RemoveHtmlContant(value, false);
+                    defaultInfos.RemoveHtmlContant(value, false);
 
                     foreach (string information in value)
                     {
@@ -302,7 +302,7 @@ namespace PdfGenerator
 
                                     // Tables started inside the value loop come from the local
                                     // EoPdfInformations instance, not from the chapter's Infos.
-                                    infoTable = pdfGenerator.CreateTable(headerValue);
+                                    infoTable = defaultInfos.CreateTable(headerValue);
 
                                     // add column header to new table
                                     infoTable.Rows.Add(this.AddColumnHeader(true));
@@ -328,7 +328,7 @@ namespace PdfGenerator
                                     headerValue[i] = string.Empty;
                                 }
 
-                                infoTable = pdfGenerator.CreateTable(headerValue);
+                                infoTable = defaultInfos.CreateTable(headerValue);
 
                                 // add column header to new table
                                 infoTable.Rows.Add(this.AddColumnHeader(true));
@@ -357,7 +357,7 @@ namespace PdfGenerator
                                     headerValue[i] = string.Empty;
                                 }
 
-                                infoTable = pdfGenerator.CreateTable(headerValue);
+                                infoTable = defaultInfos.CreateTable(headerValue);
 
                                 // add column header to new table
                                 infoTable.Rows.Add(this.AddColumnHeader(true));
@@ -404,7 +404,7 @@ namespace PdfGenerator
         public AcmTableRow AddColumnHeader(bool isAccountDetail = true)
         {
             // This instance only supplies DefaultFontName for the header texts.
-            EoPdfInformations pdfGenerator = new EoPdfInformations();
+            EoPdfInformations defaultInfos = new EoPdfInformations();
 
             // Outside balance sheet mode the header is two empty cells with no captions.
             if (!EoPdfGenerator.IsBilanz)
@@ -434,7 +434,7 @@ namespace PdfGenerator
                         Style =
                         {
                             FontSize = 8.5f,
-                            FontName = pdfGenerator.DefaultFontName,
+                            FontName = defaultInfos.DefaultFontName,
                             FontStyle = FontStyle.Bold,
                         },
                     };
@@ -444,7 +444,7 @@ namespace PdfGenerator
                         Style =
                         {
                             FontSize = 8.5f,
-                            FontName = pdfGenerator.DefaultFontName,
+                            FontName = defaultInfos.DefaultFontName,
                             FontStyle = FontStyle.Bold,
                         },
                     };
@@ -466,7 +466,7 @@ namespace PdfGenerator
                         Style =
                         {
                             FontSize = 8.5f,
-                            FontName = pdfGenerator.DefaultFontName,
+                            FontName = defaultInfos.DefaultFontName,
                             FontStyle = FontStyle.Bold,
                         },
                     };
@@ -491,7 +491,7 @@ namespace PdfGenerator
                     Style =
                     {
                         FontSize = 8.5f,
-                        FontName = pdfGenerator.DefaultFontName,
+                        FontName = defaultInfos.DefaultFontName,
                         FontStyle = FontStyle.Bold,
                     },
                 };
@@ -501,7 +501,7 @@ namespace PdfGenerator
                     Style =
                     {
                         FontSize = 8.5f,
-                        FontName = pdfGenerator.DefaultFontName,
+                        FontName = defaultInfos.DefaultFontName,
                         FontStyle = FontStyle.Bold,
                     },
                 };
@@ -517,7 +517,7 @@ namespace PdfGenerator
                     Style =
                     {
                         FontSize = 8.5f,
-                        FontName = pdfGenerator.DefaultFontName,
+                        FontName = defaultInfos.DefaultFontName,
                         FontStyle = FontStyle.Bold,
                     },
                 };
@@ -534,7 +534,7 @@ namespace PdfGenerator
                     Style =
                     {
                         FontSize = 8.5f,
-                        FontName = pdfGenerator.DefaultFontName,
+                        FontName = defaultInfos.DefaultFontName,
                         FontStyle = FontStyle.Bold,
                     },
                 };
