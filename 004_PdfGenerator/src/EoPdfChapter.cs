@@ -812,13 +812,13 @@ namespace PdfGenerator
                 {
                     AcmText emptyValue = new AcmText(string.Empty);
                     emptyValue.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Left);
-                    AcmTableCell emptyCell2 = new AcmTableCell(emptyValue);
-                    verticalAlignmentRow.Cells.Add(emptyCell2);
-                    emptyCell2.Style.SetVerticalAlign(verticalAlign);
-                    emptyCell2.Style.FontName = Infos.DefaultFontName;
-                    emptyCell2.Style.SetFontStyle(FontStyle.Bold);
-                    emptyCell2.Style.SetFontSize(8.5f);
-                    emptyCell2.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Center);
+                    AcmTableCell valueCell = new AcmTableCell(emptyValue);
+                    verticalAlignmentRow.Cells.Add(valueCell);
+                    valueCell.Style.SetVerticalAlign(verticalAlign);
+                    valueCell.Style.FontName = Infos.DefaultFontName;
+                    valueCell.Style.SetFontStyle(FontStyle.Bold);
+                    valueCell.Style.SetFontSize(8.5f);
+                    valueCell.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Center);
                 }
                 else
                 {
@@ -827,18 +827,18 @@ namespace PdfGenerator
                         // An empty value still gets a cell holding a space, so column positions do
                         // not shift.
                         string valueLine = string.IsNullOrEmpty(val) ? " " : val;
-                        AcmTableCell emptyCell2 = new AcmTableCell();
-                        verticalAlignmentRow.Cells.Add(emptyCell2);
-                        emptyCell2.Style.FontName = Infos.DefaultFontName;
-                        emptyCell2.Style.SetFontSize(8.5f);
-                        emptyCell2.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Left);
+                        AcmTableCell valueCell = new AcmTableCell();
+                        verticalAlignmentRow.Cells.Add(valueCell);
+                        valueCell.Style.FontName = Infos.DefaultFontName;
+                        valueCell.Style.SetFontSize(8.5f);
+                        valueCell.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Left);
                         
                         List<AcmContent> list = GenerateFomattedContent(WebUtility.HtmlDecode(valueLine));
 
                         foreach (var l in list)
                         {
                             l.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Left);
-                            emptyCell2.Children.Add(l);
+                            valueCell.Children.Add(l);
                         }
                     }
 
@@ -1080,51 +1080,51 @@ namespace PdfGenerator
 
                 if (value == null)
                 {
-                    AcmTableCell emptyCell2 = new AcmTableCell(new AcmText(string.Empty));
-                    htr.Cells.Add(emptyCell2);
-                    emptyCell2.Style.FontName = Infos.DefaultFontName;
-                    emptyCell2.Style.SetFontStyle(FontStyle.Bold);
-                    emptyCell2.Style.SetFontSize(8.5f);
+                    AcmTableCell valueCell = new AcmTableCell(new AcmText(string.Empty));
+                    htr.Cells.Add(valueCell);
+                    valueCell.Style.FontName = Infos.DefaultFontName;
+                    valueCell.Style.SetFontStyle(FontStyle.Bold);
+                    valueCell.Style.SetFontSize(8.5f);
                     // Rows under a parent of level 1 are bold; deeper rows are italic.
                     if (parentEoSection.TotalLevel < 2)
                     {
                         sectioncontent.Style.SetFontStyle(FontStyle.Bold);
-                        emptyCell2.Style.SetFontStyle(FontStyle.Bold);
+                        valueCell.Style.SetFontStyle(FontStyle.Bold);
                     }
                     else
                     {
                         sectioncontent.Style.SetFontStyle(FontStyle.Italic);
-                        emptyCell2.Style.SetFontStyle(FontStyle.Italic);
+                        valueCell.Style.SetFontStyle(FontStyle.Italic);
                     }
                     sectioncontent.Style.Padding.Left = 0.1f;
-                    emptyCell2.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Center);
+                    valueCell.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Center);
                 }
                 else
                 {
                     Infos.RemoveHtmlContant(value, false);
                     foreach (string val in value)
                     {
-                        AcmTableCell emptyCell2 = new AcmTableCell();
-                        htr.Cells.Add(emptyCell2);
-                        emptyCell2.Style.FontName = Infos.DefaultFontName;
+                        AcmTableCell valueCell = new AcmTableCell();
+                        htr.Cells.Add(valueCell);
+                        valueCell.Style.FontName = Infos.DefaultFontName;
                         // Values in the notes chapter use a smaller, regular, centred font.
                         if (Displaytext.Contains(Localisation.ResourcesExport.Notes))
                         {
-                            emptyCell2.Style.SetFontStyle(FontStyle.Regular);
-                            emptyCell2.Style.SetFontSize(7.5f);
-                            emptyCell2.Style.Padding.Left = 0.05f;
-                            emptyCell2.Style.SetHorizontalAlign(AcmHorizontalAlign.Center);
+                            valueCell.Style.SetFontStyle(FontStyle.Regular);
+                            valueCell.Style.SetFontSize(7.5f);
+                            valueCell.Style.Padding.Left = 0.05f;
+                            valueCell.Style.SetHorizontalAlign(AcmHorizontalAlign.Center);
                         }
                         else
                         {
-                            emptyCell2.Style.SetFontSize(8.5f);
-                            emptyCell2.Style.SetHorizontalAlign(IsAccount
+                            valueCell.Style.SetFontSize(8.5f);
+                            valueCell.Style.SetHorizontalAlign(IsAccount
                                 ? AcmHorizontalAlign.Right
                                 : AcmHorizontalAlign.Center);
                         }
                         AcmText breakedText = new AcmText(BreakLongWordsToPieces(val));
                         breakedText.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Center);
-                        emptyCell2.Children.Add(breakedText);
+                        valueCell.Children.Add(breakedText);
                     }
 
                     if (value2 != null)
@@ -1183,23 +1183,23 @@ namespace PdfGenerator
 
                         foreach (string val in value2)
                         {
-                            AcmTableCell emptyCell2 = new AcmTableCell(new AcmText(val));
-                            emptyRow.Cells.Add(emptyCell2);
-                            emptyCell2.Style.FontName = Infos.DefaultFontName;
-                            emptyCell2.Style.SetFontStyle(FontStyle.Bold);
-                            emptyCell2.Style.SetFontSize(8.5f);
+                            AcmTableCell valueCell = new AcmTableCell(new AcmText(val));
+                            emptyRow.Cells.Add(valueCell);
+                            valueCell.Style.FontName = Infos.DefaultFontName;
+                            valueCell.Style.SetFontStyle(FontStyle.Bold);
+                            valueCell.Style.SetFontSize(8.5f);
                             if (parentEoSection.TotalLevel < 2)
                             {
                                 sectioncontent.Style.SetFontStyle(FontStyle.Bold);
-                                emptyCell2.Style.SetFontStyle(FontStyle.Bold);
+                                valueCell.Style.SetFontStyle(FontStyle.Bold);
                             }
                             else
                             {
                                 sectioncontent.Style.SetFontStyle(FontStyle.Italic);
-                                emptyCell2.Style.SetFontStyle(FontStyle.Italic);
+                                valueCell.Style.SetFontStyle(FontStyle.Italic);
                             }
                             sectioncontent.Style.Padding.Left = 0.1f;
-                            emptyCell2.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Center);
+                            valueCell.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Center);
                         }
                     }
                 }
