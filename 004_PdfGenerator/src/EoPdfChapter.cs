@@ -307,10 +307,10 @@ namespace PdfGenerator
                 emptyCellTOCValue.Style.Padding.Top = padding;
                 emptyCellTOCValue.Style.Padding.Bottom = 0.2f;
 
-                AcmTable table1 = new AcmTable(Infos.CalculateWidthByText(pNumber, 10f, false), -3);
-                table1.Rows.Add(new AcmTableRow(emptyCellTOCNumber, emptyCellTOCLabel));
+                AcmTable table = new AcmTable(Infos.CalculateWidthByText(pNumber, 10f, false), -3);
+                table.Rows.Add(new AcmTableRow(emptyCellTOCNumber, emptyCellTOCLabel));
                 
-                row.Cells.Add(new AcmTableCell(table1));
+                row.Cells.Add(new AcmTableCell(table));
                 row.Cells.Add(emptyCellTOCValue);
                 row.Cells.Add(new AcmTableCell());
             }
@@ -979,7 +979,7 @@ namespace PdfGenerator
                 {
                     EoPdfGenerator.PageRowCount++;
                 }
-                AcmContent k = new AcmContent();
+                AcmContent k = new AcmContent();;
                 AcmContent ccomment = new AcmContent();
                 if (!string.IsNullOrEmpty(comment))
                 {
@@ -1330,10 +1330,10 @@ namespace PdfGenerator
                         }
                         else
                         {
-                            List<AcmContent> list2 =
+                            List<AcmContent> partContents =
                                 GenerateFomattedContent(part.Replace("<u />", "").Replace("<b />", "")
                                     .Replace("<i />", ""));
-                            foreach (AcmContent p in list2)
+                            foreach (AcmContent p in partContents)
                             {
                                 cell.Children.Add(p);
                             }
@@ -1390,11 +1390,11 @@ namespace PdfGenerator
                         // Each <li> is replaced, one at a time, by this character followed by a
                         // space. Each </li> became a "<br />", so every item starts on its own
                         // line.
-                        char popInt = (char) 9679;
+                        char bullet = (char) 9679;
                         while (tmp.IndexOf("<li>") > -1)
                         {
                             Regex rgx = new Regex(Regex.Escape("<li>"));
-                            tmp = rgx.Replace(tmp, popInt + " ", 1);
+                            tmp = rgx.Replace(tmp, bullet + " ", 1);
                         }
 
                         lines = Regex.Split(tmp, "<br />");

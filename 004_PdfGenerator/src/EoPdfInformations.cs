@@ -356,15 +356,15 @@ namespace PdfGenerator
 
                 // Every line, including the last, is followed by a line break.
                 string[] valusSplit = value.Split('\n');
-                var value3 = new AcmContent();
+                var formattedValue = new AcmContent();
 
                 for (int i = 0; i < valusSplit.Length; i++)
                 {
-                    value3.Children.Add(new AcmText(valusSplit[i]));
-                    value3.Children.Add(new AcmLineBreak());
+                    formattedValue.Children.Add(new AcmText(valusSplit[i]));
+                    formattedValue.Children.Add(new AcmLineBreak());
                 }
 
-                return value3;
+                return formattedValue;
             }
             else
             {
