@@ -807,7 +807,7 @@ namespace PdfGenerator
                     EoPdfGenerator.PageRowCount = 0;
                 }
 
-                AcmContent k = new AcmContent();;
+                AcmContent content = new AcmContent();
                 if (value == null)
                 {
                     AcmText emptyValue = new AcmText(string.Empty);
@@ -870,8 +870,8 @@ namespace PdfGenerator
                             {
                                 if (EoPdfGenerator.PageRowCount >= EoPdfGenerator.RowPerPageReconciliation)
                                 {
-                                    if (ptable.Rows.Count > 0) k.Children.Add(ptable);
-                                    k.Children.Add(new AcmPageBreak());
+                                    if (ptable.Rows.Count > 0) content.Children.Add(ptable);
+                                    content.Children.Add(new AcmPageBreak());
 
                                     var emptyHeader = new string[5];
                                     for (int i = 0; i < 5; i++)
@@ -892,8 +892,8 @@ namespace PdfGenerator
                             else if (EoPdfGenerator.IsBilanz && !EoPdfGenerator.IsReconciliationHeader && !EoPdfGenerator.IsAppendix &&
                                      EoPdfGenerator.PageRowCount >= rowPerPageCountSelect(isHeaderRowHypercube))
                             {
-                                if (ptable.Rows.Count > 0) k.Children.Add(ptable);
-                                k.Children.Add(new AcmPageBreak());
+                                if (ptable.Rows.Count > 0) content.Children.Add(ptable);
+                                content.Children.Add(new AcmPageBreak());
 
                                 var emptyHeader = new string[5];
                                 for (int i = 0; i < 5; i++)
@@ -933,11 +933,11 @@ namespace PdfGenerator
                 // with innerNumber. It goes in before the value table.
                 if (ptable3 != null)
                 {
-                    k.Children.Add(ptable3);
+                    content.Children.Add(ptable3);
                 }
-                if (ptable.Rows.Count > 0) k.Children.Add(ptable);
+                if (ptable.Rows.Count > 0) content.Children.Add(ptable);
 
-                section.Children.Add(k);
+                section.Children.Add(content);
                 _chapter.Children.Add(section);
 
                 // Unnumbered sections do not use up a number, so the next numbered section
@@ -979,7 +979,7 @@ namespace PdfGenerator
                 {
                     EoPdfGenerator.PageRowCount++;
                 }
-                AcmContent k = new AcmContent();;
+                AcmContent content = new AcmContent();
                 AcmContent ccomment = new AcmContent();
                 if (!string.IsNullOrEmpty(comment))
                 {
@@ -1029,8 +1029,8 @@ namespace PdfGenerator
                 {
                     if (EoPdfGenerator.PageRowCount >= EoPdfGenerator.RowPerPageReconciliation)
                     {
-                        if (ptable.Rows.Count > 0) k.Children.Add(ptable);
-                        k.Children.Add(new AcmPageBreak());
+                        if (ptable.Rows.Count > 0) content.Children.Add(ptable);
+                        content.Children.Add(new AcmPageBreak());
 
                         var emptyHeader = new string[5];
                         for (int i = 0; i < 5; i++)
@@ -1056,8 +1056,8 @@ namespace PdfGenerator
                     if(!EoPdfGenerator.IsReconciliationHeader && !EoPdfGenerator.IsAppendix &&
                         !isLastValue && EoPdfGenerator.PageRowCount > rowPerPageCountSelect(isHeaderRowHypercube))
                     {
-                        if (ptable.Rows.Count > 0) k.Children.Add(ptable);
-                        k.Children.Add(new AcmPageBreak());
+                        if (ptable.Rows.Count > 0) content.Children.Add(ptable);
+                        content.Children.Add(new AcmPageBreak());
 
                         var emptyHeader = new string[5];
                         for (int i = 0; i < 5; i++)
@@ -1139,8 +1139,8 @@ namespace PdfGenerator
                         {
                             if (EoPdfGenerator.PageRowCount >= EoPdfGenerator.RowPerPageReconciliation)
                             {
-                                if (ptable.Rows.Count > 0) k.Children.Add(ptable);
-                                k.Children.Add(new AcmPageBreak());
+                                if (ptable.Rows.Count > 0) content.Children.Add(ptable);
+                                content.Children.Add(new AcmPageBreak());
 
                                 var emptyHeader = new string[5];
                                 for (int i = 0; i < 5; i++)
@@ -1160,8 +1160,8 @@ namespace PdfGenerator
                         }
                         else if (EoPdfGenerator.IsBilanz && !EoPdfGenerator.IsReconciliationHeader && !EoPdfGenerator.IsAppendix && EoPdfGenerator.PageRowCount > rowPerPageCountSelect(isHeaderRowHypercube))
                         {
-                            if (ptable.Rows.Count > 0) k.Children.Add(ptable);
-                            k.Children.Add(new AcmPageBreak());
+                            if (ptable.Rows.Count > 0) content.Children.Add(ptable);
+                            content.Children.Add(new AcmPageBreak());
 
                             var emptyHeader = new string[5];
                             for (int i = 0; i < 5; i++)
@@ -1204,8 +1204,8 @@ namespace PdfGenerator
                     }
                 }
                 
-                if (ptable.Rows.Count > 0) k.Children.Add(ptable);
-                section.Children.Add(k);
+                if (ptable.Rows.Count > 0) content.Children.Add(ptable);
+                section.Children.Add(content);
                 parentEoSection.Children.Add(section);
                 if (!isHypercube)
                 {
