@@ -132,7 +132,7 @@ namespace PdfGenerator
                 // "Cash" with value[3] "1200" gives "Cash - (1200)".
                 if (value != null && value.Length == 4 && !string.IsNullOrEmpty(value[3]))
                 {
-                    text.Text = label + " - (" + value[3].ToString() + ")";
+                    text.Text = label + " - (" + value[3] + ")";
                 }
                 else
                 {
@@ -147,7 +147,7 @@ namespace PdfGenerator
                 // Two columns: a narrow arrow cell and a wider text cell.
                 AcmTable itemTable = new AcmTable(new float[] { 0.5f, -3 });
                 AcmTableRow itemRow;
-                AcmTableCell arrowCell = new AcmTableCell(parentEoPdfChapter.Infos.AddAccountArrow((float)text.Style.FontSize.Value));
+                AcmTableCell arrowCell = new AcmTableCell(parentEoPdfChapter.Infos.AddAccountArrow(text.Style.FontSize.Value));
                 arrowCell.Style.VerticalAlign = AcmVerticalAlign.Middle;
                 AcmTableCell itemCell = new AcmTableCell(text);
                 itemRow = new AcmTableRow(new AcmTableCell[] { arrowCell, itemCell });
@@ -239,10 +239,10 @@ namespace PdfGenerator
                 }
                 else
                 {
-                    EoPdfInformations pdfGenerator = new EoPdfInformations();
+                    EoPdfInformations defaultInfos = new EoPdfInformations();
 
                     // Convert the HTML tag in string to words
-                    pdfGenerator.RemoveHtmlContant(value, false);
+                    defaultInfos.RemoveHtmlContant(value, false);
 
                     foreach (string information in value)
                     {
@@ -302,7 +302,7 @@ namespace PdfGenerator
 
                                     // Tables started inside the value loop come from the local
                                     // EoPdfInformations instance, not from the chapter's Infos.
-                                    infoTable = pdfGenerator.CreateTable(headerValue);
+                                    infoTable = defaultInfos.CreateTable(headerValue);
 
                                     // add column header to new table
                                     infoTable.Rows.Add(this.AddColumnHeader(true));
@@ -328,7 +328,7 @@ namespace PdfGenerator
                                     headerValue[i] = string.Empty;
                                 }
 
-                                infoTable = pdfGenerator.CreateTable(headerValue);
+                                infoTable = defaultInfos.CreateTable(headerValue);
 
                                 // add column header to new table
                                 infoTable.Rows.Add(this.AddColumnHeader(true));
@@ -357,7 +357,7 @@ namespace PdfGenerator
                                     headerValue[i] = string.Empty;
                                 }
 
-                                infoTable = pdfGenerator.CreateTable(headerValue);
+                                infoTable = defaultInfos.CreateTable(headerValue);
 
                                 // add column header to new table
                                 infoTable.Rows.Add(this.AddColumnHeader(true));
@@ -404,7 +404,7 @@ namespace PdfGenerator
         public AcmTableRow AddColumnHeader(bool isAccountDetail = true)
         {
             // This instance only supplies DefaultFontName for the header texts.
-            EoPdfInformations pdfGenerator = new EoPdfInformations();
+            EoPdfInformations defaultInfos = new EoPdfInformations();
 
             // Outside balance sheet mode the header is two empty cells with no captions.
             if (!EoPdfGenerator.IsBilanz)
@@ -434,7 +434,7 @@ namespace PdfGenerator
                         Style =
                         {
                             FontSize = 8.5f,
-                            FontName = pdfGenerator.DefaultFontName,
+                            FontName = defaultInfos.DefaultFontName,
                             FontStyle = FontStyle.Bold,
                         },
                     };
@@ -444,7 +444,7 @@ namespace PdfGenerator
                         Style =
                         {
                             FontSize = 8.5f,
-                            FontName = pdfGenerator.DefaultFontName,
+                            FontName = defaultInfos.DefaultFontName,
                             FontStyle = FontStyle.Bold,
                         },
                     };
@@ -466,7 +466,7 @@ namespace PdfGenerator
                         Style =
                         {
                             FontSize = 8.5f,
-                            FontName = pdfGenerator.DefaultFontName,
+                            FontName = defaultInfos.DefaultFontName,
                             FontStyle = FontStyle.Bold,
                         },
                     };
@@ -486,12 +486,12 @@ namespace PdfGenerator
             {
                 // The reconciliation header is three empty cells followed by three right-aligned
                 // captions. The first caption stacks the current and previous period labels.
-                AcmText vorperioden = new AcmText(ResourcesExport.Überleitung_aktuell + " / ")
+                AcmText currentPeriod = new AcmText(ResourcesExport.Überleitung_aktuell + " / ")
                 {
                     Style =
                     {
                         FontSize = 8.5f,
-                        FontName = pdfGenerator.DefaultFontName,
+                        FontName = defaultInfos.DefaultFontName,
                         FontStyle = FontStyle.Bold,
                     },
                 };
@@ -501,11 +501,11 @@ namespace PdfGenerator
                     Style =
                     {
                         FontSize = 8.5f,
-                        FontName = pdfGenerator.DefaultFontName,
+                        FontName = defaultInfos.DefaultFontName,
                         FontStyle = FontStyle.Bold,
                     },
                 };
-                AcmTableCell vorperiodenCell = new AcmTableCell(vorperioden, new AcmLineBreak(), prevPeriod)
+                AcmTableCell periodCell = new AcmTableCell(currentPeriod, new AcmLineBreak(), prevPeriod)
                 {
                     Style =
                     {
@@ -517,7 +517,7 @@ namespace PdfGenerator
                     Style =
                     {
                         FontSize = 8.5f,
-                        FontName = pdfGenerator.DefaultFontName,
+                        FontName = defaultInfos.DefaultFontName,
                         FontStyle = FontStyle.Bold,
                     },
                 };
@@ -534,7 +534,7 @@ namespace PdfGenerator
                     Style =
                     {
                         FontSize = 8.5f,
-                        FontName = pdfGenerator.DefaultFontName,
+                        FontName = defaultInfos.DefaultFontName,
                         FontStyle = FontStyle.Bold,
                     },
                 };
@@ -551,7 +551,7 @@ namespace PdfGenerator
                 AcmTableRow row = new AcmTableRow(new AcmTableCell());
                 row.Cells.Add(new AcmTableCell());
                 row.Cells.Add(new AcmTableCell());
-                row.Cells.Add(vorperiodenCell);
+                row.Cells.Add(periodCell);
                 row.Cells.Add(handelksbilanzCell);
                 row.Cells.Add(steuerBilanzCell);
                 return row;

@@ -202,13 +202,12 @@ namespace PdfGenerator
 	                {
 		                emptyHeader[i] = string.Empty;
 	                }
-                    AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                    maintable = mainTable;
+                    maintable = Infos.CreateTable(emptyHeader);
                     
                     // Notes chapters get the page break but no column header on the new page.
                     if (!EoPdfGenerator.IsAppendix)
                     {
-                        mainTable.Rows.Add(AddColumnHeader());
+                        maintable.Rows.Add(AddColumnHeader());
                         EoPdfGenerator.PdfPageCount++;
                         EoPdfGenerator.PageRowCount = 0;
                     }
@@ -225,8 +224,7 @@ namespace PdfGenerator
                 {
                     emptyHeader[i] = string.Empty;
                 }
-                AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                maintable = mainTable;
+                maintable = Infos.CreateTable(emptyHeader);
                 maintable.Rows.Add(AddColumnHeader());
                 EoPdfGenerator.PdfPageCount++;
                 EoPdfGenerator.PageRowCount = 0;
@@ -283,7 +281,7 @@ namespace PdfGenerator
             float padding = 0.3f;
             if (deep.Length == 1)
             {
-                AcmText lblNumberTOC = new AcmText(pNumber.ToString(CultureInfo.InvariantCulture));
+                AcmText lblNumberTOC = new AcmText(pNumber);
                 lblNumberTOC.Style.FontName = Infos.DefaultFontName;
                 lblNumberTOC.Style.SetFontStyle(FontStyle.Bold);
                 lblNumberTOC.Style.SetFontSize(10);
@@ -309,10 +307,10 @@ namespace PdfGenerator
                 emptyCellTOCValue.Style.Padding.Top = padding;
                 emptyCellTOCValue.Style.Padding.Bottom = 0.2f;
 
-                AcmTable table1 = new AcmTable(Infos.CalculateWidthByText(pNumber, 10f, false), -3);
-                table1.Rows.Add(new AcmTableRow(emptyCellTOCNumber, emptyCellTOCLabel));
+                AcmTable table = new AcmTable(Infos.CalculateWidthByText(pNumber, 10f, false), -3);
+                table.Rows.Add(new AcmTableRow(emptyCellTOCNumber, emptyCellTOCLabel));
                 
-                row.Cells.Add(new AcmTableCell(table1));
+                row.Cells.Add(new AcmTableCell(table));
                 row.Cells.Add(emptyCellTOCValue);
                 row.Cells.Add(new AcmTableCell());
             }
@@ -653,8 +651,7 @@ namespace PdfGenerator
                             {
                                 emptyHeader[i] = string.Empty;
                             }
-                            AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                            ptable = mainTable;
+                            ptable = Infos.CreateTable(emptyHeader);
 
                             if (!isHeaderRowHypercube)
                             {
@@ -676,8 +673,7 @@ namespace PdfGenerator
                         {
                             emptyHeader[i] = string.Empty;
                         }
-                        AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                        ptable = mainTable;
+                        ptable = Infos.CreateTable(emptyHeader);
 
                         if (!isHeaderRowHypercube)
                         {
@@ -711,8 +707,7 @@ namespace PdfGenerator
                             {
                                 emptyHeader[i] = string.Empty;
                             }
-                            AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                            ptable3 = mainTable;
+                            ptable3 = Infos.CreateTable(emptyHeader);
 
                             if (!isHeaderRowHypercube)
                             {
@@ -734,8 +729,7 @@ namespace PdfGenerator
                         {
                             emptyHeader[i] = string.Empty;
                         }
-                        AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                        ptable = mainTable;
+                        ptable = Infos.CreateTable(emptyHeader);
 
                         if (!isHeaderRowHypercube)
                         {
@@ -778,8 +772,7 @@ namespace PdfGenerator
                         {
                             emptyHeader[i] = string.Empty;
                         }
-                        AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                        ptable = mainTable;
+                        ptable = Infos.CreateTable(emptyHeader);
 
                         // When the last value overflows, the new page gets no repeated column
                         // header.
@@ -803,8 +796,7 @@ namespace PdfGenerator
                     {
                         emptyHeader[i] = string.Empty;
                     }
-                    AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                    ptable = mainTable;
+                    ptable = Infos.CreateTable(emptyHeader);
 
                     if (!isHeaderRowHypercube)
                     {
@@ -815,18 +807,18 @@ namespace PdfGenerator
                     EoPdfGenerator.PageRowCount = 0;
                 }
 
-                AcmContent k = new AcmContent();;
+                AcmContent content = new AcmContent();
                 if (value == null)
                 {
                     AcmText emptyValue = new AcmText(string.Empty);
                     emptyValue.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Left);
-                    AcmTableCell emptyCell2 = new AcmTableCell(emptyValue);
-                    verticalAlignmentRow.Cells.Add(emptyCell2);
-                    emptyCell2.Style.SetVerticalAlign(verticalAlign);
-                    emptyCell2.Style.FontName = Infos.DefaultFontName;
-                    emptyCell2.Style.SetFontStyle(FontStyle.Bold);
-                    emptyCell2.Style.SetFontSize(8.5f);
-                    emptyCell2.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Center);
+                    AcmTableCell valueCell = new AcmTableCell(emptyValue);
+                    verticalAlignmentRow.Cells.Add(valueCell);
+                    valueCell.Style.SetVerticalAlign(verticalAlign);
+                    valueCell.Style.FontName = Infos.DefaultFontName;
+                    valueCell.Style.SetFontStyle(FontStyle.Bold);
+                    valueCell.Style.SetFontSize(8.5f);
+                    valueCell.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Center);
                 }
                 else
                 {
@@ -835,18 +827,18 @@ namespace PdfGenerator
                         // An empty value still gets a cell holding a space, so column positions do
                         // not shift.
                         string valueLine = string.IsNullOrEmpty(val) ? " " : val;
-                        AcmTableCell emptyCell2 = new AcmTableCell();
-                        verticalAlignmentRow.Cells.Add(emptyCell2);
-                        emptyCell2.Style.FontName = Infos.DefaultFontName;
-                        emptyCell2.Style.SetFontSize(8.5f);
-                        emptyCell2.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Left);
+                        AcmTableCell valueCell = new AcmTableCell();
+                        verticalAlignmentRow.Cells.Add(valueCell);
+                        valueCell.Style.FontName = Infos.DefaultFontName;
+                        valueCell.Style.SetFontSize(8.5f);
+                        valueCell.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Left);
                         
                         List<AcmContent> list = GenerateFomattedContent(WebUtility.HtmlDecode(valueLine));
 
                         foreach (var l in list)
                         {
                             l.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Left);
-                            emptyCell2.Children.Add(l);
+                            valueCell.Children.Add(l);
                         }
                     }
 
@@ -878,16 +870,15 @@ namespace PdfGenerator
                             {
                                 if (EoPdfGenerator.PageRowCount >= EoPdfGenerator.RowPerPageReconciliation)
                                 {
-                                    if (ptable.Rows.Count > 0) k.Children.Add(ptable);
-                                    k.Children.Add(new AcmPageBreak());
+                                    if (ptable.Rows.Count > 0) content.Children.Add(ptable);
+                                    content.Children.Add(new AcmPageBreak());
 
                                     var emptyHeader = new string[5];
                                     for (int i = 0; i < 5; i++)
                                     {
                                         emptyHeader[i] = string.Empty;
                                     }
-                                    AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                                    ptable = mainTable;
+                                    ptable = Infos.CreateTable(emptyHeader);
 
                                     if (!isHeaderRowHypercube)
                                     {
@@ -901,16 +892,15 @@ namespace PdfGenerator
                             else if (EoPdfGenerator.IsBilanz && !EoPdfGenerator.IsReconciliationHeader && !EoPdfGenerator.IsAppendix &&
                                      EoPdfGenerator.PageRowCount >= rowPerPageCountSelect(isHeaderRowHypercube))
                             {
-                                if (ptable.Rows.Count > 0) k.Children.Add(ptable);
-                                k.Children.Add(new AcmPageBreak());
+                                if (ptable.Rows.Count > 0) content.Children.Add(ptable);
+                                content.Children.Add(new AcmPageBreak());
 
                                 var emptyHeader = new string[5];
                                 for (int i = 0; i < 5; i++)
                                 {
                                     emptyHeader[i] = string.Empty;
                                 }
-                                AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                                ptable = mainTable;
+                                ptable = Infos.CreateTable(emptyHeader);
 
                                 if (!isHeaderRowHypercube)
                                 {
@@ -943,11 +933,11 @@ namespace PdfGenerator
                 // with innerNumber. It goes in before the value table.
                 if (ptable3 != null)
                 {
-                    k.Children.Add(ptable3);
+                    content.Children.Add(ptable3);
                 }
-                if (ptable.Rows.Count > 0) k.Children.Add(ptable);
+                if (ptable.Rows.Count > 0) content.Children.Add(ptable);
 
-                section.Children.Add(k);
+                section.Children.Add(content);
                 _chapter.Children.Add(section);
 
                 // Unnumbered sections do not use up a number, so the next numbered section
@@ -989,7 +979,7 @@ namespace PdfGenerator
                 {
                     EoPdfGenerator.PageRowCount++;
                 }
-                AcmContent k = new AcmContent();
+                AcmContent content = new AcmContent();
                 AcmContent ccomment = new AcmContent();
                 if (!string.IsNullOrEmpty(comment))
                 {
@@ -1039,16 +1029,15 @@ namespace PdfGenerator
                 {
                     if (EoPdfGenerator.PageRowCount >= EoPdfGenerator.RowPerPageReconciliation)
                     {
-                        if (ptable.Rows.Count > 0) k.Children.Add(ptable);
-                        k.Children.Add(new AcmPageBreak());
+                        if (ptable.Rows.Count > 0) content.Children.Add(ptable);
+                        content.Children.Add(new AcmPageBreak());
 
                         var emptyHeader = new string[5];
                         for (int i = 0; i < 5; i++)
                         {
                             emptyHeader[i] = string.Empty;
                         }
-                        AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                        ptable = mainTable;
+                        ptable = Infos.CreateTable(emptyHeader);
 
                         if (!isHeaderRowHypercube)
                         {
@@ -1067,16 +1056,15 @@ namespace PdfGenerator
                     if(!EoPdfGenerator.IsReconciliationHeader && !EoPdfGenerator.IsAppendix &&
                         !isLastValue && EoPdfGenerator.PageRowCount > rowPerPageCountSelect(isHeaderRowHypercube))
                     {
-                        if (ptable.Rows.Count > 0) k.Children.Add(ptable);
-                        k.Children.Add(new AcmPageBreak());
+                        if (ptable.Rows.Count > 0) content.Children.Add(ptable);
+                        content.Children.Add(new AcmPageBreak());
 
                         var emptyHeader = new string[5];
                         for (int i = 0; i < 5; i++)
                         {
                             emptyHeader[i] = string.Empty;
                         }
-                        AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                        ptable = mainTable;
+                        ptable = Infos.CreateTable(emptyHeader);
 
                         // Sections without a number postfix get no repeated column header after
                         // the break.
@@ -1092,51 +1080,51 @@ namespace PdfGenerator
 
                 if (value == null)
                 {
-                    AcmTableCell emptyCell2 = new AcmTableCell(new AcmText(string.Empty));
-                    htr.Cells.Add(emptyCell2);
-                    emptyCell2.Style.FontName = Infos.DefaultFontName;
-                    emptyCell2.Style.SetFontStyle(FontStyle.Bold);
-                    emptyCell2.Style.SetFontSize(8.5f);
+                    AcmTableCell valueCell = new AcmTableCell(new AcmText(string.Empty));
+                    htr.Cells.Add(valueCell);
+                    valueCell.Style.FontName = Infos.DefaultFontName;
+                    valueCell.Style.SetFontStyle(FontStyle.Bold);
+                    valueCell.Style.SetFontSize(8.5f);
                     // Rows under a parent of level 1 are bold; deeper rows are italic.
                     if (parentEoSection.TotalLevel < 2)
                     {
                         sectioncontent.Style.SetFontStyle(FontStyle.Bold);
-                        emptyCell2.Style.SetFontStyle(FontStyle.Bold);
+                        valueCell.Style.SetFontStyle(FontStyle.Bold);
                     }
                     else
                     {
                         sectioncontent.Style.SetFontStyle(FontStyle.Italic);
-                        emptyCell2.Style.SetFontStyle(FontStyle.Italic);
+                        valueCell.Style.SetFontStyle(FontStyle.Italic);
                     }
                     sectioncontent.Style.Padding.Left = 0.1f;
-                    emptyCell2.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Center);
+                    valueCell.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Center);
                 }
                 else
                 {
                     Infos.RemoveHtmlContant(value, false);
                     foreach (string val in value)
                     {
-                        AcmTableCell emptyCell2 = new AcmTableCell();
-                        htr.Cells.Add(emptyCell2);
-                        emptyCell2.Style.FontName = Infos.DefaultFontName;
+                        AcmTableCell valueCell = new AcmTableCell();
+                        htr.Cells.Add(valueCell);
+                        valueCell.Style.FontName = Infos.DefaultFontName;
                         // Values in the notes chapter use a smaller, regular, centred font.
                         if (Displaytext.Contains(Localisation.ResourcesExport.Notes))
                         {
-                            emptyCell2.Style.SetFontStyle(FontStyle.Regular);
-                            emptyCell2.Style.SetFontSize(7.5f);
-                            emptyCell2.Style.Padding.Left = 0.05f;
-                            emptyCell2.Style.SetHorizontalAlign(AcmHorizontalAlign.Center);
+                            valueCell.Style.SetFontStyle(FontStyle.Regular);
+                            valueCell.Style.SetFontSize(7.5f);
+                            valueCell.Style.Padding.Left = 0.05f;
+                            valueCell.Style.SetHorizontalAlign(AcmHorizontalAlign.Center);
                         }
                         else
                         {
-                            emptyCell2.Style.SetFontSize(8.5f);
-                            emptyCell2.Style.SetHorizontalAlign(IsAccount
+                            valueCell.Style.SetFontSize(8.5f);
+                            valueCell.Style.SetHorizontalAlign(IsAccount
                                 ? AcmHorizontalAlign.Right
                                 : AcmHorizontalAlign.Center);
                         }
                         AcmText breakedText = new AcmText(BreakLongWordsToPieces(val));
                         breakedText.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Center);
-                        emptyCell2.Children.Add(breakedText);
+                        valueCell.Children.Add(breakedText);
                     }
 
                     if (value2 != null)
@@ -1151,16 +1139,15 @@ namespace PdfGenerator
                         {
                             if (EoPdfGenerator.PageRowCount >= EoPdfGenerator.RowPerPageReconciliation)
                             {
-                                if (ptable.Rows.Count > 0) k.Children.Add(ptable);
-                                k.Children.Add(new AcmPageBreak());
+                                if (ptable.Rows.Count > 0) content.Children.Add(ptable);
+                                content.Children.Add(new AcmPageBreak());
 
                                 var emptyHeader = new string[5];
                                 for (int i = 0; i < 5; i++)
                                 {
                                     emptyHeader[i] = string.Empty;
                                 }
-                                AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                                ptable = mainTable;
+                                ptable = Infos.CreateTable(emptyHeader);
 
                                 if (!isHeaderRowHypercube)
                                 {
@@ -1173,16 +1160,15 @@ namespace PdfGenerator
                         }
                         else if (EoPdfGenerator.IsBilanz && !EoPdfGenerator.IsReconciliationHeader && !EoPdfGenerator.IsAppendix && EoPdfGenerator.PageRowCount > rowPerPageCountSelect(isHeaderRowHypercube))
                         {
-                            if (ptable.Rows.Count > 0) k.Children.Add(ptable);
-                            k.Children.Add(new AcmPageBreak());
+                            if (ptable.Rows.Count > 0) content.Children.Add(ptable);
+                            content.Children.Add(new AcmPageBreak());
 
                             var emptyHeader = new string[5];
                             for (int i = 0; i < 5; i++)
                             {
                                 emptyHeader[i] = string.Empty;
                             }
-                            AcmTable mainTable = Infos.CreateTable(emptyHeader);
-                            ptable = mainTable;
+                            ptable = Infos.CreateTable(emptyHeader);
 
                             if (!isHeaderRowHypercube)
                             {
@@ -1197,29 +1183,29 @@ namespace PdfGenerator
 
                         foreach (string val in value2)
                         {
-                            AcmTableCell emptyCell2 = new AcmTableCell(new AcmText(val));
-                            emptyRow.Cells.Add(emptyCell2);
-                            emptyCell2.Style.FontName = Infos.DefaultFontName;
-                            emptyCell2.Style.SetFontStyle(FontStyle.Bold);
-                            emptyCell2.Style.SetFontSize(8.5f);
+                            AcmTableCell valueCell = new AcmTableCell(new AcmText(val));
+                            emptyRow.Cells.Add(valueCell);
+                            valueCell.Style.FontName = Infos.DefaultFontName;
+                            valueCell.Style.SetFontStyle(FontStyle.Bold);
+                            valueCell.Style.SetFontSize(8.5f);
                             if (parentEoSection.TotalLevel < 2)
                             {
                                 sectioncontent.Style.SetFontStyle(FontStyle.Bold);
-                                emptyCell2.Style.SetFontStyle(FontStyle.Bold);
+                                valueCell.Style.SetFontStyle(FontStyle.Bold);
                             }
                             else
                             {
                                 sectioncontent.Style.SetFontStyle(FontStyle.Italic);
-                                emptyCell2.Style.SetFontStyle(FontStyle.Italic);
+                                valueCell.Style.SetFontStyle(FontStyle.Italic);
                             }
                             sectioncontent.Style.Padding.Left = 0.1f;
-                            emptyCell2.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Center);
+                            valueCell.Style.SetHorizontalAlign(IsAccount ? AcmHorizontalAlign.Right : AcmHorizontalAlign.Center);
                         }
                     }
                 }
                 
-                if (ptable.Rows.Count > 0) k.Children.Add(ptable);
-                section.Children.Add(k);
+                if (ptable.Rows.Count > 0) content.Children.Add(ptable);
+                section.Children.Add(content);
                 parentEoSection.Children.Add(section);
                 if (!isHypercube)
                 {
@@ -1344,10 +1330,10 @@ namespace PdfGenerator
                         }
                         else
                         {
-                            List<AcmContent> list2 =
+                            List<AcmContent> partContents =
                                 GenerateFomattedContent(part.Replace("<u />", "").Replace("<b />", "")
                                     .Replace("<i />", ""));
-                            foreach (AcmContent p in list2)
+                            foreach (AcmContent p in partContents)
                             {
                                 cell.Children.Add(p);
                             }
@@ -1404,11 +1390,11 @@ namespace PdfGenerator
                         // Each <li> is replaced, one at a time, by this character followed by a
                         // space. Each </li> became a "<br />", so every item starts on its own
                         // line.
-                        char popInt = (char) 9679;
+                        char bullet = (char) 9679;
                         while (tmp.IndexOf("<li>") > -1)
                         {
                             Regex rgx = new Regex(Regex.Escape("<li>"));
-                            tmp = rgx.Replace(tmp, popInt + " ", 1);
+                            tmp = rgx.Replace(tmp, bullet + " ", 1);
                         }
 
                         lines = Regex.Split(tmp, "<br />");
@@ -1924,22 +1910,22 @@ namespace PdfGenerator
             AcmTableRow row;
             if (EoPdfGenerator.IsReconciliationHeader)
             {
-                AcmText standardPostAmortizer = new AcmText(Localisation.ResourcesExport.Überleitung_aktuell + " / ");
-                standardPostAmortizer.Style.SetFontSize(8.5f);
-                standardPostAmortizer.Style.FontName = Infos.DefaultFontName;
-                standardPostAmortizer.Style.SetFontStyle(FontStyle.Bold);
-                AcmText voridloden = new AcmText(Localisation.ResourcesExport.Vorperloden);
-                voridloden.Style.SetFontSize(8.5f);
-                voridloden.Style.FontName = Infos.DefaultFontName;
-                voridloden.Style.SetFontStyle(FontStyle.Bold);
-                AcmTableCell headerCellStandardPostAmortizer = new AcmTableCell(standardPostAmortizer, new AcmLineBreak(), voridloden);
-                headerCellStandardPostAmortizer.Style.SetHorizontalAlign(AcmHorizontalAlign.Right);
-                AcmText deltaP = new AcmText(Localisation.ResourcesExport.Handeksbilanzwert);
-                deltaP.Style.SetFontSize(8.5f);
-                deltaP.Style.FontName = Infos.DefaultFontName;
-                deltaP.Style.SetFontStyle(FontStyle.Bold);
-                AcmTableCell headerCelldeltaP = new AcmTableCell(deltaP);
-                headerCelldeltaP.Style.SetHorizontalAlign(AcmHorizontalAlign.Right);
+                AcmText currentPeriod = new AcmText(Localisation.ResourcesExport.Überleitung_aktuell + " / ");
+                currentPeriod.Style.SetFontSize(8.5f);
+                currentPeriod.Style.FontName = Infos.DefaultFontName;
+                currentPeriod.Style.SetFontStyle(FontStyle.Bold);
+                AcmText previousPeriod = new AcmText(Localisation.ResourcesExport.Vorperloden);
+                previousPeriod.Style.SetFontSize(8.5f);
+                previousPeriod.Style.FontName = Infos.DefaultFontName;
+                previousPeriod.Style.SetFontStyle(FontStyle.Bold);
+                AcmTableCell headerCellPeriod = new AcmTableCell(currentPeriod, new AcmLineBreak(), previousPeriod);
+                headerCellPeriod.Style.SetHorizontalAlign(AcmHorizontalAlign.Right);
+                AcmText commercialValue = new AcmText(Localisation.ResourcesExport.Handeksbilanzwert);
+                commercialValue.Style.SetFontSize(8.5f);
+                commercialValue.Style.FontName = Infos.DefaultFontName;
+                commercialValue.Style.SetFontStyle(FontStyle.Bold);
+                AcmTableCell headerCellCommercialValue = new AcmTableCell(commercialValue);
+                headerCellCommercialValue.Style.SetHorizontalAlign(AcmHorizontalAlign.Right);
                 AcmText steuerbilanz = new AcmText(Localisation.ResourcesExport.Steuerbilanzwert);
                 steuerbilanz.Style.SetFontSize(8.5f);
                 steuerbilanz.Style.FontName = Infos.DefaultFontName;
@@ -1947,8 +1933,8 @@ namespace PdfGenerator
                 AcmTableCell headerCellSteuerbilanz = new AcmTableCell(steuerbilanz);
                 headerCellSteuerbilanz.Style.SetHorizontalAlign(AcmHorizontalAlign.Right);
                 row = new AcmTableRow(new AcmTableCell(), new AcmTableCell(), new AcmTableCell(),
-                    headerCellStandardPostAmortizer,
-                    headerCelldeltaP,
+                    headerCellPeriod,
+                    headerCellCommercialValue,
                     headerCellSteuerbilanz);
             }
             else
@@ -1959,25 +1945,25 @@ namespace PdfGenerator
                 // SteuerbilanzwertOrHandeksbilanzwert.
                 if (EoPdfGenerator.IsTaxBValue && !EoPdfGenerator.IsGermanTaxBalanceSheet)
                 {
-                    AcmText deltaPtaxvalue = new AcmText(Localisation.ResourcesExport.Handeksbilanzwert + " /");
-                    deltaPtaxvalue.Style.SetFontSize(8.5f);
-                    deltaPtaxvalue.Style.FontName = Infos.DefaultFontName;
-                    deltaPtaxvalue.Style.SetFontStyle(FontStyle.Bold);
+                    AcmText commercialValue = new AcmText(Localisation.ResourcesExport.Handeksbilanzwert + " /");
+                    commercialValue.Style.SetFontSize(8.5f);
+                    commercialValue.Style.FontName = Infos.DefaultFontName;
+                    commercialValue.Style.SetFontStyle(FontStyle.Bold);
                     AcmText steuerbilanzvalue = new AcmText(Localisation.ResourcesExport.Steuerbilanzwert);
                     steuerbilanzvalue.Style.SetFontSize(8.5f);
                     steuerbilanzvalue.Style.FontName = Infos.DefaultFontName;
                     steuerbilanzvalue.Style.SetFontStyle(FontStyle.Bold);
-                    AcmTableCell headerCelldeltaPsteuerbilanz = new AcmTableCell(deltaPtaxvalue, new AcmLineBreak(), steuerbilanzvalue);
-                    headerCelldeltaPsteuerbilanz.Style.SetHorizontalAlign(AcmHorizontalAlign.Right);
-                    row.Cells.Add(headerCelldeltaPsteuerbilanz);
+                    AcmTableCell headerCellValues = new AcmTableCell(commercialValue, new AcmLineBreak(), steuerbilanzvalue);
+                    headerCellValues.Style.SetHorizontalAlign(AcmHorizontalAlign.Right);
+                    row.Cells.Add(headerCellValues);
                 }
                 else if(!Label.Contains(Localisation.ResourcesCommon.ManagementReportWithBalances) && !Label.Contains(Localisation.ResourcesCommon.AppendixWithBalances))
                 {
-                    AcmText tmpText = new AcmText(EoPdfGenerator.SteuerbilanzwertOrHandeksbilanzwert ? Localisation.ResourcesExport.Steuerbilanzwert : Localisation.ResourcesExport.Handeksbilanzwert);
-                    tmpText.Style.SetFontSize(8.5f); 
-                    tmpText.Style.FontName = Infos.DefaultFontName;
-                    tmpText.Style.SetFontStyle(FontStyle.Bold);
-                    AcmTableCell headerCell = new AcmTableCell(tmpText);
+                    AcmText valueText = new AcmText(EoPdfGenerator.SteuerbilanzwertOrHandeksbilanzwert ? Localisation.ResourcesExport.Steuerbilanzwert : Localisation.ResourcesExport.Handeksbilanzwert);
+                    valueText.Style.SetFontSize(8.5f); 
+                    valueText.Style.FontName = Infos.DefaultFontName;
+                    valueText.Style.SetFontStyle(FontStyle.Bold);
+                    AcmTableCell headerCell = new AcmTableCell(valueText);
                     headerCell.Style.SetHorizontalAlign(AcmHorizontalAlign.Right);
                     row.Cells.Add(headerCell);
                 }

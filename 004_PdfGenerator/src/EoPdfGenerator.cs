@@ -139,12 +139,12 @@ namespace PdfGenerator
                     if (_infos.CoverPage && p.Index == 0)
                     {
 
-                        AcmTable tableFolterCoverpage = new AcmTable(new float[] { p.Size.Width - 1.7f, 1.7f });
-                        AcmTableRow rowTest2 = new AcmTableRow();
-                        tableFolterCoverpage.Rows.Add(rowTest2);
-                        AcmTableRow rowTest3 = new AcmTableRow();
-                        rowTest3.Style.HorizontalAlign = AcmHorizontalAlign.Center;
-                        tableFolterCoverpage.Rows.Add(rowTest3);
+                        AcmTable tableFooterCoverpage = new AcmTable(new float[] { p.Size.Width - 1.7f, 1.7f });
+                        AcmTableRow rowDate = new AcmTableRow();
+                        tableFooterCoverpage.Rows.Add(rowDate);
+                        AcmTableRow rowFileName = new AcmTableRow();
+                        rowFileName.Style.HorizontalAlign = AcmHorizontalAlign.Center;
+                        tableFooterCoverpage.Rows.Add(rowFileName);
 
                         AcmText creationDate = new AcmText(_createDate);
                         creationDate.Style.FontName = _infos.DefaultFontName;
@@ -152,15 +152,15 @@ namespace PdfGenerator
                         creationDate.Style.FontStyle = FontStyle.Italic;
                         creationDate.Style.HorizontalAlign = AcmHorizontalAlign.Center;
 
-                        AcmTableCell cellTest2 = new AcmTableCell(creationDate);
-                        cellTest2.Style.HorizontalAlign = AcmHorizontalAlign.Center;
-                        rowTest2.Cells.Add(cellTest2);
+                        AcmTableCell cellDate = new AcmTableCell(creationDate);
+                        cellDate.Style.HorizontalAlign = AcmHorizontalAlign.Center;
+                        rowDate.Cells.Add(cellDate);
 
                         if (logo != null)
                         {
                             AcmTableCell cellLogo = new AcmTableCell(logo);
-                            rowTest2.Cells.Add(cellLogo);
-                            rowTest2.Cells[1].Style.HorizontalAlign = AcmHorizontalAlign.Right;
+                            rowDate.Cells.Add(cellLogo);
+                            rowDate.Cells[1].Style.HorizontalAlign = AcmHorizontalAlign.Right;
                         }
 
                         AcmText fileFilename = new AcmText(_infos.FileName);
@@ -170,10 +170,10 @@ namespace PdfGenerator
                         fileFilename.Style.HorizontalAlign = AcmHorizontalAlign.Center;
                         fileFilename.Style.VerticalAlign = AcmVerticalAlign.Top;
 
-                        AcmTableCell cellTest3 = new AcmTableCell(fileFilename);
-                        rowTest3.Cells.Add(cellTest3);
+                        AcmTableCell cellFileName = new AcmTableCell(fileFilename);
+                        rowFileName.Cells.Add(cellFileName);
 
-                        AcmBlock blockFile = new AcmBlock(tableFolterCoverpage);
+                        AcmBlock blockFile = new AcmBlock(tableFooterCoverpage);
                         // The cover footer sits 0.3 higher than the normal footer because it has
                         // two rows, date and logo above and file name below.
                         blockFile.Style.Top = _infos.PageHeigt - _footerPadding - 0.3f;
@@ -182,27 +182,27 @@ namespace PdfGenerator
                     }
                     else
                     {
-                        AcmTable tableFolter = new AcmTable(new float[] { 0.8f, p.Size.Width - 0.8f });
-                        tableFolter.Columns[1].Style.HorizontalAlign = AcmHorizontalAlign.Right;
-                        AcmTableRow rowTest2 = new AcmTableRow();
-                        tableFolter.Rows.Add(rowTest2);
+                        AcmTable tableFooter = new AcmTable(new float[] { 0.8f, p.Size.Width - 0.8f });
+                        tableFooter.Columns[1].Style.HorizontalAlign = AcmHorizontalAlign.Right;
+                        AcmTableRow rowFooter = new AcmTableRow();
+                        tableFooter.Rows.Add(rowFooter);
 
                         AcmText creationDate = new AcmText(_createDate);
                         creationDate.Style.FontName = _infos.DefaultFontName;
                         creationDate.Style.FontSize = 9;
                         creationDate.Style.FontStyle = FontStyle.Italic;
-                        AcmTableCell cellTest2 = new AcmTableCell(creationDate);
-                        rowTest2.Cells.Add(cellTest2);
+                        AcmTableCell cellDate = new AcmTableCell(creationDate);
+                        rowFooter.Cells.Add(cellDate);
 
                         AcmText fileFilename = new AcmText(_infos.FileName);
                         fileFilename.Style.FontName = _infos.DefaultFontName;
                         fileFilename.Style.FontSize = 9;
                         fileFilename.Style.FontStyle = FontStyle.Italic;
                         fileFilename.Style.HorizontalAlign = AcmHorizontalAlign.Right;
-                        AcmTableCell cellTest3 = new AcmTableCell(fileFilename);
-                        rowTest2.Cells.Add(cellTest3);
+                        AcmTableCell cellFileName = new AcmTableCell(fileFilename);
+                        rowFooter.Cells.Add(cellFileName);
 
-                        AcmBlock blockFile = new AcmBlock(tableFolter);
+                        AcmBlock blockFile = new AcmBlock(tableFooter);
                         blockFile.Style.Top = _infos.PageHeigt - _footerPadding;
                         tablerender.Render(blockFile);
 
@@ -219,21 +219,21 @@ namespace PdfGenerator
                     AcmTableRow rowHeader = new AcmTableRow();
                     tableHeader.Rows.Add(rowHeader);
 
-                    AcmTableCell cellTest2 = new AcmTableCell();
-                    rowHeader.Cells.Add(cellTest2);
+                    AcmTableCell cellTitle = new AcmTableCell();
+                    rowHeader.Cells.Add(cellTitle);
 
                     if (!string.IsNullOrEmpty(_infos.Name))
                     {
                         AcmText actualName = _infos.GetText(_infos.Name.ToUpper() + @":", 14,
                             verAlign: AcmVerticalAlign.Middle, style: FontStyle.Bold);
-                        cellTest2.Children.Add(actualName);
+                        cellTitle.Children.Add(actualName);
                     }
 
                     if (!string.IsNullOrEmpty(_infos.SubName))
                     {
                         AcmText actualSubName = _infos.GetText(@" " + _infos.SubName, 14,
                             verAlign: AcmVerticalAlign.Middle, style: FontStyle.Regular);
-                        cellTest2.Children.Add(actualSubName);
+                        cellTitle.Children.Add(actualSubName);
                     }
                     if (!string.IsNullOrEmpty(_infos.FinancialYear))
                     {
@@ -242,18 +242,18 @@ namespace PdfGenerator
                         actualFinancialYear.Style.FontSize = 14;
                         actualFinancialYear.Style.FontStyle = FontStyle.Italic;
 
-                        cellTest2.Children.Add(actualFinancialYear);
+                        cellTitle.Children.Add(actualFinancialYear);
                     }
 
                     // Page number as "current/total". The total comes from the main document at
                     // render time, so on the TOC document's pages it still reports the main
                     // document's count.
-                    AcmTableCell cellTest4 = new AcmTableCell(new AcmText(string.Format(@"{0}/{1}", p.Index + 1, _document.Pages.Count)));
-                    cellTest4.Style.FontName = _infos.DefaultFontName;
-                    cellTest4.Style.FontSize = 10;
-                    cellTest4.Style.FontStyle = FontStyle.Regular;
-                    cellTest4.Style.HorizontalAlign = AcmHorizontalAlign.Right;
-                    rowHeader.Cells.Add(cellTest4);
+                    AcmTableCell cellPageNumber = new AcmTableCell(new AcmText(string.Format(@"{0}/{1}", p.Index + 1, _document.Pages.Count)));
+                    cellPageNumber.Style.FontName = _infos.DefaultFontName;
+                    cellPageNumber.Style.FontSize = 10;
+                    cellPageNumber.Style.FontStyle = FontStyle.Regular;
+                    cellPageNumber.Style.HorizontalAlign = AcmHorizontalAlign.Right;
+                    rowHeader.Cells.Add(cellPageNumber);
                     if (!string.IsNullOrEmpty(_infos.ProgramVersion))
                     {
                         AcmTableRow rowPVersion = new AcmTableRow();
@@ -328,61 +328,59 @@ namespace PdfGenerator
             AcmTable table; AcmTableRow row1; AcmTableRow row2; AcmTableRow row3; AcmTableRow row4; AcmTableRow row5; AcmTableRow row6;
             InitTableParts(out table, out row1, out row2, out row3, out row4, out row5, out row6);
 
-            var title = ResourcesExport.MainTitle;
-            AcmText text1 = new AcmText() { Text = title };
-            text1.Style.FontName = _infos.DefaultFontName;
-            text1.Style.FontSize = 24;
-            text1.Style.FontStyle = FontStyle.Bold;
-            AcmTableCell cell1 = new AcmTableCell(text1);
-            row1.Cells.Add(cell1);
+            AcmText titleText = new AcmText() { Text = ResourcesExport.MainTitle };
+            titleText.Style.FontName = _infos.DefaultFontName;
+            titleText.Style.FontSize = 24;
+            titleText.Style.FontStyle = FontStyle.Bold;
+            AcmTableCell titleCell = new AcmTableCell(titleText);
+            row1.Cells.Add(titleCell);
 
-            AcmText text2 = _infos.GetText(_infos.Name, 18, verAlign: AcmVerticalAlign.Middle, style: FontStyle.Bold);
-            AcmTableCell cell2 = new AcmTableCell(text2);
-            row2.Cells.Add(cell2);
+            AcmText nameText = _infos.GetText(_infos.Name, 18, verAlign: AcmVerticalAlign.Middle, style: FontStyle.Bold);
+            AcmTableCell nameCell = new AcmTableCell(nameText);
+            row2.Cells.Add(nameCell);
 
-            AcmText text3 = new AcmText();
-            text3.Style.FontName = _infos.DefaultFontName;
-            if (!string.IsNullOrEmpty(_infos.SubName)) text3.Text = _infos.SubName;
-            text3.Style.FontSize = 14;
-            text3.Style.FontStyle = FontStyle.Bold;
-            text3.Style.ForegroundColor = _lightcolor;
-            AcmTableCell cell3 = new AcmTableCell(text3);
-            row3.Cells.Add(cell3);
+            AcmText subNameText = new AcmText();
+            subNameText.Style.FontName = _infos.DefaultFontName;
+            if (!string.IsNullOrEmpty(_infos.SubName)) subNameText.Text = _infos.SubName;
+            subNameText.Style.FontSize = 14;
+            subNameText.Style.FontStyle = FontStyle.Bold;
+            subNameText.Style.ForegroundColor = _lightcolor;
+            AcmTableCell subNameCell = new AcmTableCell(subNameText);
+            row3.Cells.Add(subNameCell);
 
-            AcmText text4 = new AcmText();
-            text4.Style.FontName = _infos.DefaultFontName;
-            if (!string.IsNullOrEmpty(_infos.FinancialYear)) text4.Text = string.Format(@"( " + ResourcesExport.Geschaftsjahr + @" {0} )", _infos.FinancialYear);
-            text4.Style.FontSize = 9;
-            text4.Style.FontStyle = FontStyle.Bold;
-            text4.Style.FontStyle = FontStyle.Italic;
-            text4.Style.ForegroundColor = _lightcolor;
-            AcmTableCell cell4 = new AcmTableCell(text4);
+            AcmText financialYearText = new AcmText();
+            financialYearText.Style.FontName = _infos.DefaultFontName;
+            if (!string.IsNullOrEmpty(_infos.FinancialYear)) financialYearText.Text = string.Format(@"( " + ResourcesExport.Geschaftsjahr + @" {0} )", _infos.FinancialYear);
+            financialYearText.Style.FontSize = 9;
+            financialYearText.Style.FontStyle = FontStyle.Bold;
+            financialYearText.Style.FontStyle = FontStyle.Italic;
+            financialYearText.Style.ForegroundColor = _lightcolor;
+            AcmTableCell financialYearCell = new AcmTableCell(financialYearText);
             // Portrait pages have more vertical room, so the cover text is spaced further apart
             // there than on landscape pages.
-            cell4.Style.Padding.Top = _infos.Orientation == PdfOrientation.Portrait ? 2 : 0.5f;
-            row4.Cells.Add(cell4);
+            financialYearCell.Style.Padding.Top = _infos.Orientation == PdfOrientation.Portrait ? 2 : 0.5f;
+            row4.Cells.Add(financialYearCell);
 
-            AcmText text5 = new AcmText();
-            text5.Style.FontName = _infos.DefaultFontName;
-            if (!string.IsNullOrEmpty(_infos.Creator)) text5.Text = ResourcesExport.Created_by + @": " + _infos.Creator;
-            text5.Style.FontSize = 12;
-            text5.Style.FontStyle = FontStyle.Regular;
+            AcmText creatorText = new AcmText();
+            creatorText.Style.FontName = _infos.DefaultFontName;
+            if (!string.IsNullOrEmpty(_infos.Creator)) creatorText.Text = ResourcesExport.Created_by + @": " + _infos.Creator;
+            creatorText.Style.FontSize = 12;
+            creatorText.Style.FontStyle = FontStyle.Regular;
 
-            AcmTableCell cell5 = new AcmTableCell(text5);
-            cell5.Style.Padding.Top = _infos.Orientation == PdfOrientation.Portrait ? 2.8f : .8f;
-            text5.Style.ForegroundColor = _infos.BaseColor;
-            row5.Cells.Add(cell5);
-            AcmText text6 = new AcmText();
-            text6.Style.FontName = _infos.DefaultFontName;
-            if (!string.IsNullOrEmpty(_infos.ProgramVersion)) text6.Text = _infos.ProgramVersion;
-            text6.Style.FontSize = 9;
-            text6.Style.FontStyle = FontStyle.Regular;
-            text6.Style.ForegroundColor = _infos.BaseColor;
-            AcmTableCell cell6 = new AcmTableCell(text6);
-            row6.Cells.Add(cell6);
+            AcmTableCell creatorCell = new AcmTableCell(creatorText);
+            creatorCell.Style.Padding.Top = _infos.Orientation == PdfOrientation.Portrait ? 2.8f : .8f;
+            creatorText.Style.ForegroundColor = _infos.BaseColor;
+            row5.Cells.Add(creatorCell);
+            AcmText versionText = new AcmText();
+            versionText.Style.FontName = _infos.DefaultFontName;
+            if (!string.IsNullOrEmpty(_infos.ProgramVersion)) versionText.Text = _infos.ProgramVersion;
+            versionText.Style.FontSize = 9;
+            versionText.Style.FontStyle = FontStyle.Regular;
+            versionText.Style.ForegroundColor = _infos.BaseColor;
+            AcmTableCell versionCell = new AcmTableCell(versionText);
+            row6.Cells.Add(versionCell);
             AcmContent tablePage = new AcmContent(table);
-            AcmContent coverPage = new AcmContent(tablePage, new AcmPageBreak());
-            return coverPage;
+            return new AcmContent(tablePage, new AcmPageBreak());
         }
 
         /// <summary>

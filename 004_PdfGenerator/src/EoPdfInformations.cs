@@ -356,15 +356,15 @@ namespace PdfGenerator
 
                 // Every line, including the last, is followed by a line break.
                 string[] valusSplit = value.Split('\n');
-                var value3 = new AcmContent();
+                var formattedValue = new AcmContent();
 
                 for (int i = 0; i < valusSplit.Length; i++)
                 {
-                    value3.Children.Add(new AcmText(valusSplit[i]));
-                    value3.Children.Add(new AcmLineBreak());
+                    formattedValue.Children.Add(new AcmText(valusSplit[i]));
+                    formattedValue.Children.Add(new AcmLineBreak());
                 }
 
-                return value3;
+                return formattedValue;
             }
             else
             {
@@ -598,8 +598,7 @@ namespace PdfGenerator
                 string HTML = htmlString.Replace("&amp;lt;", "<").Replace("&amp;gt;", ">");
                 System.IO.Stream output = new System.IO.MemoryStream();
                 EO.Pdf.HtmlToPdfResult result = EO.Pdf.HtmlToPdf.ConvertHtml(HTML, output);
-                EO.Pdf.PdfDocument htmldoc = result.PdfDocument;
-                return htmldoc;
+                return result.PdfDocument;
             }
             catch (Exception) { throw; }
         }
@@ -616,10 +615,9 @@ namespace PdfGenerator
                 page.Size = new EO.Pdf.Drawing.PdfSize(colWidth, 1);
                 EO.Pdf.HtmlToPdfOptions options = new EO.Pdf.HtmlToPdfOptions();
                 options.GeneratePageImages = true;
-                options.JpegQualityLevel = 2147483647;
+                options.JpegQualityLevel = int.MaxValue;
                 EO.Pdf.HtmlToPdfResult result = EO.Pdf.HtmlToPdf.ConvertHtml(HTML, page, options);
-                Image[] htmldoc = result.PageImages;
-                return htmldoc;
+                return result.PageImages;
             }
             catch (Exception) { throw; }
         }
